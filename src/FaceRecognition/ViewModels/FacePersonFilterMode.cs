@@ -1,0 +1,33 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using Ellemex.Library;
+using Ellemex.Library.Extensions;
+using Ellemex.Library.Helpers;
+using Elnolin.Plugins.FaceRecognition.Helpers;
+using Elnolin.Plugins.FaceRecognition.Resources;
+using Elnolin.Sdk;
+using Elnolin.Sdk.Helper;
+using Elnolin.Sdk.Infrastructure.DataProvider;
+using Elnolin.Sdk.Resources;
+using Elnolin.Sdk.Utility;
+using Elnolin.Sdk.ViewModels;
+using FaceData = FaceScanner.Shared.Data.FaceData;
+
+namespace Elnolin.Plugins.FaceRecognition.ViewModels
+{
+    public enum FacePersonFilterMode
+    {
+        Undefined,
+
+        [LocalizableDescription("IDS_PLUGIN_FACES_SHOW_ALL_PERSON")]
+        All,
+
+        [LocalizableDescription("IDS_PLUGIN_FACES_SHOW_NAMED_PERSON")]
+        NamedPersons,
+
+        [LocalizableDescription("IDS_PLUGIN_FACES_SHOW_UNNAMED_PERSON")]
+        UnnamedPersons
+    }
+}

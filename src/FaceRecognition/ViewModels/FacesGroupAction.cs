@@ -1,0 +1,11 @@
+namespace Elnolin.Plugins.FaceRecognition.ViewModels
+{
+    public enum FacesGroupAction
+    {
+        Undefined,
+        Add,
+        Remove,
+        Rename,
+        Drop,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Elnolin.Plugins.FaceRecognition.Helpers
+{
+    public enum ForceDetectingState
+    {
+        Started,
+        Ended,
+        Error
+    }
+}

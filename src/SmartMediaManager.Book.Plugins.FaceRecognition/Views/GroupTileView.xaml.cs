@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Ellemex.Library;
+using Ellemex.Library.Extensions;
+using Ellemex.MediaLibrary;
+using Elnolin.Plugins.FaceRecognition.ViewModels;
+using Elnolin.Sdk.List;
+
+namespace Elnolin.Plugins.FaceRecognition.Views
+{
+	/// <summary>
+	/// Interaction logic for GroupTileView.xaml
+	/// </summary>
+	[SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "PropertyBinding.Dispose() called on Unloaded event.")]
+	public partial class GroupTileView : UserControl
+	{
+		#region fields
+
+		public static readonly DependencyProperty DetailCollectionViewProperty =
+			DependencyProperty.Register("DetailCollectionView", typeof (ICollectionView), typeof (GroupTileView));
+
+		private FacesBrowsingViewModelBase viewModel;
+		private PropertyBinding<bool> isQueryRunning;
+		private bool isIgnoreSelectedItemChanged;
+
+		#endregion
+
+		#region construction
+
+		public GroupTileView()
+		{
+			InitializeComponent();
+
+			Loaded += self_Loaded;
+			Unloaded += self_Unloaded;
+		}
+
+		#endregion
+
+		#region properties
+
+		public ICollectionView DetailCollectionView
+		{
+			get { return (ICollectionView) GetValue(DetailCollectionViewProperty); }
+			protected set { SetValue(DetailCollectionViewProperty, value); }
+		}
+
+		#endregion
+
+		#region private implementations
+
+		#region Dependency property descriptors
+
+		private DependencyPropertyDescriptor detailCollectionViewDescriptor;
+
+		private DependencyPropertyDescriptor DetailCollectionViewDescriptor
+		{
+			get
+			{
+				return detailCollectionViewDescriptor
+				       ?? (detailCollectionViewDescriptor = DependencyPropertyDescriptor.FromProperty(
+					       FacesBrowsingViewModelBase.DetailCollectionViewProperty,
+					       typeof (FacesBrowsingViewModelBase)));
+			}
+		}
+
+		#endregion
+
+		private void self_Unloaded(object sender, RoutedEventArgs e)
+		{
+			if (isQueryRunning != null)
+			{
+				isQueryRunning.ValueChanged -= QueryLoaded_ValueChanged;
+				isQueryRunning.Dispose();
+				isQueryRunning = null;
+			}
+
+			viewModel = DataContext as FacesBrowsingViewModelBase;
+			if (viewModel != null)
+			{
+				contentView.SelectionChanged -= contentView_SelectionChanged;
+				DetailCollectionViewDescriptor.RemoveValueChanged(viewModel,
+					viewModel_DetailCollectionViewChanged);
+			}
+		}
+
+		private void self_Loaded(object sender, RoutedEventArgs e)
+		{
+			viewModel = DataContext as FacesBrowsingViewModelBase;
+
+			if (viewModel != null)
+			{
+				DetailCollectionView = viewModel.DetailCollectionView;
+
+				DetailCollectionViewDescriptor.AddValueChanged(viewModel, viewModel_DetailCollectionViewChanged);
+				contentView.SelectionChanged += contentView_SelectionChanged;
+
+				isQueryRunning = new PropertyBinding<bool>(viewModel, "IsQueryRunning");
+				isQueryRunning.ValueChanged += QueryLoaded_ValueChanged;
+
+				// new views are opened while the query is still loading
+				// we need to pick up the previous selected items in this case
+				// we also want to update after queries complete
+				// but can't update during query because we would require a reset which would be slow
+				if (!viewModel.IsLoading)
+					contentView.SetSelectedItemCollection(viewModel.GroupSelectedItems);
+			}
+		}
+
+		private void viewModel_DetailCollectionViewChanged(object sender, EventArgs e)
+		{
+			isIgnoreSelectedItemChanged = true;
+			try
+			{
+				viewModel = DataContext as FacesBrowsingViewModelBase;
+				if (viewModel != null)
+					DetailCollectionView = viewModel.DetailCollectionView;
+			}
+			finally
+			{
+				isIgnoreSelectedItemChanged = false;
+			}
+		}
+
+		private void QueryLoaded_ValueChanged(object sender, PropertyChangedEventArgs<bool> e)
+		{
+			if (viewModel != null)
+				contentView.SetSelectedItemCollection(viewModel.GroupSelectedItems);
+		}
+
+		private void contentView_SelectionChanged(object sender, EventArgs e)
+		{
+			if (!isIgnoreSelectedItemChanged)
+				ReportSelectionChanged();
+		}
+
+		private void contentView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+		{
+			var element = e.OriginalSource as FrameworkElement;
+			if (element == null)
+				return;
+
+			// ignore clicks on check boxes
+			if (element.TryFindAncestor<CheckBox>() != null)
+				return;
+
+			// only consider clicks on existing list items
+			if (element.TryFindAncestor<Elnolin.Sdk.List.ListBoxItem>() == null)
+				return;
+
+			SwitchToPhotoEditingView();
+		}
+
+		private void contentView_KeyDown(object sender, KeyEventArgs e)
+		{
+			if (viewModel == null)
+				return;
+
+			if (e.Key == Key.Return)
+			{
+				SwitchToPhotoEditingView();
+				e.Handled = true;
+			}
+		}
+
+		private void SwitchToPhotoEditingView()
+		{
+			ReportSelectionChanged();
+
+			if (viewModel != null)
+				((FacesBrowsingViewModel) viewModel).GoToEditImageView();
+		}
+
+		private void ReportSelectionChanged()
+		{
+			if (IsLoaded && DataContext != null)
+				viewModel.SetSelectedItems(contentView.SelectedItems.OfType<IUIMediaItem>().ToArray());
+		}
+
+		#endregion
+	}
+}
