@@ -1,4 +1,4 @@
-using Ellemex.Framework.MediaLibrary;
+using Nero.Framework.MediaLibrary;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {

@@ -1,7 +1,7 @@
-using Ellemex.Library;
-using Ellemex.Library.Extensions;
-using Ellemex.Library.UI.Input;
-using Ellemex.MediaLibrary;
+using Nero.Library;
+using Nero.Library.Extensions;
+using Nero.Library.UI.Input;
+using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.Dialogs;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Elnolin.Plugins.FaceRecognition.Properties;

@@ -1,5 +1,5 @@
-using Ellemex.Library.Extensions;
-using Ellemex.MediaLibrary;
+using Nero.Library.Extensions;
+using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.ViewModels;
 using Elnolin.Sdk.List;
 using System;

@@ -1,9 +1,7 @@
 using System.Windows;
-using MediaHubData;
 using Elnolin.Plugins.FaceRecognition.Resources;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Helper;
-using Elnolin.Sdk.Infrastructure.DataProvider;
 using Elnolin.Sdk.ViewModels;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels

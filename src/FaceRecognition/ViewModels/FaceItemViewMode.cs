@@ -1,9 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Ellemex.Library;
-using Ellemex.Library.Extensions;
+using Nero.Library;
+using Nero.Library.Extensions;
 using Elnolin.Plugins.FaceRecognition.Helpers;
-using FaceData = FaceScanner.Shared.Data.FaceData;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {

@@ -2,18 +2,14 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Ellemex.Library;
-using Ellemex.Library.Extensions;
-using Ellemex.Library.Helpers;
+using Nero.Library;
+using Nero.Library.Extensions;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Elnolin.Plugins.FaceRecognition.Resources;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Helper;
-using Elnolin.Sdk.Infrastructure.DataProvider;
 using Elnolin.Sdk.Resources;
-using Elnolin.Sdk.Utility;
 using Elnolin.Sdk.ViewModels;
-using FaceData = FaceScanner.Shared.Data.FaceData;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {

@@ -6,9 +6,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ellemex.Library;
-using Ellemex.Library.Extensions;
-using Ellemex.MediaLibrary;
+using Nero.Library;
+using Nero.Library.Extensions;
+using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.ViewModels;
 using Elnolin.Sdk.List;
 

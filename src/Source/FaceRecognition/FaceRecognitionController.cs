@@ -1,11 +1,12 @@
-using Ellemex.FileScannerLib;
-using Ellemex.Framework.MediaLibrary;
-using Ellemex.Framework.SmmBasics;
-using Ellemex.Framework.SmmContracts.MediaLibrary;
-using Ellemex.Library.Diagnostics;
-using Ellemex.Library.Helper;
-using Ellemex.MediaLibrary;
+using Nero.FileScannerLib;
+using Nero.Framework.MediaLibrary;
+using Nero.Framework.SmmBasics;
+using Nero.Framework.SmmContracts.MediaLibrary;
+using Nero.Library.Diagnostics;
+using Nero.Library.Helper;
+using Nero.MediaLibrary;
 using Elnolin.Plugin.FaceScannerLib;
+using Elnolin.Plugins.FaceRecognition.Helpers;
 using Elnolin.Plugins.FaceRecognition.Properties;
 using Elnolin.Sdk.Properties;
 using System;
@@ -120,8 +121,8 @@ namespace Elnolin.Plugins.FaceRecognition
                 String mediaKindString = MediaKind.Photo.ToString();
                 libraryAdapter.BeginInvoke(mediaLibrary =>
                 {
-                    IQueryable<Ellemex.Framework.MediaLibrary.File> files = mediaLibrary.Entities.File
-                        .Where((file) => file.MediaKindString == mediaKindString && (file.StateInternal == null || (file.StateInternal & (int)Ellemex.Framework.SmmContracts.MediaLibrary.FileState.HasError) == 0));
+                    IQueryable<Nero.Framework.MediaLibrary.File> files = mediaLibrary.Entities.File
+                        .Where((file) => file.MediaKindString == mediaKindString && (file.StateInternal == null || (file.StateInternal & (int)Nero.Framework.SmmContracts.MediaLibrary.FileState.HasError) == 0));
                     var drives = files.SelectMany((file) => mediaLibrary.Entities.Drive, (file, drive) => new { file, drive })
                         .Where((h) => (h.drive.IsConnected && h.file.DriveId == h.drive.DriveId) || (h.drive.PKDrive == e.Entity.PKDrive))
                         .Select((h) => h.file.PKFile);
@@ -143,7 +144,7 @@ namespace Elnolin.Plugins.FaceRecognition
             libraryAdapter.BeginInvoke(mediaLibrary =>
                 {
                     String mediaKindString = MediaKind.Photo.ToString();
-                    IQueryable<Ellemex.Framework.MediaLibrary.File> files = mediaLibrary.Entities.File
+                    IQueryable<Nero.Framework.MediaLibrary.File> files = mediaLibrary.Entities.File
                         .Where((file) => file.MediaKindString == mediaKindString && (file.StateInternal == null || (file.StateInternal & (int)FileState.HasError) == 0));
                     var folders = files.SelectMany((file) => mediaLibrary.Entities.Folder, (file, folder) => new { file, folder })
                         .Where((h) => (h.folder.PKFolder == h.file.FKFolder && h.folder.PKFolder == e.Entity.PKFolder))
@@ -157,7 +158,7 @@ namespace Elnolin.Plugins.FaceRecognition
 
         private void HandleFaceDataChanged(Object sender, FaceDataChangedEventArgs e)
         {
-            if (e.ChangedType != FaceDataChangedType.EditRegion || !CheckFaceDetectable())
+            if (e.ChangedType != FaceDataChangedType.FaceModified || !CheckFaceDetectable())
             {
                 return;
             }
@@ -264,7 +265,7 @@ namespace Elnolin.Plugins.FaceRecognition
                 {
                     PhotoKey = forceDetectingPhotoKey,
                     State = e.BasePhoto.PhotoEntity != null && !e.BasePhoto.IsCanceled && e.BasePhoto.PhotoEntity.IsFaceDetected ?
-                            ForceDetectingState.Success : ForceDetectingState.Failed
+                            ForceDetectingState.Ended : ForceDetectingState.Error
                 };
                 var handler = ForceDetectingStateChanged;
                 if (handler != null)
@@ -321,8 +322,8 @@ namespace Elnolin.Plugins.FaceRecognition
             FaceScanner.Instance.DetectProgressChanged += FaceScanner_DetectProgressChanged;
             FaceScanner.Instance.Initialize(new FaceScannerSettings()
             {
-                FaceImageFolderPath = Ellemex.MediaLibrary.Extensions.GetFaceRootFolder(libraryAdapter),
-                FaceIdentifyFolderPath = Ellemex.MediaLibrary.Extensions.GetFaceRootFolder(libraryAdapter),
+                FaceImageFolderPath = Nero.MediaLibrary.Extensions.GetFaceRootFolder(libraryAdapter),
+                FaceIdentifyFolderPath = Nero.MediaLibrary.Extensions.GetFaceRootFolder(libraryAdapter),
                 MinEyeDistance = Settings.Default.MinEyeDistance,
                 MaxEyeDistance = Settings.Default.MaxEyeDistance,
                 FaceMatchScore = CommonSettings.Instance.MinMatchedScore
@@ -411,8 +412,8 @@ namespace Elnolin.Plugins.FaceRecognition
                 bool shouldForceDetect = false;
                 libraryAdapter.Invoke(mediaLibrary =>
                 {
-                    Ellemex.Framework.MediaLibrary.File file = Ellemex.Framework.MediaLibrary.File.GetFile(mediaLibrary.Entities, photoKey);
-                    if (file != null && (!file.StateInternal.HasValue || (file.StateInternal & (int)Ellemex.Framework.SmmContracts.MediaLibrary.FileState.HasError) == 0))
+                    Nero.Framework.MediaLibrary.File file = Nero.Framework.MediaLibrary.File.GetFile(mediaLibrary.Entities, photoKey);
+                    if (file != null && (!file.StateInternal.HasValue || (file.StateInternal & (int)Nero.Framework.SmmContracts.MediaLibrary.FileState.HasError) == 0))
                     {
                         shouldForceDetect = true;
                     }

@@ -1,4 +1,5 @@
 using System;
+using Elnolin.Plugins.FaceRecognition.Helpers;
 
 namespace Elnolin.Plugins.FaceRecognition
 {

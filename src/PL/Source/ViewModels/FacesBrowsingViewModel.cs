@@ -1,11 +1,11 @@
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
-    using Ellemex.Framework.MediaLibrary;
-    using Ellemex.Library;
-    using Ellemex.Library.Collections.Generic;
-    using Ellemex.Library.Extensions;
-    using Ellemex.Library.Helper;
-    using Ellemex.MediaLibrary;
+    using Nero.Framework.MediaLibrary;
+    using Nero.Library;
+    using Nero.Library.Collections.Generic;
+    using Nero.Library.Extensions;
+    using Nero.Library.Helper;
+    using Nero.MediaLibrary;
     using Elnolin.Plugins.FaceRecognition.Dialogs;
     using Elnolin.Plugins.FaceRecognition.Helpers;
     using Elnolin.Sdk;
@@ -24,7 +24,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using System.Windows.Controls;
     using System.Windows.Data;
     using System.Windows.Input;
-    using Ellemex.MediaLibrary.QuickFilter;
+    using Nero.MediaLibrary.QuickFilter;
 
     public partial class FacesBrowsingViewModel : FacesBrowsingViewModelBase, IQuickSlideshowPlayer, ISendMailer, IEditImageItemsProvider, ILastViewSupport
     {

@@ -1,14 +1,11 @@
 using Elnolin.Plugins.FaceRecognition.Helpers;
-using Ellemex.Framework.MediaLibrary;
-using Ellemex.Framework.SmmContracts.MediaLibrary;
-using Ellemex.Library;
-using Ellemex.Library.Extensions;
-using Ellemex.MediaHub.Plugin.Model;
-using Ellemex.MediaItems;
-using Ellemex.MediaLibrary;
-using Elnolin.Plugins.FaceRecognition.ViewModels.Helpers;
-using Elnolin.Plugins.FaceRecognition.ViewModels.Items;
-using Elnolin.Plugins.FaceRecognition.ViewModels.Sidebar;
+using Nero.Framework.MediaLibrary;
+using Nero.Framework.SmmContracts.MediaLibrary;
+using Nero.Library;
+using Nero.Library.Extensions;
+using Nero.MediaHub.Plugin.Model;
+using Nero.MediaItems;
+using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.Views;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;
@@ -53,11 +50,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var unflaggedItems = items.Where(s => !s.IsMarked).ToList();
                 if (unflaggedItems.Any())
                 {
-                    BeginSetMarked(unflaggedItems.OfType<Ellemex.MediaLibrary.IUIMediaItem>(), true);
+                    BeginSetMarked(unflaggedItems.OfType<Nero.MediaLibrary.IUIMediaItem>(), true);
                     return;
                 }
                 var flaggedItems = items.ToList();
-                BeginSetMarked(flaggedItems.OfType<Ellemex.MediaLibrary.IUIMediaItem>(), false);
+                BeginSetMarked(flaggedItems.OfType<Nero.MediaLibrary.IUIMediaItem>(), false);
             }
         };
 
@@ -81,7 +78,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             },
             ExecuteCallback = _ =>
             {
-                IEnumerable<(Ellemex.MediaLibrary.IUIMediaItem ITEM, string PATH)> items = SelectedFaceItems
+                IEnumerable<(Nero.MediaLibrary.IUIMediaItem ITEM, string PATH)> items = SelectedFaceItems
                     .Where(item => !item.IsFileOffline && item != null && item.Uri != null)
                     .Select(item => (ITEM: item, PATH: new FileInfo(item.Uri.LocalPath).DirectoryName));
                 IList<string> directories = new List<string>();

@@ -8,7 +8,6 @@ using Nero.Framework.SmmContracts.MediaLibrary;
 using Nero.Library.Extensions;
 using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.Helpers;
-using Elnolin.Plugins.FaceRecognition.Services;
 using Elnolin.Plugins.FaceRecognition.Views;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;

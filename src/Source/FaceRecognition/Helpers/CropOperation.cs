@@ -2,8 +2,8 @@ using System;
 using System.IO;
 using System.Windows;
 using ImageProcessLib;
-using Ellemex.Framework.SmmBasics;
-using Ellemex.Library;
+using Nero.Framework.SmmBasics;
+using Nero.Library;
 
 namespace Elnolin.Plugins.FaceRecognition.Helpers
 {

@@ -12,8 +12,6 @@ using Nero.Framework.Dynamite.Managers.Interface;
 using Nero.Framework.Extensions;
 using Nero.Framework.MediaLibrary;
 using Nero.MediaLibrary;
-using Elnolin.Plugins.FaceRecognition.ImageProcessing;
-using Elnolin.Plugins.FaceRecognition.ViewModels.CommandHandlers;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.Commands;

@@ -1,7 +1,7 @@
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
-	using Ellemex.Library.Extensions;
-	using Ellemex.MediaLibrary;
+	using Nero.Library.Extensions;
+	using Nero.MediaLibrary;
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
@@ -11,7 +11,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 	using System.Linq;
 	using System.Windows.Threading;
 
-	using Ellemex.Framework.MediaLibrary;
+	using Nero.Framework.MediaLibrary;
 
 	using Elnolin.Sdk.Attributes;
 	using Elnolin.Sdk.Features.LastView;

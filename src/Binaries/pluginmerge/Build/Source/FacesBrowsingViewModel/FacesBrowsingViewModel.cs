@@ -11,13 +11,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using System.Windows.Data;
     using System.Windows.Threading;
 
-    using Ellemex.Framework.MediaLibrary;
-    using Ellemex.Library.Extensions;
-    using Ellemex.Library.Helper;
+    using Nero.Framework.MediaLibrary;
+    using Nero.Library.Extensions;
+    using Nero.Library.Helper;
 
     using Elnolin.Plugins.FaceRecognition.Helpers;
-    using Elnolin.Plugins.FaceRecognition.Models;
-    using Elnolin.Plugins.FaceRecognition.ViewModels.Annotations;
     using Elnolin.Plugins.FaceRecognition.Views;
     using Elnolin.Sdk;
     using Elnolin.Sdk.Attributes;
@@ -28,7 +26,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using Elnolin.Sdk.Features.Setting;
     using Elnolin.Sdk.ViewModels;
 
-    using MediaKind = Ellemex.Framework.SmmContracts.MediaLibrary.MediaKind;
+    using MediaKind = Nero.Framework.SmmContracts.MediaLibrary.MediaKind;
 
     using MessageBoxResult = System.Windows.MessageBoxResult;
 

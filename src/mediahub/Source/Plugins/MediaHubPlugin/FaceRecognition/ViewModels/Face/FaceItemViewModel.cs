@@ -11,11 +11,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using Helpers;
-    using Ellemex.Framework.MediaLibrary;
-    using Ellemex.Framework.MediaLibrary.Helper;
-    using Ellemex.Framework.SmmContracts.MediaLibrary;
-    using Ellemex.Library;
-    using Ellemex.MediaLibrary;
+    using Nero.Framework.MediaLibrary;
+    using Nero.Framework.MediaLibrary.Helper;
+    using Nero.Framework.SmmContracts.MediaLibrary;
+    using Nero.Library;
+    using Nero.MediaLibrary;
     using Elnolin.Plugin.FaceScannerLib;
     using Elnolin.Sdk.Properties;
     using Elnolin.Sdk.ViewModels;
@@ -66,7 +66,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
         private UnnamedFaceState unnamedFaceState = UnnamedFaceState.Undefined;
 
-        public FaceItemViewModel(Ellemex.Framework.MediaLibrary.File file) : base(file)
+        public FaceItemViewModel(Nero.Framework.MediaLibrary.File file) : base(file)
         {
         }
 

@@ -1,8 +1,8 @@
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     using System.Collections;
-    using Ellemex.Framework.SmmContracts.MediaLibrary;
-    using Ellemex.Library.Extensions;
+    using Nero.Framework.SmmContracts.MediaLibrary;
+    using Nero.Library.Extensions;
     using Elnolin.Sdk.Attributes;
     using Elnolin.Sdk.ViewModels;
 

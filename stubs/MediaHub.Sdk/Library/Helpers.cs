@@ -1,0 +1,128 @@
+// Stand-in for the host's basic library helpers: extensions, tracing, the worker pool, file access and profiling.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace Nero
+{
+    public sealed class MHStackTrace
+    {
+        private static readonly MHStackTrace instance = new MHStackTrace();
+
+        public static MHStackTrace Instance
+        {
+            get { return instance; }
+        }
+
+        public void Trace(Exception exception)
+        {
+            System.Diagnostics.Trace.TraceError(exception.ToString());
+        }
+    }
+}
+
+namespace Nero.Library
+{
+    public static class FileOperations
+    {
+        public static FileStream OpenRead(string path)
+        {
+            return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        }
+    }
+}
+
+namespace Nero.Library.Extensions
+{
+    public static class EnumerableExtensions
+    {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+    }
+}
+
+namespace Nero.Library.Diagnostics
+{
+    public static class Trace
+    {
+        /// <summary>Marks a point of the start-up in the trace.</summary>
+        public static void SetMark(string mark)
+        {
+            System.Diagnostics.Trace.WriteLine(mark);
+        }
+    }
+}
+
+namespace Nero.Library.Helper
+{
+    public static class CustomThreadPool
+    {
+        public static void QueueUserWorkItem(Action action)
+        {
+            ThreadPool.QueueUserWorkItem(state => action());
+        }
+    }
+}
+
+namespace Nero.Framework.SmmBasics
+{
+    public static class Profiler
+    {
+        /// <summary>Times the work done until the sample is disposed.</summary>
+        public static IDisposable CreateSample(string name)
+        {
+            return new Sample(name);
+        }
+
+        private sealed class Sample : IDisposable
+        {
+            private readonly string name;
+            private readonly System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+
+            public Sample(string name)
+            {
+                this.name = name;
+            }
+
+            public void Dispose()
+            {
+                System.Diagnostics.Trace.WriteLine(name + ": " + watch.ElapsedMilliseconds + " ms");
+            }
+        }
+    }
+}
+
+namespace Nero.Framework.SmmBasics.Extensions
+{
+    public static class FileInfoExtensions
+    {
+        /// <summary>The file's last write time, or DateTime.MinValue where it cannot be read.</summary>
+        public static DateTime SafeLastWriteTimeUtc(this FileInfo info)
+        {
+            try
+            {
+                return info.Exists ? info.LastWriteTimeUtc : DateTime.MinValue;
+            }
+            catch (IOException)
+            {
+                return DateTime.MinValue;
+            }
+        }
+    }
+}
+
+namespace Nero.Framework.MediaLibrary.Helper
+{
+    public static class MetadataComparer
+    {
+        /// <summary>Compares two file times; tolerant allows the two seconds that some file systems round to.</summary>
+        public static bool AreEqual(DateTime left, DateTime right, bool tolerant)
+        {
+            return tolerant ? Math.Abs((left - right).TotalSeconds) < 2 : left == right;
+        }
+    }
+}

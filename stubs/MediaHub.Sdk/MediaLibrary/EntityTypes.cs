@@ -1,0 +1,172 @@
+// Stand-in for the host's media library entity types: faces, persons, files, folders, drives and face groups.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Nero.Framework.SmmContracts.MediaLibrary;
+
+namespace Nero.Framework.MediaLibrary
+{
+    /// <summary>A face's state; the names that stand for one state share its value.</summary>
+    public enum FaceState
+    {
+        Unassigned = 0,
+        Unmatched = 1,
+        ConflictResolved = 2,
+        ConflictedResolved = 3,
+        Ignored = 4,
+        Ignorable = 5,
+        Confirmed = 6,
+        Deleted = 7,
+    }
+
+    public class Face : EntityObject
+    {
+        public long PKFace { get { return Get<long>("PKFace"); } set { Set("PKFace", value); } }
+        public long FKFile { get { return Get<long>("FKFile"); } set { Set("FKFile", value); } }
+        public long FKPerson { get { return Get<long>("FKPerson"); } set { Set("FKPerson", value); } }
+        public long FKMatchingFace { get { return Get<long>("FKMatchingFace"); } set { Set("FKMatchingFace", value); } }
+        public double MatchingScore { get { return Get<double>("MatchingScore"); } set { Set("MatchingScore", value); } }
+        public int StateInternal { get { return Get<int>("StateInternal"); } set { Set("StateInternal", value); } }
+        public string Guid { get { return Get<string>("Guid"); } set { Set("Guid", value); } }
+        public string Location { get { return Get<string>("Location"); } set { Set("Location", value); } }
+        public bool? IsManual { get { return Get<bool?>("IsManual"); } set { Set("IsManual", value); } }
+
+        public FaceState State
+        {
+            get { return (FaceState)StateInternal; }
+            set { StateInternal = (int)value; }
+        }
+
+        public static Face GetFace(Entities entities, long faceKey)
+        {
+            return entities.Face.FirstOrDefault(face => face.PKFace == faceKey);
+        }
+
+        public static Face CreateNewFace(Entities entities, long photoKey, string guid, string location)
+        {
+            var face = new Face
+            {
+                FKFile = photoKey,
+                FKPerson = -1,
+                FKMatchingFace = -1,
+                Guid = guid,
+                Location = location,
+                State = FaceState.Unassigned
+            };
+            entities.AddToFace(face);
+            return face;
+        }
+    }
+
+    public class Person : EntityObject
+    {
+        public long PKPerson { get { return Get<long>("PKPerson"); } set { Set("PKPerson", value); } }
+        public string PersonName { get { return Get<string>("PersonName"); } set { Set("PersonName", value); } }
+        public long FKKeyFace { get { return Get<long>("FKKeyFace"); } set { Set("FKKeyFace", value); } }
+
+        public static Person GetPerson(Entities entities, long personKey)
+        {
+            return entities.Person.FirstOrDefault(person => person.PKPerson == personKey);
+        }
+
+        public static Person CreateNewPerson(Entities entities, string personName, long keyFaceKey)
+        {
+            var person = new Person { PersonName = personName, FKKeyFace = keyFaceKey };
+            entities.AddToPerson(person);
+            return person;
+        }
+    }
+
+    public class File : EntityObject
+    {
+        public long PKFile { get { return Get<long>("PKFile"); } set { Set("PKFile", value); } }
+        public long FKFolder { get { return Get<long>("FKFolder"); } set { Set("FKFolder", value); } }
+        public string DriveId { get { return Get<string>("DriveId"); } set { Set("DriveId", value); } }
+        public string MediaKindString { get { return Get<string>("MediaKindString"); } set { Set("MediaKindString", value); } }
+        public int? StateInternal { get { return Get<int?>("StateInternal"); } set { Set("StateInternal", value); } }
+        public bool IsFaceDetected { get { return Get<bool>("IsFaceDetected"); } set { Set("IsFaceDetected", value); } }
+        public int? Width { get { return Get<int?>("Width"); } set { Set("Width", value); } }
+        public int? Height { get { return Get<int?>("Height"); } set { Set("Height", value); } }
+        public Uri Uri { get { return Get<Uri>("Uri"); } set { Set("Uri", value); } }
+        public DateTime FileModificationTime { get { return Get<DateTime>("FileModificationTime"); } set { Set("FileModificationTime", value); } }
+
+        public MediaKind MediaKind
+        {
+            get { return (MediaKind)Enum.Parse(typeof(MediaKind), MediaKindString ?? MediaKind.Unknown.ToString()); }
+            set { MediaKindString = value.ToString(); }
+        }
+
+        /// <summary>The properties that changed at the save that reported this file modified.</summary>
+        public IEnumerable<string> ChangedProperties { get; internal set; }
+
+        /// <summary>Whether that save moved the file into or out of the recycle bin.</summary>
+        public bool IsRemovedChanged { get; internal set; }
+
+        public static File GetFile(Entities entities, long fileKey)
+        {
+            return entities.File.FirstOrDefault(file => file.PKFile == fileKey);
+        }
+    }
+
+    public class Folder : EntityObject
+    {
+        public long PKFolder { get { return Get<long>("PKFolder"); } set { Set("PKFolder", value); } }
+    }
+
+    public class Drive : EntityObject
+    {
+        public long PKDrive { get { return Get<long>("PKDrive"); } set { Set("PKDrive", value); } }
+        public string DriveId { get { return Get<string>("DriveId"); } set { Set("DriveId", value); } }
+        public bool IsConnected { get { return Get<bool>("IsConnected"); } set { Set("IsConnected", value); } }
+    }
+
+    public class FaceGroup : EntityObject
+    {
+        public long PKGroup { get { return Get<long>("PKGroup"); } set { Set("PKGroup", value); } }
+        public string GroupName { get { return Get<string>("GroupName"); } set { Set("GroupName", value); } }
+
+        public static FaceGroup GetFaceGroup(Entities entities, long groupKey)
+        {
+            return entities.FaceGroup.FirstOrDefault(group => group.PKGroup == groupKey);
+        }
+
+        public static FaceGroup CreateNewFaceGroup(Entities entities, string groupName)
+        {
+            var group = new FaceGroup { GroupName = groupName };
+            entities.AddToFaceGroup(group);
+            return group;
+        }
+    }
+
+    public class FaceGroupPerson : EntityObject
+    {
+        public long PKGroupPerson { get { return Get<long>("PKGroupPerson"); } set { Set("PKGroupPerson", value); } }
+        public long FKGroup { get { return Get<long>("FKGroup"); } set { Set("FKGroup", value); } }
+        public long FKPerson { get { return Get<long>("FKPerson"); } set { Set("FKPerson", value); } }
+
+        public static FaceGroupPerson CreateFaceGroupPerson(long groupPersonKey, long groupKey, long personKey)
+        {
+            return new FaceGroupPerson { PKGroupPerson = groupPersonKey, FKGroup = groupKey, FKPerson = personKey };
+        }
+    }
+}
+
+namespace Nero.Framework.SmmContracts.MediaLibrary
+{
+    /// <summary>A file's kind; the names that stand for one kind share its value.</summary>
+    public enum MediaKind
+    {
+        Unknown = 0,
+        Photo = 1,
+        Video = 2,
+        Audio = 3,
+    }
+
+    [Flags]
+    public enum FileState
+    {
+        None = 0,
+        HasError = 1,
+        Removed = 64,
+    }
+}

@@ -1,0 +1,309 @@
+// Stand-in for the host's media library: one library thread runs every action against the in-memory
+// entities, and each save raises FaceChanged, PersonChanged and FilesChanged with what it changed.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Threading;
+using Nero.Framework.SmmContracts.MediaLibrary;
+
+namespace Nero.Framework.MediaLibrary
+{
+    public class MediaLibrary
+    {
+        private readonly LibraryAdapter adapter;
+
+        internal MediaLibrary(LibraryAdapter adapter)
+        {
+            this.adapter = adapter;
+            Entities = new Entities(this);
+        }
+
+        public Entities Entities { get; private set; }
+
+        public void Save()
+        {
+            Save(true);
+        }
+
+        /// <summary>Saves the changes; with notify false no change event is raised for them.</summary>
+        public void Save(bool notify)
+        {
+            var changes = Entities.AcceptChanges();
+            if (notify)
+            {
+                adapter.Report(this, changes);
+            }
+        }
+
+        public void BeginInvoke(DispatcherPriority priority, Action action)
+        {
+            adapter.BeginInvoke(priority, mediaLibrary => action());
+        }
+    }
+
+    public class LibraryAdapter
+    {
+        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly Thread thread;
+        private readonly MediaLibrary mediaLibrary;
+
+        public LibraryAdapter()
+        {
+            mediaLibrary = new MediaLibrary(this);
+            TaskScheduler = new TaskScheduler();
+            thread = new Thread(Run) { IsBackground = true, Name = "MediaLibrary" };
+            thread.Start();
+        }
+
+        public event EventHandler<FaceChangedEventArgs> FaceChanged;
+        public event EventHandler<PersonChangedEventArgs> PersonChanged;
+        public event EventHandler<MediaLibraryFilesChangedEventArgs> FilesChanged;
+#pragma warning disable CS0067 // raised by the host's drive and folder watchers, which the stand-in does not run
+        public event EventHandler<MediaLibraryDeviceChangedEventArgs> DeviceChanged;
+        public event EventHandler<FolderRenameEventArgs> FolderRenamed;
+#pragma warning restore CS0067
+
+        public TaskScheduler TaskScheduler { get; private set; }
+
+        public void Invoke(Action<MediaLibrary> action)
+        {
+            Invoke(action, DispatcherPriority.Normal);
+        }
+
+        public void Invoke(Action<MediaLibrary> action, DispatcherPriority priority)
+        {
+            Invoke<object>(library =>
+            {
+                action(library);
+                return null;
+            });
+        }
+
+        /// <summary>Runs the function on the library thread and waits for its result.</summary>
+        public T Invoke<T>(Func<MediaLibrary, T> function)
+        {
+            if (Thread.CurrentThread == thread)
+            {
+                return function(mediaLibrary);
+            }
+
+            T result = default(T);
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                queue.Add(() =>
+                {
+                    try
+                    {
+                        result = function(mediaLibrary);
+                    }
+                    catch (Exception exception)
+                    {
+                        error = exception;
+                    }
+
+                    done.Set();
+                });
+                done.Wait();
+            }
+
+            if (error != null)
+            {
+                throw new TargetInvocationException(error);
+            }
+
+            return result;
+        }
+
+        public void BeginInvoke(Action<MediaLibrary> action)
+        {
+            BeginInvoke(DispatcherPriority.Normal, action);
+        }
+
+        /// <summary>Queues the action for the library thread; actions run in the order they were queued.</summary>
+        public void BeginInvoke(DispatcherPriority priority, Action<MediaLibrary> action)
+        {
+            queue.Add(() => action(mediaLibrary));
+        }
+
+        internal void Report(MediaLibrary sender, ChangeSet changes)
+        {
+            var faces = new FaceChangedEventArgs(
+                changes.Added.OfType<Face>().ToList(),
+                changes.Modified.Where(pair => pair.Key is Face).Select(pair => new ModifiedEntity<Face>((Face)pair.Key, pair.Value)).ToList(),
+                changes.Deleted.OfType<Face>().ToList());
+            var persons = new PersonChangedEventArgs(
+                changes.Added.OfType<Person>().ToList(),
+                changes.Modified.Where(pair => pair.Key is Person).Select(pair => new ModifiedEntity<Person>((Person)pair.Key, pair.Value)).ToList(),
+                changes.Deleted.OfType<Person>().ToList());
+            foreach (var pair in changes.Modified.Where(pair => pair.Key is File))
+            {
+                var file = (File)pair.Key;
+                file.ChangedProperties = pair.Value.Keys.ToList();
+                Modification state;
+                file.IsRemovedChanged = pair.Value.TryGetValue("StateInternal", out state) &&
+                    ((((int?)state.OldValue ?? 0) ^ ((int?)state.NewValue ?? 0)) & (int)FileState.Removed) != 0;
+            }
+
+            var files = new MediaLibraryFilesChangedEventArgs(
+                changes.Added.OfType<File>().ToList(),
+                changes.Modified.Keys.OfType<File>().ToList(),
+                changes.Deleted.OfType<File>().ToList());
+
+            if (faces.Added.Any() || faces.Modified.Any() || faces.Deleted.Any())
+            {
+                FaceChanged?.Invoke(sender, faces);
+            }
+
+            if (persons.Added.Any() || persons.Modified.Any() || persons.Deleted.Any())
+            {
+                PersonChanged?.Invoke(sender, persons);
+            }
+
+            if (files.Added.Any() || files.Modified.Any() || files.Deleted.Any())
+            {
+                FilesChanged?.Invoke(sender, files);
+            }
+        }
+
+        private void Run()
+        {
+            foreach (var action in queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception exception)
+                {
+                    System.Diagnostics.Trace.TraceError(exception.ToString());
+                }
+            }
+        }
+    }
+
+    public class FaceChangedEventArgs : EventArgs
+    {
+        public FaceChangedEventArgs(IList<Face> added, IList<ModifiedEntity<Face>> modified, IList<Face> deleted)
+        {
+            Added = added;
+            Modified = modified;
+            Deleted = deleted;
+        }
+
+        public IList<Face> Added { get; private set; }
+        public IList<ModifiedEntity<Face>> Modified { get; private set; }
+        public IList<Face> Deleted { get; private set; }
+    }
+
+    public class PersonChangedEventArgs : EventArgs
+    {
+        public PersonChangedEventArgs(IList<Person> added, IList<ModifiedEntity<Person>> modified, IList<Person> deleted)
+        {
+            Added = added;
+            Modified = modified;
+            Deleted = deleted;
+        }
+
+        public IList<Person> Added { get; private set; }
+        public IList<ModifiedEntity<Person>> Modified { get; private set; }
+        public IList<Person> Deleted { get; private set; }
+    }
+
+    public class MediaLibraryFilesChangedEventArgs : EventArgs
+    {
+        public MediaLibraryFilesChangedEventArgs(IList<File> added, IList<File> modified, IList<File> deleted)
+        {
+            Added = added;
+            Modified = modified;
+            Deleted = deleted;
+        }
+
+        public IList<File> Added { get; private set; }
+        public IList<File> Modified { get; private set; }
+        public IList<File> Deleted { get; private set; }
+    }
+
+    public class MediaLibraryDeviceChangedEventArgs : EventArgs
+    {
+        public MediaLibraryDeviceChangedEventArgs(Drive drive)
+        {
+            Drive = drive;
+        }
+
+        public Drive Drive { get; private set; }
+
+        public Drive Entity
+        {
+            get { return Drive; }
+        }
+    }
+
+    public class FolderRenameEventArgs : EventArgs
+    {
+        public FolderRenameEventArgs(Folder folder)
+        {
+            Entity = folder;
+        }
+
+        public Folder Entity { get; private set; }
+    }
+
+    public class TaskScheduler
+    {
+#pragma warning disable CS0067 // raised by the host's library tasks, which the stand-in does not run
+        public event EventHandler<TaskCompletedEventArgs> TaskCompleted;
+#pragma warning restore CS0067
+    }
+
+    public class TaskCompletedEventArgs : EventArgs
+    {
+        public TaskCompletedEventArgs(object task)
+        {
+            Task = task;
+        }
+
+        public object Task { get; private set; }
+    }
+}
+
+namespace Nero.FileScannerLib
+{
+    /// <summary>The library task that extracts a file's thumbnail.</summary>
+    public class ThumbnailExtractionTask
+    {
+    }
+
+    /// <summary>The library task that renews a file's thumbnail.</summary>
+    public class ThumbnailUpgradeTask
+    {
+    }
+}
+
+namespace Nero.MediaLibrary
+{
+    using Nero.Framework.MediaLibrary;
+
+    public static class MediaLibraries
+    {
+        private static readonly LibraryAdapter localLibrary = new LibraryAdapter();
+
+        public static LibraryAdapter LocalLibrary
+        {
+            get { return localLibrary; }
+        }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>The folder that keeps the library's face images.</summary>
+        public static string GetFaceRootFolder(LibraryAdapter libraryAdapter)
+        {
+            return Path.Combine(Path.GetTempPath(), "MediaHub", "Faces");
+        }
+    }
+}
