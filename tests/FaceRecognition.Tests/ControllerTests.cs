@@ -1,0 +1,60 @@
+using System.Linq;
+using Elnolin.Plugins.FaceRecognition;
+using Elnolin.Plugins.FaceRecognition.Helpers;
+using Nero.Framework.MediaLibrary;
+using Xunit;
+
+namespace FaceRecognition.Tests
+{
+    public class ControllerTests
+    {
+        public ControllerTests()
+        {
+            // What the plug-in's start does while automatic detection is enabled.
+            Assert.False(FaceRecognitionController.Instance.IsDisableAutoDetection);
+            FaceRecognitionController.Instance.Initialize();
+        }
+
+        [Fact]
+        public void AddedPhotosAreDetectedAndTheirFacesIdentified()
+        {
+            var photo = Library.AddPhoto();
+
+            Assert.True(Library.WaitFor(mediaLibrary => File.GetFile(mediaLibrary.Entities, photo.PKFile).IsFaceDetected));
+
+            // A face added by hand starts the identification of the faces not identified yet:
+            // the engine matches this one with nobody, so it becomes a new unnamed person.
+            var face = Library.Get(mediaLibrary =>
+            {
+                var added = Face.CreateNewFace(mediaLibrary.Entities, photo.PKFile, "added", "1,1,10,10");
+                mediaLibrary.Save();
+                return added;
+            });
+            FaceOperations.AddManualFace(photo.PKFile, "manual", "2,2,10,10", null);
+            Assert.True(Library.WaitFor(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).State == FaceState.Unmatched));
+            var personKey = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).FKPerson);
+            Assert.Equal(string.Empty, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, personKey).PersonName));
+        }
+
+        [Fact]
+        public void DeletingPhotosCleansUpTheirDeletedFaces()
+        {
+            var photo = Library.AddPhoto();
+            var face = Library.AddUnnamedPersonFace(photo.PKFile);
+            Library.Run(mediaLibrary =>
+            {
+                Face.GetFace(mediaLibrary.Entities, face.PKFace).State = FaceState.Deleted;
+                mediaLibrary.Save();
+            });
+
+            Library.Run(mediaLibrary =>
+            {
+                mediaLibrary.Entities.DeleteObject(File.GetFile(mediaLibrary.Entities, photo.PKFile));
+                mediaLibrary.Save();
+            });
+
+            Assert.True(Library.WaitFor(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace) == null));
+            Assert.True(Library.WaitFor(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, face.FKPerson) == null));
+        }
+    }
+}
