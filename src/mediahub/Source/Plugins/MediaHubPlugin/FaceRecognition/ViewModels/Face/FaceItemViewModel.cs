@@ -21,14 +21,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using Elnolin.Sdk.ViewModels;
     using Resources;
 
-    public enum FaceAction
-    {
-        Canceled,
-        Confirmed,
-        Ignored,
-        Removed
-    }
-
     public class FaceActionEventArgs : EventArgs
     {
         public FaceActionEventArgs(FaceAction action)
