@@ -31,13 +31,7 @@ namespace FaceRecognition.Tests
         public void FacesDetectedInAPhotoAreStored()
         {
             var photo = Library.AddPhoto();
-            var basePhoto = new Photo
-            {
-                PhotoKey = photo.PKFile,
-                PhotoPath = photo.Uri.LocalPath,
-                ModificationTime = new FileInfo(photo.Uri.LocalPath).LastWriteTimeUtc,
-                PhotoEntity = photo
-            };
+            var basePhoto = ReadPhoto(photo, new FileInfo(photo.Uri.LocalPath).LastWriteTimeUtc);
             var detected = new DetectedFace { Guid = Guid.NewGuid().ToString(), Location = new FaceLocation { X = 10, Y = 5, Width = 20, Height = 20 } };
 
             Assert.True(FaceOperations.ProcessFaceDetected(basePhoto, new FaceDetectedEventArgs { BasePhoto = basePhoto, DetectedFaces = new[] { detected } }));
@@ -53,13 +47,7 @@ namespace FaceRecognition.Tests
         public void FacesOfAPhotoChangedSinceItWasReadAreNotStored()
         {
             var photo = Library.AddPhoto();
-            var basePhoto = new Photo
-            {
-                PhotoKey = photo.PKFile,
-                PhotoPath = photo.Uri.LocalPath,
-                ModificationTime = new FileInfo(photo.Uri.LocalPath).LastWriteTimeUtc.AddMinutes(-1),
-                PhotoEntity = photo
-            };
+            var basePhoto = ReadPhoto(photo, new FileInfo(photo.Uri.LocalPath).LastWriteTimeUtc.AddMinutes(-1));
             var detected = new DetectedFace { Guid = Guid.NewGuid().ToString(), Location = new FaceLocation { Width = 20, Height = 20 } };
 
             Assert.False(FaceOperations.ProcessFaceDetected(basePhoto, new FaceDetectedEventArgs { BasePhoto = basePhoto, DetectedFaces = new[] { detected } }));
@@ -148,6 +136,12 @@ namespace FaceRecognition.Tests
 
             Assert.Equal("Emil " + face.PKFace, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, personKey).PersonName));
             Assert.Throws<ArgumentException>(() => FaceOperations.RenamePersons(new long[0], "Nobody", -1));
+        }
+
+        /// <summary>The photo as the engine reads it, at the given file time.</summary>
+        private static Photo ReadPhoto(File photo, DateTime modificationTime)
+        {
+            return new Photo { PhotoKey = photo.PKFile, PhotoPath = photo.Uri.LocalPath, ModificationTime = modificationTime, PhotoEntity = photo };
         }
 
         private void OnFaceChanged(object sender, FaceDataChangedEventArgs e)

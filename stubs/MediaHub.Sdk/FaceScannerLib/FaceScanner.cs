@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using File = Nero.Framework.MediaLibrary.File;
 using Nero.Framework.MediaLibrary;
 using Nero.Framework.SmmBasics.Extensions;
@@ -313,24 +314,19 @@ namespace Elnolin.Plugin.FaceScannerLib
         }
 
         /// <summary>Calls each handler in turn: one handler's failure neither stops the scan nor the other handlers.</summary>
-        private void Raise<T>(EventHandler<T> handlers, T args) where T : EventArgs
+        private void Raise(Delegate handlers, EventArgs args)
         {
-            foreach (EventHandler<T> handler in handlers?.GetInvocationList() ?? new Delegate[0])
+            foreach (var handler in handlers?.GetInvocationList() ?? new Delegate[0])
             {
                 try
                 {
-                    handler(this, args);
+                    handler.DynamicInvoke(this, args);
                 }
-                catch (Exception exception)
+                catch (TargetInvocationException exception)
                 {
-                    System.Diagnostics.Trace.TraceError(exception.ToString());
+                    System.Diagnostics.Trace.TraceError(exception.InnerException.ToString());
                 }
             }
-        }
-
-        private void Raise(EventHandler handlers, EventArgs args)
-        {
-            Raise<EventArgs>(handlers == null ? null : new EventHandler<EventArgs>(handlers), args);
         }
     }
 

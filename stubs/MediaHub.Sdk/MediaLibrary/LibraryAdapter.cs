@@ -5,7 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Threading;
 using Nero.Framework.SmmContracts.MediaLibrary;
@@ -113,7 +113,7 @@ namespace Nero.Framework.MediaLibrary
 
             if (error != null)
             {
-                throw new TargetInvocationException(error);
+                ExceptionDispatchInfo.Capture(error).Throw();
             }
 
             return result;
