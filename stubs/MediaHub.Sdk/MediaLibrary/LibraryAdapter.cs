@@ -154,17 +154,17 @@ namespace Nero.Framework.MediaLibrary
                 changes.Modified.Keys.OfType<File>().ToList(),
                 changes.Deleted.OfType<File>().ToList());
 
-            if (faces.Added.Any() || faces.Modified.Any() || faces.Deleted.Any())
+            if (!faces.IsEmpty)
             {
                 FaceChanged?.Invoke(sender, faces);
             }
 
-            if (persons.Added.Any() || persons.Modified.Any() || persons.Deleted.Any())
+            if (!persons.IsEmpty)
             {
                 PersonChanged?.Invoke(sender, persons);
             }
 
-            if (files.Added.Any() || files.Modified.Any() || files.Deleted.Any())
+            if (!files.IsEmpty)
             {
                 FilesChanged?.Invoke(sender, files);
             }
@@ -186,46 +186,49 @@ namespace Nero.Framework.MediaLibrary
         }
     }
 
-    public class FaceChangedEventArgs : EventArgs
+    /// <summary>The entities of one kind that a save added, modified and deleted.</summary>
+    public class EntitiesChangedEventArgs<TEntity, TModified> : EventArgs
+    {
+        public EntitiesChangedEventArgs(IList<TEntity> added, IList<TModified> modified, IList<TEntity> deleted)
+        {
+            Added = added;
+            Modified = modified;
+            Deleted = deleted;
+        }
+
+        public IList<TEntity> Added { get; private set; }
+        public IList<TModified> Modified { get; private set; }
+        public IList<TEntity> Deleted { get; private set; }
+
+        internal bool IsEmpty
+        {
+            get { return !Added.Any() && !Modified.Any() && !Deleted.Any(); }
+        }
+    }
+
+    public class FaceChangedEventArgs : EntitiesChangedEventArgs<Face, ModifiedEntity<Face>>
     {
         public FaceChangedEventArgs(IList<Face> added, IList<ModifiedEntity<Face>> modified, IList<Face> deleted)
+            : base(added, modified, deleted)
         {
-            Added = added;
-            Modified = modified;
-            Deleted = deleted;
         }
-
-        public IList<Face> Added { get; private set; }
-        public IList<ModifiedEntity<Face>> Modified { get; private set; }
-        public IList<Face> Deleted { get; private set; }
     }
 
-    public class PersonChangedEventArgs : EventArgs
+    public class PersonChangedEventArgs : EntitiesChangedEventArgs<Person, ModifiedEntity<Person>>
     {
         public PersonChangedEventArgs(IList<Person> added, IList<ModifiedEntity<Person>> modified, IList<Person> deleted)
+            : base(added, modified, deleted)
         {
-            Added = added;
-            Modified = modified;
-            Deleted = deleted;
         }
-
-        public IList<Person> Added { get; private set; }
-        public IList<ModifiedEntity<Person>> Modified { get; private set; }
-        public IList<Person> Deleted { get; private set; }
     }
 
-    public class MediaLibraryFilesChangedEventArgs : EventArgs
+    /// <summary>The files a save changed; each modified file tells its ChangedProperties.</summary>
+    public class MediaLibraryFilesChangedEventArgs : EntitiesChangedEventArgs<File, File>
     {
         public MediaLibraryFilesChangedEventArgs(IList<File> added, IList<File> modified, IList<File> deleted)
+            : base(added, modified, deleted)
         {
-            Added = added;
-            Modified = modified;
-            Deleted = deleted;
         }
-
-        public IList<File> Added { get; private set; }
-        public IList<File> Modified { get; private set; }
-        public IList<File> Deleted { get; private set; }
     }
 
     public class MediaLibraryDeviceChangedEventArgs : EventArgs
