@@ -17,6 +17,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         FacesGroupPhoto,
         FaceLicenseMessage,
         FaceMainBrowsing,
-        FaceUpgrading
+        FaceUpgrading,
+        Unspecified = Undefined,
+        Person = FaceStack,
+        Unnamed = FaceStack,
+        PersonDetail = FaceThumbnail,
+        FacePhotosDetail = FacePhotos,
+        FaceGroupDetail = FacesGroupThumbnail
     }
 }

@@ -42,6 +42,18 @@ namespace Nero.Library.Extensions
         {
             return items == null || !items.Any();
         }
+
+        public static bool IsNullOrEmpty(this System.Collections.IEnumerable items)
+        {
+            return items == null || !items.GetEnumerator().MoveNext();
+        }
+
+        /// <summary>Starts the timer's interval anew.</summary>
+        public static void Restart(this System.Windows.Threading.DispatcherTimer timer)
+        {
+            timer.Stop();
+            timer.Start();
+        }
     }
 }
 
@@ -64,6 +76,25 @@ namespace Nero.Library.Helper
         public static void QueueUserWorkItem(Action action)
         {
             ThreadPool.QueueUserWorkItem(state => action());
+        }
+
+        public static void QueueUserWorkItem(Action<object> action, object state)
+        {
+            ThreadPool.QueueUserWorkItem(item => action(item), state);
+        }
+    }
+
+    /// <summary>Waits for library work without blocking the application's shutdown.</summary>
+    public static class SimpleTaskThreadPool
+    {
+        public static bool IsApplicationClosing { get; set; }
+
+        public static void WaitDispatchOperationOrAppClosing(Nero.Framework.MediaLibrary.LibraryOperation operation)
+        {
+            if (!IsApplicationClosing)
+            {
+                operation.Wait();
+            }
         }
     }
 }
@@ -123,6 +154,80 @@ namespace Nero.Framework.MediaLibrary.Helper
         public static bool AreEqual(DateTime left, DateTime right, bool tolerant)
         {
             return tolerant ? Math.Abs((left - right).TotalSeconds) < 2 : left == right;
+        }
+    }
+}
+
+namespace Nero.Library
+{
+    using System.Windows.Media.Imaging;
+
+    /// <summary>A background thread that runs the actions handed to it one after the other.</summary>
+    public sealed class BackgroundThreadWithDispatcher
+    {
+        private readonly System.Collections.Concurrent.BlockingCollection<Action> queue = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        public BackgroundThreadWithDispatcher(string name, ApartmentState apartmentState)
+        {
+            var thread = new Thread(() =>
+            {
+                foreach (var action in queue.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            }) { IsBackground = true, Name = name };
+            thread.SetApartmentState(apartmentState);
+            thread.Start();
+        }
+
+        public void BeginInvoke(Action action)
+        {
+            queue.Add(action);
+        }
+
+        public void Close()
+        {
+            queue.CompleteAdding();
+        }
+    }
+
+    /// <summary>Loads images, frozen so that any thread may show them.</summary>
+    public static class ImageProvider
+    {
+        public static BitmapImage CreateImageSource(Uri uri, bool ignoreCache)
+        {
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.UriSource = uri;
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            if (ignoreCache)
+            {
+                image.CreateOptions = BitmapCreateOptions.IgnoreImageCache;
+            }
+
+            image.EndInit();
+            image.Freeze();
+            return image;
+        }
+
+        public static BitmapImage CreateImageSource(Stream stream)
+        {
+            return CreateImageSource(stream, 0, 0);
+        }
+
+        /// <summary>Loads the image from the stream's start, decoded at the given size where it is not 0.</summary>
+        public static BitmapImage CreateImageSource(Stream stream, int width, int height)
+        {
+            stream.Seek(0, SeekOrigin.Begin);
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.StreamSource = stream;
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            image.DecodePixelWidth = width;
+            image.DecodePixelHeight = height;
+            image.EndInit();
+            image.Freeze();
+            return image;
         }
     }
 }

@@ -10,13 +10,51 @@ namespace Nero.Framework.MediaLibrary
     public enum FaceState
     {
         Unassigned = 0,
+        EmptyFace = Unassigned,
+
+        /// <summary>A face of an unnamed person.</summary>
         Unmatched = 1,
+        Unnamed = Unmatched,
+        UnnamedFace = Unmatched,
+        UnknownFace = Unmatched,
+        NewlyIdentified = Unmatched,
+
+        /// <summary>A face suggested for a person.</summary>
         ConflictResolved = 2,
+        Suggested = ConflictResolved,
+        SuggestedFace = ConflictResolved,
+        KnownFaceUnconfirmed = ConflictResolved,
+        Unconfirmed = ConflictResolved,
+        SemiIdentified = ConflictResolved,
+
+        /// <summary>A face matched to a suggested face; shown as suggested.</summary>
         ConflictedResolved = 3,
+        MirroredFace = ConflictedResolved,
+        Identified = ConflictedResolved,
+        UnnamedFaceConfirmed = ConflictedResolved,
+
         Ignored = 4,
         Ignorable = 5,
+
+        /// <summary>A face confirmed for a person.</summary>
         Confirmed = 6,
+        Named = Confirmed,
+        ConfirmedFace = Confirmed,
+        KnownFaceConfirmed = Confirmed,
+        FaceStateConfirmed = Confirmed,
+        ConfirmedPersons = Confirmed,
+        ConfirmedPersonsGroup = Confirmed,
+        ConfirmedFacesGroup = Confirmed,
+
         Deleted = 7,
+    }
+
+    /// <summary>How a face group sorts its faces; groups at RecentlyUsed or above are kept apart from the user's groups.</summary>
+    public enum FaceGroupSortingMode
+    {
+        Timeline = 0,
+        Alphabetical = 1,
+        RecentlyUsed = 2,
     }
 
     public class Face : EntityObject
@@ -89,6 +127,7 @@ namespace Nero.Framework.MediaLibrary
         public int? Height { get { return Get<int?>("Height"); } set { Set("Height", value); } }
         public Uri Uri { get { return Get<Uri>("Uri"); } set { Set("Uri", value); } }
         public DateTime FileModificationTime { get { return Get<DateTime>("FileModificationTime"); } set { Set("FileModificationTime", value); } }
+        public string TagString { get { return Get<string>("TagString"); } set { Set("TagString", value); } }
 
         public MediaKind MediaKind
         {
@@ -124,6 +163,13 @@ namespace Nero.Framework.MediaLibrary
     {
         public long PKGroup { get { return Get<long>("PKGroup"); } set { Set("PKGroup", value); } }
         public string GroupName { get { return Get<string>("GroupName"); } set { Set("GroupName", value); } }
+        public int SortingMode { get { return Get<int>("SortingMode"); } set { Set("SortingMode", value); } }
+
+        public FaceGroupSortingMode FaceGroupSortingMode
+        {
+            get { return (FaceGroupSortingMode)SortingMode; }
+            set { SortingMode = (int)value; }
+        }
 
         public static FaceGroup GetFaceGroup(Entities entities, long groupKey)
         {
@@ -158,8 +204,14 @@ namespace Nero.Framework.SmmContracts.MediaLibrary
     {
         Unknown = 0,
         Photo = 1,
+        PHOTO = Photo,
+        Image = Photo,
+        Picture = Photo,
+        Pictures = Photo,
+        Still = Photo,
         Video = 2,
         Audio = 3,
+        Face = 4,
     }
 
     [Flags]

@@ -47,7 +47,7 @@ namespace Nero.Framework.MediaLibrary
 
     public class LibraryAdapter
     {
-        private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        private readonly BlockingCollection<LibraryOperation> queue = new BlockingCollection<LibraryOperation>();
         private readonly Thread thread;
         private readonly MediaLibrary mediaLibrary;
 
@@ -92,42 +92,39 @@ namespace Nero.Framework.MediaLibrary
             }
 
             T result = default(T);
-            Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var operation = new LibraryOperation(this, () => result = function(mediaLibrary));
+            queue.Add(operation);
+            operation.Wait();
+            if (operation.Error != null)
             {
-                queue.Add(() =>
-                {
-                    try
-                    {
-                        result = function(mediaLibrary);
-                    }
-                    catch (Exception exception)
-                    {
-                        error = exception;
-                    }
-
-                    done.Set();
-                });
-                done.Wait();
-            }
-
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
+                ExceptionDispatchInfo.Capture(operation.Error).Throw();
             }
 
             return result;
         }
 
-        public void BeginInvoke(Action<MediaLibrary> action)
+        public LibraryOperation BeginInvoke(Action<MediaLibrary> action)
         {
-            BeginInvoke(DispatcherPriority.Normal, action);
+            return BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         /// <summary>Queues the action for the library thread; actions run in the order they were queued.</summary>
-        public void BeginInvoke(DispatcherPriority priority, Action<MediaLibrary> action)
+        public LibraryOperation BeginInvoke(DispatcherPriority priority, Action<MediaLibrary> action)
         {
-            queue.Add(() => action(mediaLibrary));
+            var operation = new LibraryOperation(this, () => action(mediaLibrary));
+            queue.Add(operation);
+            return operation;
+        }
+
+        /// <summary>Whether the library can be queried.</summary>
+        public bool IsLibraryAvailable
+        {
+            get { return true; }
+        }
+
+        internal bool IsLibraryThread
+        {
+            get { return Thread.CurrentThread == thread; }
         }
 
         internal void Report(MediaLibrary sender, ChangeSet changes)
@@ -172,15 +169,12 @@ namespace Nero.Framework.MediaLibrary
 
         private void Run()
         {
-            foreach (var action in queue.GetConsumingEnumerable())
+            foreach (var operation in queue.GetConsumingEnumerable())
             {
-                try
+                operation.Run();
+                if (operation.Error != null)
                 {
-                    action();
-                }
-                catch (Exception exception)
-                {
-                    System.Diagnostics.Trace.TraceError(exception.ToString());
+                    System.Diagnostics.Trace.TraceError(operation.Error.ToString());
                 }
             }
         }
@@ -203,6 +197,53 @@ namespace Nero.Framework.MediaLibrary
         internal bool IsEmpty
         {
             get { return !Added.Any() && !Modified.Any() && !Deleted.Any(); }
+        }
+    }
+
+    /// <summary>An action queued for the library thread.</summary>
+    public sealed class LibraryOperation
+    {
+        private readonly LibraryAdapter adapter;
+        private readonly Action action;
+        private readonly ManualResetEventSlim done = new ManualResetEventSlim();
+        private int started;
+
+        internal LibraryOperation(LibraryAdapter adapter, Action action)
+        {
+            this.adapter = adapter;
+            this.action = action;
+        }
+
+        public Exception Error { get; private set; }
+
+        /// <summary>Waits until the action has run; on the library thread it runs it at once.</summary>
+        public void Wait()
+        {
+            if (adapter.IsLibraryThread)
+            {
+                Run();
+            }
+
+            done.Wait();
+        }
+
+        internal void Run()
+        {
+            if (Interlocked.Exchange(ref started, 1) == 1)
+            {
+                return;
+            }
+
+            try
+            {
+                action();
+            }
+            catch (Exception exception)
+            {
+                Error = exception;
+            }
+
+            done.Set();
         }
     }
 

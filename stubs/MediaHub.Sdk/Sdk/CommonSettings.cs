@@ -15,5 +15,18 @@ namespace Elnolin.Sdk.Properties
 
         /// <summary>The least matching score at which a face is suggested for a person.</summary>
         public double MinMatchedScore { get; } = 0.5;
+
+        /// <summary>The pixel count from which a face image is loaded scaled down.</summary>
+        public int OversizedFaceImageSize { get; } = 256 * 256;
+
+        /// <summary>The height a scaled-down face image is loaded at.</summary>
+        public int StandardFaceImageHeight { get; } = 256;
+
+        public bool IsFaceInstructionDisplayed { get; set; }
+
+        /// <summary>Keeps the settings; the stand-in keeps them for the session.</summary>
+        public void Save()
+        {
+        }
     }
 }

@@ -14,5 +14,46 @@ namespace Elnolin.Sdk.Helper
         public string Name { get; private set; }
 
         public double DefaultThumbnailSize { get; set; }
+
+        private readonly Dictionary<string, double> thumbnailSizes = new Dictionary<string, double>();
+        private readonly Dictionary<string, ItemSortMode> sortModes = new Dictionary<string, ItemSortMode>();
+
+        public double GetThumbnailSize(string viewName)
+        {
+            double size;
+            return thumbnailSizes.TryGetValue(viewName, out size) ? size : DefaultThumbnailSize;
+        }
+
+        public void SetThumbnailSize(string viewName, double size)
+        {
+            thumbnailSizes[viewName] = size;
+        }
+
+        internal ItemSortMode GetSortMode(string viewName)
+        {
+            ItemSortMode mode;
+            return sortModes.TryGetValue(viewName, out mode) ? mode : ItemSortMode.TimelineSort;
+        }
+
+        internal void SetSortMode(string viewName, ItemSortMode mode)
+        {
+            sortModes[viewName] = mode;
+        }
+    }
+}
+
+namespace Elnolin.Sdk.Helper
+{
+    public enum MediaItemDisplayMode
+    {
+        Thumbnail,
+        SingleLine,
+        Details,
+    }
+
+    public enum ItemSortMode
+    {
+        TimelineSort,
+        AlphabeticalSort,
     }
 }

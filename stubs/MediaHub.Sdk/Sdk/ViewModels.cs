@@ -1,23 +1,160 @@
-// Stand-in for the host SDK's view-model base.
+// Stand-in for the host SDK's view-model bases and the main view's contract.
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Nero.Framework.MediaLibrary;
+using Nero.MediaLibrary;
 
 namespace Elnolin.Sdk.ViewModels
 {
+    /// <summary>Marks a property as changing whenever the named property changes.</summary>
+    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+    public class PropertyDependencyAttribute : Attribute
+    {
+        public PropertyDependencyAttribute(params string[] propertyNames)
+        {
+            PropertyNames = propertyNames;
+        }
+
+        public string[] PropertyNames { get; private set; }
+
+        private static readonly Dictionary<Type, ILookup<string, string>> dependents = new Dictionary<Type, ILookup<string, string>>();
+
+        /// <summary>The properties of the type that depend on the named property.</summary>
+        internal static IEnumerable<string> DependentsOf(Type type, string propertyName)
+        {
+            lock (dependents)
+            {
+                ILookup<string, string> found;
+                if (!dependents.TryGetValue(type, out found))
+                {
+                    found = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                        .SelectMany(property => property.GetCustomAttributes<PropertyDependencyAttribute>(true)
+                            .SelectMany(attribute => attribute.PropertyNames)
+                            .Select(propertyName => new { PropertyName = propertyName, Dependent = property.Name.Split('.').Last() }))
+                        .ToLookup(item => item.PropertyName, item => item.Dependent);
+                    dependents.Add(type, found);
+                }
+
+                return found[propertyName ?? string.Empty];
+            }
+        }
+    }
+
     public class ViewModelBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>Reports the properties changed, and each property that depends on one of them.</summary>
         public void ReportPropertyChanged(params string[] propertyNames)
         {
             foreach (var propertyName in propertyNames)
             {
                 OnPropertyChanged(propertyName);
+                ReportPropertyChanged(PropertyDependencyAttribute.DependentsOf(GetType(), propertyName).ToArray());
             }
+        }
+
+        public void ReportAllPropertiesChanged()
+        {
+            OnPropertyChanged(string.Empty);
         }
 
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
+        public sealed class PropertyDependency : PropertyDependencyAttribute
+        {
+            public PropertyDependency(params string[] propertyNames)
+                : base(propertyNames)
+            {
+            }
+        }
+    }
+
+    /// <summary>A file of the library as the views show it.</summary>
+    public class LibraryItemViewModel : ViewModelBase, IUIMediaItem
+    {
+        public LibraryItemViewModel()
+        {
+        }
+
+        public LibraryItemViewModel(File file)
+        {
+            FileKey = file.PKFile;
+            MediaKindString = file.MediaKindString;
+            RawFileName = file.Uri == null ? null : System.IO.Path.GetFileNameWithoutExtension(file.Uri.LocalPath);
+            RawFolderName = file.Uri == null ? null : System.IO.Path.GetDirectoryName(file.Uri.LocalPath);
+            Extension = file.Uri == null ? null : System.IO.Path.GetExtension(file.Uri.LocalPath);
+            FileModificationTime = file.FileModificationTime;
+            ItemCreationTime = file.FileModificationTime;
+            Width = file.Width ?? 0;
+            Height = file.Height ?? 0;
+            Uri = file.Uri;
+            TagString = file.TagString;
+        }
+
+        public Uri Uri { get; set; }
+
+        public long FileKey { get; set; }
+        public string MediaKindString { get; set; }
+        public string RawFolderName { get; set; }
+        public string RawFileName { get; set; }
+        public string Extension { get; set; }
+        public int ThumbnailState { get; set; }
+        public Guid Guid { get; set; }
+        public DateTime FileCreationTime { get; set; }
+        public DateTime FileModificationTime { get; set; }
+        public DateTime ItemCreationTime { get; set; }
+        public DateTime ItemImportTime { get; set; }
+        public bool IsFileOffline { get; set; }
+        public long FileSize { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public bool IsMarked { get; set; }
+        public bool IsHidden { get; set; }
+        public long MediaObjectFolderId { get; set; }
+        public string MimeType { get; set; }
+        public bool IsFileRemoved { get; set; }
+        public double? Longitude { get; set; }
+        public double? Latitude { get; set; }
+        public string TagString { get; set; }
+
+        public string FileName
+        {
+            get { return RawFileName + Extension; }
+        }
+
+        public string DisplayName
+        {
+            get { return FileName; }
+        }
+
+        public string Title
+        {
+            get { return RawFileName; }
+        }
+
+        /// <summary>The name of the event (the folder) the item belongs to.</summary>
+        public string EventName
+        {
+            get { return System.IO.Path.GetFileName(RawFolderName); }
+        }
+
+        public virtual void RenderingStarted(FrameworkElement itemContainer)
+        {
+        }
+
+        public virtual void RenderingStopped(FrameworkElement itemContainer)
+        {
         }
     }
 }

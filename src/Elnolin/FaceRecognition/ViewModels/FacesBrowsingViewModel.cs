@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
@@ -24,7 +23,6 @@ using Elnolin.Sdk.Helper;
 using Elnolin.Sdk.Managers;
 using Elnolin.Sdk.Properties;
 using Elnolin.Sdk.ViewModels;
-using LocalizableStrings = Nero.Mediahome.WPF.MHServer.Localizable.Strings;
 using SdkResources = Elnolin.Sdk.Resources.Strings;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
@@ -107,11 +105,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     this.ConfirmFaces(selItems, item.PersonKey);
                     break;
                 case FaceAction.Ignored:
-                    this.IgnoreUnnamedFace(item);
+                    IgnoreUnnamedFace(item);
                     break;
                 case FaceAction.Removed:
                 case FaceAction.Canceled:
-                    this.RemoveFaces(selItems);
+                    RemoveFaces(selItems);
                     break;
                 case FaceAction.Moved:
                 default:
@@ -303,7 +301,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
             var pluginSidebarItem = CompositionHelper.Default.Container.GetExportedValue<FacesSidebarCategory>();
 
-            var groupSidebarItems = pluginSidebarItem.Items.OfType<FacesGroupSidebarItem>();
+            var groupSidebarItems = pluginSidebarItem.Items.OfType<FacesGroupCategory>();
 
             // Manage Photos in Face view
             if (!groupSidebarItems.Any(item => item.IsSelected))
@@ -616,7 +614,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                 case FaceItemViewMode.FacePhotosDetail:
                                 case FaceItemViewMode.FaceGroupDetail:
                                     this.FaceItemViewMode = this.previousFaceItemViewMode;
-                                    actionResult = this.PersonCollection != null && !this.PersonCollection.IsEmpty;
+                                    actionResult = this.PersonCollection != null && !this.PersonCollection.IsNullOrEmpty();
                                     if (!actionResult)
                                     {
                                         this.ResetFacePersonCollectionView();
@@ -630,8 +628,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                                                 ? FaceItemViewMode.Person : FaceItemViewMode.FaceStack;
 
                                         actionResult = this.FaceThumbnailShowMode == FaceThumbnailShowMode.PersonView
-                                                            ? this.PersonCollection != null && !this.PersonCollection.IsEmpty
-                                                            : this.StackCollection != null && !this.StackCollection.IsEmpty;
+                                                            ? this.PersonCollection != null && !this.PersonCollection.IsNullOrEmpty()
+                                                            : this.StackCollection != null && !this.StackCollection.IsNullOrEmpty();
 
                                         if (!actionResult)
                                         {
@@ -770,7 +768,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
             if (this.DetailCollection == null || !this.DetailCollection.Any())
             {
-                this.SetSelectedItems();
+                this.SetSelectedItems(null);
                 return;
             }
 

@@ -306,7 +306,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 {
                     if (face.MatchedFaceKey == -1)
                     {
-                        face.CalculateUnnamedFaceState(true);
+                        face.CalculateUnnamedFaceState(true, null);
                     }
                     else
                     {
@@ -352,17 +352,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             OnPersonFacesCountChanged(removeItems.Select(face => face.PersonKey).Distinct().ToList());
 
             UpdatePersonKeyFace();
-        }
-
-        private void OnPersonFacesCountChanged(IEnumerable<long> personKeys)
-        {
-            if (PersonCollection != null)
-            {
-                foreach (var person in PersonCollection.Where(p => personKeys.Contains(p.PersonKey)))
-                {
-                    person.ReportPropertyChanged("ItemCount", "Confirmed", "Suggested");
-                }
-            }
         }
 
         private void AddFaceToDetailCollection(IList<FaceItemViewModel> faces)

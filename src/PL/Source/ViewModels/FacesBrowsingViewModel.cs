@@ -282,7 +282,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                     ExecuteCallback = e =>
                     {
-                        this.RemoveFaces(this.SelectedFaceItems.OfType<FaceItemViewModel>());
+                        RemoveFaces(this.SelectedFaceItems.OfType<FaceItemViewModel>());
                     }
                 };
 

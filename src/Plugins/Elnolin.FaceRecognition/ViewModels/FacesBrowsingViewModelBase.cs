@@ -1934,7 +1934,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                         if (theFirstFace != null && itemList.Contains(theFirstFace))
                         {
-                            theFirstFace.CalculateUnnamedFaceState(true);
+                            theFirstFace.CalculateUnnamedFaceState(true, null);
                             itemList.Remove(theFirstFace);
 
                             CalculateStateForUnnamedFaces(theFirstFace, itemList);
@@ -2100,7 +2100,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 // calculate the face state for unamed faces
                 firstFace.Person.IsFilterPerson = false; // false remove filter
                 var itemList = list.ToList();
-                firstFace.CalculateUnnamedFaceState(true);
+                firstFace.CalculateUnnamedFaceState(true, null);
                 itemList.Remove(firstFace);
 
                 CalculateStateForUnnamedFaces(firstFace, itemList);
@@ -2693,7 +2693,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             if (groupViewModel.KeyItem != FaceItemViewModel.Empty)
                             {
                                 // add group's keyItem in propagate algorithm
-                                groupViewModel.KeyItem.CalculateUnnamedFaceState(true);
+                                groupViewModel.KeyItem.CalculateUnnamedFaceState(true, null);
                                 CalculateStateForUnnamedFaces(groupViewModel.KeyItem, groupViewModel.Items.OfType<FaceItemViewModel>().ToList().Skip(1).ToList());
                             }
                         }
@@ -2701,7 +2701,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     // the unnamed person which have a keyitem that has a person name
                     foreach (var groupViewModel in personCollection.Where(p => p.GroupingKind == FacePersonGroupingKind.UnnamedPerson && p.KeyItem != FaceItemViewModel.Empty))
                     {
-                        groupViewModel.KeyItem.CalculateUnnamedFaceState(true);
+                        groupViewModel.KeyItem.CalculateUnnamedFaceState(true, null);
                         CalculateStateForUnnamedFaces(groupViewModel.KeyItem, groupViewModel.Items.OfType<FaceItemViewModel>().ToList().Skip(1).ToList());
                     }
                 }
@@ -2760,7 +2760,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     {
                         if (groupWrapper.KeyItem != FaceItemViewModel.Empty)
                         {
-                            groupWrapper.KeyItem.CalculateUnnamedFaceState(true);
+                            groupWrapper.KeyItem.CalculateUnnamedFaceState(true, null);
                             CalculateStateForUnnamedFaces(groupWrapper.KeyItem, groupWrapper.Items.OfType<FaceItemViewModel>().ToList());
                         }
                         personCollection.Add(groupWrapper);

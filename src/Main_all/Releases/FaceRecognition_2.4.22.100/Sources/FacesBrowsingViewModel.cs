@@ -128,6 +128,13 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
         private void OnPersonFacesCountChanged(IEnumerable<long> personKeys)
         {
+            if (PersonCollection != null)
+            {
+                foreach (var person in PersonCollection.Where(p => personKeys.Contains(p.PersonKey)))
+                {
+                    person.ReportPropertyChanged("ItemCount", "Confirmed", "Suggested");
+                }
+            }
             List<long> groupPersonKeys = new List<long>();
             long groupKey = GroupKey;
             using (PersonGroupManager pgm = new PersonGroupManager())

@@ -668,7 +668,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     this.CreateGroupCategory();
 
                     var sidebar = CompositionHelper.Default.Container.GetExportedValue<FacesSidebarCategory>();
-                    var items = sidebar.Items.OfType<FacesGroupSidebarItem>();
+                    var items = sidebar.Items.OfType<FacesGroupCategory>();
                     var item = items.FirstOrDefault(
                         it =>
                             {

@@ -1,0 +1,211 @@
+// Stand-in for the host shell's main view model contract and the base of its main views.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Nero.Framework.MediaLibrary;
+using Nero.MediaLibrary;
+
+namespace Elnolin.Sdk.ViewModels
+{
+    /// <summary>The host's main view model: the view shown, the thumbnail size and the host's commands.</summary>
+    public interface IMainViewModel
+    {
+        MainViewModelBase CurrentViewModel { get; }
+        MainViewModelBase CurrentContentViewModel { get; }
+        int ThumbnailSize { get; set; }
+        bool IsShowDemoWizard { get; }
+        bool IsOpenInWindowsExplorerVisible { get; set; }
+        int ShowWindowsExplorerCount { get; }
+        int OpenWindowsExplorerCount { get; }
+        ICommand ChangeDateAndTimeCommand { get; }
+        ICommand CreateSlideshowCommand { get; }
+        ICommand CreateVirtualAlbumCommand { get; }
+        ICommand EditImageCommand { get; }
+        ICommand OpenFileDialogCommand { get; }
+        ICommand PublishCommand { get; }
+        ICommand UploadCommand { get; }
+        bool TrySelectOverview(string viewMode);
+        bool TrySelectView(string viewMode, object itemContext);
+        int CanDrop(DragEventArgs e, int insertionIndex);
+        bool CanDropToTargetItem(DragEventArgs e, object targetItem, int data);
+        void Drop(DragEventArgs e, int insertionIndex, object targetItem);
+    }
+
+    /// <summary>The base of the views the host shows in its main area.</summary>
+    public class MainViewModelBase : DependencyObject, INotifyPropertyChanged, IDisposable
+    {
+        protected static readonly IEnumerable<IUIMediaItem> EmptyItemsList = new IUIMediaItem[0];
+
+        private object itemContext;
+        private bool isActive;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public IMainViewModel MainView
+        {
+            get { return CompositionHelper.Default.Container.GetExportedValue<IMainViewModel>(); }
+        }
+
+        public virtual string Title
+        {
+            get { return string.Empty; }
+        }
+
+        public virtual bool IsSidebarVisible
+        {
+            get { return false; }
+        }
+
+        public virtual bool IsBrowsingView
+        {
+            get { return false; }
+        }
+
+        /// <summary>The mode of the content view this view hosts, for the views that host one.</summary>
+        public string ContentViewMode { get; set; }
+
+        public MainViewModelBase ContentViewModel { get; set; }
+
+        public bool IsActive
+        {
+            get { return isActive; }
+        }
+
+        public bool IsExternalMediaLibraryChanged { get; set; }
+
+        /// <summary>What the view shows, as the host or the last view hands it.</summary>
+        public object ItemContext
+        {
+            get { return itemContext; }
+            set
+            {
+                var oldValue = itemContext;
+                itemContext = value;
+                OnItemContextChanged(oldValue, value);
+                ReportPropertyChanged("ItemContext");
+            }
+        }
+
+        public virtual ICommand OverviewCommand
+        {
+            get { return new GenericCommand { ExecuteCallback = parameter => MainView.TrySelectOverview(ContentType) }; }
+        }
+
+        public virtual ICommand ShowTaskbarPopupWindowCommand
+        {
+            get { return new GenericCommand(); }
+        }
+
+        protected virtual string ContentType
+        {
+            get { return string.Empty; }
+        }
+
+        protected virtual LibraryAdapter LibraryAdapter
+        {
+            get { return MediaLibraries.LocalLibrary; }
+        }
+
+        /// <summary>Called by the host when it shows the view.</summary>
+        public void Activate()
+        {
+            isActive = true;
+            LibraryAdapter.FilesChanged += LibraryAdapter_FilesChanged;
+            OnActivated();
+        }
+
+        /// <summary>Called by the host when it hides the view.</summary>
+        public void Deactivate()
+        {
+            isActive = false;
+            LibraryAdapter.FilesChanged -= LibraryAdapter_FilesChanged;
+            OnDeactivated();
+        }
+
+        /// <summary>Called by the host once the view is loaded.</summary>
+        public void Load()
+        {
+            OnLoaded();
+        }
+
+        public void ReportPropertyChanged(params string[] propertyNames)
+        {
+            foreach (var propertyName in propertyNames)
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+                ReportPropertyChanged(PropertyDependencyAttribute.DependentsOf(GetType(), propertyName).ToArray());
+            }
+        }
+
+        public void SetSelectedItems(IList<IUIMediaItem> items)
+        {
+        }
+
+        /// <summary>Marks or unmarks the items.</summary>
+        public virtual void BeginSetMarked(IEnumerable<IUIMediaItem> items, bool value)
+        {
+            foreach (var item in items.ToList())
+            {
+                item.IsMarked = value;
+            }
+
+            OnCompleteMarked();
+        }
+
+        public void BeginInvoke(Action action)
+        {
+            Dispatcher.BeginInvoke(action);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        protected virtual void OnItemContextChanged(object oldValue, object newValue)
+        {
+        }
+
+        protected virtual void OnActivated()
+        {
+        }
+
+        protected virtual void OnDeactivated()
+        {
+        }
+
+        protected virtual void OnLoaded()
+        {
+        }
+
+        protected virtual void OnCompleteMarked()
+        {
+        }
+
+        protected virtual void OnThumbnailSizeChanged(int newValue)
+        {
+        }
+
+        protected virtual void OnFilesChanged(MediaLibrary sender, MediaLibraryFilesChangedEventArgs e)
+        {
+        }
+
+        protected virtual void OnExternalMediaLibraryChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void LibraryAdapter_FilesChanged(object sender, MediaLibraryFilesChangedEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => OnFilesChanged((MediaLibrary)sender, e)));
+        }
+    }
+}
