@@ -8,7 +8,7 @@ using Nero.MediaLibrary;
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     /// <summary>A person group as the sidebar lists it, with the key faces of its persons as previews.</summary>
-    public class FacesGroupCategory : ViewModelBase, IDisposable
+    public class FacesGroupCategory : ObservableObject, IDisposable
     {
         private bool isSelected;
 
@@ -27,6 +27,17 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public long GroupKey
         {
             get { return Group.GroupKey; }
+        }
+
+        /// <summary>What the view shows when the category is opened: the group.</summary>
+        public object ItemContext
+        {
+            get { return Group; }
+        }
+
+        public IEnumerable<FacesGroupViewModel> FacesGroupCollection
+        {
+            get { return new[] { Group }; }
         }
 
         /// <summary>The keys of the key faces of the group's persons.</summary>

@@ -330,6 +330,19 @@ namespace Elnolin.Plugins.FaceRecognition
             });
         }
 
+        /// <summary>Whether faces are being detected and identified now.</summary>
+        public bool IsEnableRecognizeMode
+        {
+            get { return CheckFaceDetectable(); }
+        }
+
+        /// <summary>Detects and identifies the faces not handled yet.</summary>
+        public void RefreshFaceStatus()
+        {
+            StartDetectFaces();
+            StartIdentifyFaces();
+        }
+
         private bool CheckFaceDetectable()
         {
             return IsFaceScanerAvailable() && !isUserCancelDetect && !IsDisableAutoDetection;

@@ -68,6 +68,8 @@ namespace Nero.Framework.MediaLibrary
         public string Guid { get { return Get<string>("Guid"); } set { Set("Guid", value); } }
         public string Location { get { return Get<string>("Location"); } set { Set("Location", value); } }
         public bool? IsManual { get { return Get<bool?>("IsManual"); } set { Set("IsManual", value); } }
+        public Elnolin.Sdk.Filter.FilterType FK_Filter_FaceType { get { return Get<Elnolin.Sdk.Filter.FilterType>("FK_Filter_FaceType"); } set { Set("FK_Filter_FaceType", value); } }
+        public Elnolin.Sdk.Filter.TagSourceType FK_Filter_PersonTagSource { get { return Get<Elnolin.Sdk.Filter.TagSourceType>("FK_Filter_PersonTagSource"); } set { Set("FK_Filter_PersonTagSource", value); } }
 
         public FaceState State
         {
@@ -128,6 +130,13 @@ namespace Nero.Framework.MediaLibrary
         public Uri Uri { get { return Get<Uri>("Uri"); } set { Set("Uri", value); } }
         public DateTime FileModificationTime { get { return Get<DateTime>("FileModificationTime"); } set { Set("FileModificationTime", value); } }
         public string TagString { get { return Get<string>("TagString"); } set { Set("TagString", value); } }
+
+        /// <summary>Whether the file is in the recycle bin.</summary>
+        public bool IsRemoved
+        {
+            get { return ((StateInternal ?? 0) & (int)FileState.Removed) != 0; }
+            set { StateInternal = value ? (StateInternal ?? 0) | (int)FileState.Removed : (StateInternal ?? 0) & ~(int)FileState.Removed; }
+        }
 
         public MediaKind MediaKind
         {

@@ -24,6 +24,12 @@ namespace Nero.Framework.MediaLibrary
 
         public Entities Entities { get; private set; }
 
+        /// <summary>The persons of the library, looked up by key.</summary>
+        public PersonRepository Person
+        {
+            get { return new PersonRepository(Entities); }
+        }
+
         public void Save()
         {
             Save(true);
@@ -42,6 +48,27 @@ namespace Nero.Framework.MediaLibrary
         public void BeginInvoke(DispatcherPriority priority, Action action)
         {
             adapter.BeginInvoke(priority, mediaLibrary => action());
+        }
+    }
+
+    public sealed class PersonRepository
+    {
+        private readonly Entities entities;
+
+        internal PersonRepository(Entities entities)
+        {
+            this.entities = entities;
+        }
+
+        public bool IsPersonExist(long personKey)
+        {
+            return Nero.Framework.MediaLibrary.Person.GetPerson(entities, personKey) != null;
+        }
+
+        public string GetPersonNameByKey(long personKey)
+        {
+            var person = Nero.Framework.MediaLibrary.Person.GetPerson(entities, personKey);
+            return person == null ? null : person.PersonName;
         }
     }
 
@@ -81,6 +108,11 @@ namespace Nero.Framework.MediaLibrary
                 action(library);
                 return null;
             });
+        }
+
+        public T Invoke<T>(Func<MediaLibrary, T> function, DispatcherPriority priority)
+        {
+            return Invoke(function);
         }
 
         /// <summary>Runs the function on the library thread and waits for its result.</summary>

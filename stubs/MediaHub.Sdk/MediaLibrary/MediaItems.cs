@@ -10,6 +10,7 @@ namespace Nero.MediaLibrary
         long FileKey { get; }
         string FileName { get; }
         Uri Uri { get; }
+        bool IsInLibrary { get; }
     }
 
     public interface IUIMediaItem : IMediaItem
@@ -23,12 +24,7 @@ namespace Nero.MediaLibrary
     {
         public static bool IsMediaItemInLibrary(this IMediaItem item)
         {
-            return item.FileKey > 0;
-        }
-
-        public static bool IsInLibrary(this IMediaItem item)
-        {
-            return item.IsMediaItemInLibrary();
+            return item.IsInLibrary;
         }
 
         /// <summary>Hands the item's file to the system's print command.</summary>

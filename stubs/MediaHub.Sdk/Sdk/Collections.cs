@@ -13,9 +13,44 @@ using Nero.MediaLibrary;
 
 namespace Elnolin.Sdk.Helper
 {
-    /// <summary>An observable collection that adds many items with one notification.</summary>
-    public class CustomObservableCollection<T> : ObservableCollection<T>
+    /// <summary>A collection of media items that can be filled with one notification.</summary>
+    public interface IUIMediaCollection
     {
+        void BeginLoadingData();
+        void EndLoadingData(bool notifyEachItem);
+        void Clear();
+        void Add(IUIMediaItem item);
+    }
+
+    /// <summary>An observable collection that adds many items with one notification.</summary>
+    public class CustomObservableCollection<T> : ObservableCollection<T>, IUIMediaCollection
+    {
+        private bool isLoading;
+
+        public void BeginLoadingData()
+        {
+            isLoading = true;
+        }
+
+        public void EndLoadingData(bool notifyEachItem)
+        {
+            isLoading = false;
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        void IUIMediaCollection.Add(IUIMediaItem item)
+        {
+            Add((T)item);
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (!isLoading)
+            {
+                base.OnCollectionChanged(e);
+            }
+        }
+
         public void AddRange(IEnumerable<T> items)
         {
             foreach (var item in items)
@@ -38,6 +73,13 @@ namespace Elnolin.Sdk.Helper
             OnPropertyChanged(new PropertyChangedEventArgs("Count"));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+
+        /// <summary>Replaces all the items with the given ones.</summary>
+        public void ReplaceCollection(IEnumerable<T> items)
+        {
+            Items.Clear();
+            AddRange(items);
         }
 
         /// <summary>Tells the views that items changed in a way the collection did not see.</summary>
@@ -227,6 +269,16 @@ namespace Elnolin.Sdk.Helper
         public override object GroupNameFromItem(object item, int level, CultureInfo culture)
         {
             return name;
+        }
+    }
+
+    /// <summary>Builds item sequences for the views.</summary>
+    public class SequenceCreator
+    {
+        /// <summary>The items with each repeat left out, in their order.</summary>
+        public IEnumerable<T> CombineDuplicateWithItems<T>(Nero.Framework.MediaLibrary.LibraryAdapter libraryAdapter, IEnumerable<T> items, bool keepOrder)
+        {
+            return keepOrder ? items.Distinct().ToList() : items.Distinct().OrderBy(item => item).ToList();
         }
     }
 

@@ -39,6 +39,7 @@ namespace Elnolin.Sdk
     public enum ImageEditMode
     {
         Normal,
+        ShowModificationDialog,
     }
 }
 
@@ -122,13 +123,16 @@ namespace Elnolin.Sdk.ViewModels
         ICommand RenameItemCommand { get; }
         void StartEditingTagName(IEnumerable<IUIMediaItem> items);
     }
+}
 
+namespace Elnolin.Sdk.Helper
+{
     /// <summary>Usage tracking; the stand-in writes the events to the trace.</summary>
     public static class GAnalyticsHelper
     {
-        public static void TrackEvent(string category, string action, string label, string value)
+        public static void TrackEvent(string category, params string[] details)
         {
-            Trace.WriteLine(string.Join(" / ", category, action, label, value));
+            Trace.WriteLine(category + " / " + string.Join(" / ", details));
         }
 
         public static void TrackLevelThreeEvent(string category, string action, string label)
@@ -140,6 +144,12 @@ namespace Elnolin.Sdk.ViewModels
 
 namespace Elnolin.Sdk.Features.LastView
 {
+    /// <summary>The view the host reopens at the next start.</summary>
+    public static class LastViewHistory
+    {
+        public static ILastView Current { get; set; }
+    }
+
     /// <summary>A view the host can reopen at the next start.</summary>
     public interface ILastView
     {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Windows;
 using Elnolin.Sdk.Helper;
 
-namespace Elnolin.Sdk.Interfaces
+namespace Elnolin.Sdk
 {
     public enum SelectionSource
     {
@@ -26,7 +26,10 @@ namespace Elnolin.Sdk.Interfaces
         SortDescription? SortDescription { get; }
         event EventHandler SelectionChanged;
     }
+}
 
+namespace Elnolin.Sdk.Interfaces
+{
     public interface IDragSource
     {
         IList Items { get; }

@@ -36,14 +36,12 @@ namespace Elnolin.Sdk.ViewModels
     }
 
     /// <summary>The base of the views the host shows in its main area.</summary>
-    public class MainViewModelBase : DependencyObject, INotifyPropertyChanged, IDisposable
+    public class MainViewModelBase : ViewModelBase, IDisposable
     {
         protected static readonly IEnumerable<IUIMediaItem> EmptyItemsList = new IUIMediaItem[0];
 
         private object itemContext;
         private bool isActive;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public IMainViewModel MainView
         {
@@ -76,6 +74,42 @@ namespace Elnolin.Sdk.ViewModels
         }
 
         public bool IsExternalMediaLibraryChanged { get; set; }
+
+        private int thumbnailSize;
+
+        /// <summary>The size of the view's thumbnails.</summary>
+        public int ThumbnailSize
+        {
+            get { return thumbnailSize; }
+            set
+            {
+                if (thumbnailSize != value)
+                {
+                    thumbnailSize = value;
+                    OnThumbnailSizeChanged(value);
+                }
+            }
+        }
+
+        /// <summary>Whether the view is loading its items.</summary>
+        public bool IsLoading { get; set; }
+
+        /// <summary>The sidebar category the user opened the view from.</summary>
+        public object CurrentViewCategory { get; set; }
+
+        private string searchQuery;
+
+        /// <summary>The text of the host's search box.</summary>
+        public string SearchQuery
+        {
+            get { return searchQuery; }
+            set
+            {
+                searchQuery = value;
+                ReportPropertyChanged("SearchQuery");
+                OnSearchQueryChanged();
+            }
+        }
 
         /// <summary>What the view shows, as the host or the last view hands it.</summary>
         public object ItemContext
@@ -132,15 +166,6 @@ namespace Elnolin.Sdk.ViewModels
             OnLoaded();
         }
 
-        public void ReportPropertyChanged(params string[] propertyNames)
-        {
-            foreach (var propertyName in propertyNames)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-                ReportPropertyChanged(PropertyDependencyAttribute.DependentsOf(GetType(), propertyName).ToArray());
-            }
-        }
-
         public void SetSelectedItems(IList<IUIMediaItem> items)
         {
         }
@@ -148,12 +173,38 @@ namespace Elnolin.Sdk.ViewModels
         /// <summary>Marks or unmarks the items.</summary>
         public virtual void BeginSetMarked(IEnumerable<IUIMediaItem> items, bool value)
         {
+            BeginSetMarked(items, value, null);
+        }
+
+        /// <summary>Marks or unmarks the items, then calls back.</summary>
+        public void BeginSetMarked(IEnumerable<IUIMediaItem> items, bool value, Action completed)
+        {
             foreach (var item in items.ToList())
             {
                 item.IsMarked = value;
             }
 
             OnCompleteMarked();
+            completed?.Invoke();
+        }
+
+        /// <summary>Opens the popup of the taskbar's menu item.</summary>
+        protected void ShowTaskbarPopupWindow(System.Windows.Controls.MenuItem menuItem)
+        {
+            if (menuItem != null)
+            {
+                menuItem.IsSubmenuOpen = true;
+            }
+        }
+
+        /// <summary>Remembers the view as the one to reopen at the next start.</summary>
+        protected void SaveAsLastView()
+        {
+            var support = this as Elnolin.Sdk.Features.LastView.ILastViewSupport;
+            if (support != null && support.LastView != null)
+            {
+                Elnolin.Sdk.Features.LastView.LastViewHistory.Current = support.LastView;
+            }
         }
 
         public void BeginInvoke(Action action)
@@ -172,6 +223,10 @@ namespace Elnolin.Sdk.ViewModels
         }
 
         protected virtual void OnItemContextChanged(object oldValue, object newValue)
+        {
+        }
+
+        protected virtual void OnSearchQueryChanged()
         {
         }
 

@@ -12,41 +12,34 @@ using Nero.MediaLibrary;
 
 namespace Elnolin.Sdk.ViewModels
 {
-    /// <summary>Marks a property as changing whenever the named property changes.</summary>
-    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
-    public class PropertyDependencyAttribute : Attribute
+    /// <summary>A plain object that reports the changes of its properties.</summary>
+    public class ObservableObject : INotifyPropertyChanged
     {
-        public PropertyDependencyAttribute(params string[] propertyNames)
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Reports the properties changed, and each property that depends on one of them.</summary>
+        public void ReportPropertyChanged(params string[] propertyNames)
         {
-            PropertyNames = propertyNames;
+            foreach (var propertyName in propertyNames)
+            {
+                OnPropertyChanged(propertyName);
+                ReportPropertyChanged(ViewModelBase.PropertyDependencyAttribute.DependentsOf(GetType(), propertyName).ToArray());
+            }
         }
 
-        public string[] PropertyNames { get; private set; }
-
-        private static readonly Dictionary<Type, ILookup<string, string>> dependents = new Dictionary<Type, ILookup<string, string>>();
-
-        /// <summary>The properties of the type that depend on the named property.</summary>
-        internal static IEnumerable<string> DependentsOf(Type type, string propertyName)
+        public void ReportAllPropertiesChanged()
         {
-            lock (dependents)
-            {
-                ILookup<string, string> found;
-                if (!dependents.TryGetValue(type, out found))
-                {
-                    found = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .SelectMany(property => property.GetCustomAttributes<PropertyDependencyAttribute>(true)
-                            .SelectMany(attribute => attribute.PropertyNames)
-                            .Select(propertyName => new { PropertyName = propertyName, Dependent = property.Name.Split('.').Last() }))
-                        .ToLookup(item => item.PropertyName, item => item.Dependent);
-                    dependents.Add(type, found);
-                }
+            OnPropertyChanged(string.Empty);
+        }
 
-                return found[propertyName ?? string.Empty];
-            }
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 
-    public class ViewModelBase : INotifyPropertyChanged
+    /// <summary>The base of the host's view models, which are dependency objects.</summary>
+    public class ViewModelBase : DependencyObject, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -60,28 +53,48 @@ namespace Elnolin.Sdk.ViewModels
             }
         }
 
-        public void ReportAllPropertiesChanged()
-        {
-            OnPropertyChanged(string.Empty);
-        }
-
         protected virtual void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>Marks a property as changing whenever the named properties change.</summary>
         [AttributeUsage(AttributeTargets.Property, AllowMultiple = true)]
-        public sealed class PropertyDependency : PropertyDependencyAttribute
+        public sealed class PropertyDependencyAttribute : Attribute
         {
-            public PropertyDependency(params string[] propertyNames)
-                : base(propertyNames)
+            private static readonly Dictionary<Type, ILookup<string, string>> dependents = new Dictionary<Type, ILookup<string, string>>();
+
+            public PropertyDependencyAttribute(params string[] propertyNames)
             {
+                PropertyNames = propertyNames;
+            }
+
+            public string[] PropertyNames { get; private set; }
+
+            /// <summary>The properties of the type that depend on the named property.</summary>
+            internal static IEnumerable<string> DependentsOf(Type type, string propertyName)
+            {
+                lock (dependents)
+                {
+                    ILookup<string, string> found;
+                    if (!dependents.TryGetValue(type, out found))
+                    {
+                        found = type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                            .SelectMany(property => property.GetCustomAttributes<PropertyDependencyAttribute>(true)
+                                .SelectMany(attribute => attribute.PropertyNames)
+                                .Select(name => new { PropertyName = name, Dependent = property.Name.Split('.').Last() }))
+                            .ToLookup(item => item.PropertyName, item => item.Dependent);
+                        dependents.Add(type, found);
+                    }
+
+                    return found[propertyName ?? string.Empty];
+                }
             }
         }
     }
 
     /// <summary>A file of the library as the views show it.</summary>
-    public class LibraryItemViewModel : ViewModelBase, IUIMediaItem
+    public class LibraryItemViewModel : ObservableObject, IUIMediaItem
     {
         public LibraryItemViewModel()
         {
@@ -131,6 +144,16 @@ namespace Elnolin.Sdk.ViewModels
         public string FileName
         {
             get { return RawFileName + Extension; }
+        }
+
+        public bool IsInLibrary
+        {
+            get { return FileKey > 0; }
+        }
+
+        public DateTime FileDate
+        {
+            get { return ItemCreationTime; }
         }
 
         public string DisplayName

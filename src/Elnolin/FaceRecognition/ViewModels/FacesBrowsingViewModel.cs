@@ -20,7 +20,6 @@ using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.Dialogs;
 using Elnolin.Sdk.Features.LastView;
 using Elnolin.Sdk.Helper;
-using Elnolin.Sdk.Managers;
 using Elnolin.Sdk.Properties;
 using Elnolin.Sdk.ViewModels;
 using SdkResources = Elnolin.Sdk.Resources.Strings;
@@ -511,7 +510,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                                                       LibraryAdapter.BeginInvoke(mediaLibrary =>
                                                                       {
                                                                           var personKeys =
-                                                                              this.GetGroupPersons(mediaLibrary.Entities,
+                                                                              GetGroupPersons(mediaLibrary.Entities,
                                                                                                    currentGroup.GroupKey)
                                                                                   .ToArray();
 
@@ -598,26 +597,18 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                 case FaceItemViewMode.FacePhotos:
                                 case FaceItemViewMode.FacesGroupPhoto:
                                     this.FaceItemViewMode = FaceItemViewMode.FacePhotos;
-                                    if (this.PhotoCollection == null)
+                                    if (this.DetailCollection == null)
                                     {
-                                        this.ResetFacePhotoCollectionView();
-                                    }
-                                    break;
-                                case FaceItemViewMode.Unnamed:
-                                    this.FaceItemViewMode = FaceItemViewMode.Unnamed;
-                                    if (this.UnnamedCollection == null)
-                                    {
-                                        this.ResetUnnamedFaceCollection();
+                                        this.InternalBuildFaceDetailView();
                                     }
                                     break;
                                 case FaceItemViewMode.PersonDetail:
-                                case FaceItemViewMode.FacePhotosDetail:
                                 case FaceItemViewMode.FaceGroupDetail:
                                     this.FaceItemViewMode = this.previousFaceItemViewMode;
                                     actionResult = this.PersonCollection != null && !this.PersonCollection.IsNullOrEmpty();
                                     if (!actionResult)
                                     {
-                                        this.ResetFacePersonCollectionView();
+                                        this.ResetFaceStackView();
                                     }
                                     break;
                                 case FaceItemViewMode.FaceStack:
@@ -635,7 +626,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                         {
                                             if (this.FaceThumbnailShowMode == FaceThumbnailShowMode.PersonView)
                                             {
-                                                this.ResetFacePersonCollectionView();
+                                                this.ResetFaceStackView();
                                             }
                                             else
                                             {
@@ -648,9 +639,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                         if (hasNameFaces)
                                         {
                                             this.FaceItemViewMode = FaceItemViewMode.Unnamed;
-                                            if (this.UnnamedCollection == null)
+                                            if (this.UnnamedPersonCollectionView == null)
                                             {
-                                                this.ResetUnnamedFaceCollection();
+                                                this.ResetFaceStackView();
                                             }
                                         }
                                         else

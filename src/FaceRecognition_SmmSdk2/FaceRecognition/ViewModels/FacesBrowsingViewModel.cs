@@ -82,7 +82,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
             LibraryAdapter.BeginInvoke(mediaLibrary =>
             {
-                var groupFaceCounts = FacesQuery(mediaLibrary.Entities, HideOfflineFiles, groupPersonKeys)
+                var groupFaceKeys = mediaLibrary.Entities.Face.Where(face => groupPersonKeys.Contains(face.FKPerson)).Select(face => face.PKFace).ToList();
+                var groupFaceCounts = FacesQuery(mediaLibrary.Entities, HideOfflineFiles, groupFaceKeys)
                                             .GroupBy(f => f.PersonKey)
                                             .ToDictionary(
                                                 g => g.Key,
@@ -91,8 +92,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var confirmedFaceCounts = FacesQuery(
                                                mediaLibrary.Entities,
                                                HideOfflineFiles,
-                                               groupPersonKeys,
-                                               FaceDisplayMode.Confirmed)
+                                               groupFaceKeys,
+                                               FaceItemFilterMode.Confirmed)
                                            .GroupBy(f => f.PersonKey)
                                            .ToDictionary(
                                                g => g.Key,
@@ -101,8 +102,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var suggestedFaceCounts = FacesQuery(
                                                mediaLibrary.Entities,
                                                HideOfflineFiles,
-                                               groupPersonKeys,
-                                               FaceDisplayMode.Suggested)
+                                               groupFaceKeys,
+                                               FaceItemFilterMode.Suggested)
                                            .GroupBy(f => f.PersonKey)
                                            .ToDictionary(
                                                g => g.Key,

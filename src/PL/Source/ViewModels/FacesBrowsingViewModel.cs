@@ -2,7 +2,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     using Nero.Framework.MediaLibrary;
     using Nero.Library;
-    using Nero.Library.Collections.Generic;
     using Nero.Library.Extensions;
     using Nero.Library.Helper;
     using Nero.MediaLibrary;
@@ -24,7 +23,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using System.Windows.Controls;
     using System.Windows.Data;
     using System.Windows.Input;
-    using Nero.MediaLibrary.QuickFilter;
 
     public partial class FacesBrowsingViewModel : FacesBrowsingViewModelBase, IQuickSlideshowPlayer, ISendMailer, IEditImageItemsProvider, ILastViewSupport
     {
@@ -325,11 +323,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                         RenamePersonDialog dialog = new RenamePersonDialog();
                         dialog.Owner = Application.Current.FindActiveWindow(); ;
+                        dialog.ShowDialog();
                         if (dialog.Result == MessageBoxResult.OK)
                         {
                             string personName = dialog.PersonName;
 
-                            FaceOperations.MoveFaceToPerson(personName, srcFaceItem.FaceKey);
+                            FaceOperations.ConfirmFace(srcFaceItem.FaceKey, personName);
 
                             FacesGroupCategory fgc = (FacesGroupCategory)this.CurrentViewCategory;
                             var groups = from faceGroup in fgc.FacesGroupCollection

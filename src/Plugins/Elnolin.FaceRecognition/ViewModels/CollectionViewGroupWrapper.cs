@@ -7,7 +7,7 @@ using Elnolin.Sdk.ViewModels;
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     /// <summary>A person stack: the group of one person's faces in the stack view.</summary>
-    public class CollectionViewGroupWrapper : ViewModelBase
+    public class CollectionViewGroupWrapper : ObservableObject
     {
         private bool isSelected;
 

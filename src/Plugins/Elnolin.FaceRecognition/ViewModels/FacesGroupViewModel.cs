@@ -8,7 +8,7 @@ using Nero.MediaLibrary;
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     /// <summary>A group of persons.</summary>
-    public class FacesGroupViewModel : ViewModelBase
+    public class FacesGroupViewModel : ObservableObject
     {
         private string groupName;
         private string oldName;
@@ -18,7 +18,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public FacesGroupViewModel()
         {
             GroupKey = -1;
+            PersonKey = -1;
             PersonKeys = new long[0];
+            PersonItems = new List<GroupPersonItem>();
             GroupingMode = FaceItemGroupingMode.Person;
         }
 
@@ -42,6 +44,24 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public long[] PersonKeys { get; private set; }
 
         public IList<IUIMediaItem> SelectedItems { get; private set; }
+
+        /// <summary>The group's persons with their face counts.</summary>
+        public IList<GroupPersonItem> PersonItems { get; private set; }
+
+        /// <summary>The group itself, as the commands that look into its persons read it.</summary>
+        public FacesGroupViewModel FaceGroup
+        {
+            get { return this; }
+        }
+
+        /// <summary>The person whose stack the group shows in detail; -1 where it shows none.</summary>
+        public long PersonKey { get; set; }
+
+        /// <summary>Whether the group shows one person's stack in detail.</summary>
+        public bool IsDetailView { get; set; }
+
+        /// <summary>The stacks the group shows, one a person.</summary>
+        public System.Windows.Data.CollectionView StackCollection { get; set; }
 
         /// <summary>The name; set while the name is edited, it renames the group.</summary>
         public string GroupName
@@ -90,14 +110,15 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             get { return PersonKeys.Length; }
         }
 
-        public void SetSelectedItems(IList<IUIMediaItem> items)
+        public void SetSelectedItems(IEnumerable<IUIMediaItem> items)
         {
-            SelectedItems = items;
+            SelectedItems = items == null ? null : items.ToList();
         }
 
         public void UpdatePersonCount(long[] personKeys)
         {
             PersonKeys = personKeys;
+            PersonItems = personKeys.Select(key => PersonItems.FirstOrDefault(item => item.PersonKey == key) ?? new GroupPersonItem(key)).ToList();
             ReportPropertyChanged("PersonKeys", "PersonCount");
         }
 
@@ -115,7 +136,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             var sortingMode = SortingMode;
             MediaLibraries.LocalLibrary.BeginInvoke(mediaLibrary =>
             {
-                var group = FaceGroup.GetFaceGroup(mediaLibrary.Entities, groupKey);
+                var group = Nero.Framework.MediaLibrary.FaceGroup.GetFaceGroup(mediaLibrary.Entities, groupKey);
                 if (group != null && group.FaceGroupSortingMode != sortingMode)
                 {
                     group.FaceGroupSortingMode = sortingMode;
@@ -123,5 +144,61 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
             });
         }
+    }
+
+    /// <summary>A person of a group, with the counts of its faces.</summary>
+    public class GroupPersonItem : ObservableObject
+    {
+        private int itemCount;
+        private int confirmed;
+        private int suggested;
+
+        public GroupPersonItem(long personKey)
+        {
+            PersonKey = personKey;
+        }
+
+        public long PersonKey { get; private set; }
+
+        public int ItemCount
+        {
+            get { return itemCount; }
+            set
+            {
+                itemCount = value;
+                ReportPropertyChanged("ItemCount");
+            }
+        }
+
+        public int Confirmed
+        {
+            get { return confirmed; }
+            set
+            {
+                confirmed = value;
+                ReportPropertyChanged("Confirmed");
+            }
+        }
+
+        public int Suggested
+        {
+            get { return suggested; }
+            set
+            {
+                suggested = value;
+                ReportPropertyChanged("Suggested");
+            }
+        }
+    }
+
+    /// <summary>One person's faces as a group shows them in a stack.</summary>
+    public class StackItem
+    {
+        public StackItem(System.Collections.IEnumerable collection)
+        {
+            Collection = collection;
+        }
+
+        public System.Collections.IEnumerable Collection { get; private set; }
     }
 }

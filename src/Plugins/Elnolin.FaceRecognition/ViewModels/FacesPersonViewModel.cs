@@ -8,7 +8,7 @@ using Elnolin.Sdk.ViewModels;
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
     /// <summary>A person with the faces of it that the view has loaded.</summary>
-    public class FacesPersonViewModel : ViewModelBase
+    public class FacesPersonViewModel : ObservableObject
     {
         private readonly List<FaceItemViewModel> faces = new List<FaceItemViewModel>();
         private string personName;

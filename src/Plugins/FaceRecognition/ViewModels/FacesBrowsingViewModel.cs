@@ -3,7 +3,6 @@ using Nero.Framework.MediaLibrary;
 using Nero.Framework.SmmContracts.MediaLibrary;
 using Nero.Library;
 using Nero.Library.Extensions;
-using Nero.MediaHub.Plugin.Model;
 using Nero.MediaItems;
 using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.Views;
@@ -12,7 +11,6 @@ using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.Features;
 using Elnolin.Sdk.Features.LastView;
 using Elnolin.Sdk.Helper;
-using Elnolin.Sdk.Items;
 using Elnolin.Sdk.Properties;
 using Elnolin.Sdk.Services;
 using Elnolin.Sdk.ViewModels;
@@ -32,9 +30,6 @@ using System.Windows.Input;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
-    [Export]
-    [ExportViewModel("MainViewMode.FaceBrowsing")]
-    [ExportViewModel("FaceRecognitionPlugin.FacesBrowsingViewModel")]
     public partial class FacesBrowsingViewModel : FacesBrowsingViewModelBase, IQuickSlideshowPlayer, ISendMailer, IEditImageItemsProvider, ILastViewSupport
     {
         public ICommand ToggleMarkedCommand => new GenericCommand()

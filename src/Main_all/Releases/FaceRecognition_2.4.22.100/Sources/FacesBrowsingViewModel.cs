@@ -6,23 +6,12 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using Nero.BasicModel;
 using Nero.Framework.Dynamite.Managers;
-using Nero.Framework.Dynamite.Managers.Interface;
-using Nero.Framework.Extensions;
 using Nero.Framework.MediaLibrary;
 using Nero.MediaLibrary;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;
-using Elnolin.Sdk.Commands;
-using Elnolin.Sdk.Events;
 using Elnolin.Sdk.Features.LastView;
-using Elnolin.Sdk.Features.LastView.Commands;
-using Elnolin.Sdk.Managers;
-using Elnolin.Sdk.Models;
-using Elnolin.Sdk.QueryResultHandling;
-using Elnolin.Sdk.UserControls;
-using Elnolin.Sdk.Utils;
 using Elnolin.Sdk.ViewModels;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
@@ -136,7 +125,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
             }
             List<long> groupPersonKeys = new List<long>();
-            long groupKey = GroupKey;
+            long groupKey = CurrentGroupKey;
             using (PersonGroupManager pgm = new PersonGroupManager())
             {
                 pgm.Operate(delegate (Nero.Framework.MediaLibrary.MediaLibrary mediaLibrary)

@@ -504,11 +504,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 							UpdateUnnamedFaceProperty(item, face, lib.Person.GetPersonNameByKey(personKey));
 						}
 					}
-					var selectedFaceIndex = PersonCollection.CurrentPosition;
+					var personCollectionView = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(PersonCollection);
+					var selectedFaceIndex = personCollectionView.CurrentPosition;
 					UpdatePersonCollection();
 					if (selectedFaceIndex >= 0)
 					{
-						PersonCollection.MoveCurrentTo(PersonCollection.GetItemAt(selectedFaceIndex));
+						personCollectionView.MoveCurrentTo(personCollectionView.GetItemAt(selectedFaceIndex));
 					}
 					FaceKeyMappingList.ReplaceCollection(new SequenceCreator().CombineDuplicateWithItems(LibraryAdapter, faceKeyPersonKeyMappingList, true));
 					ReplaceFaceKeyPersonMappingFromLibrary(lib, FaceKeyMappingList);

@@ -19,11 +19,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using Elnolin.Plugins.FaceRecognition.Views;
     using Elnolin.Sdk;
     using Elnolin.Sdk.Attributes;
-    using Elnolin.Sdk.Base.ViewModels;
     using Elnolin.Sdk.Dialogs;
-    using Elnolin.Sdk.Features.EditImage;
     using Elnolin.Sdk.Features.LastView;
-    using Elnolin.Sdk.Features.Setting;
     using Elnolin.Sdk.ViewModels;
 
     using MediaKind = Nero.Framework.SmmContracts.MediaLibrary.MediaKind;
@@ -39,9 +36,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     /// view: <see cref="FacesBrowsingView"/>
     /// view-model: <see cref="FacesBrowsingViewModel"/>
     /// </remarks>
-    [Export]
-    [ExportViewModel("MainViewMode.FaceBrowsing")]
-    [ExportViewModel("FaceRecognitionPlugin.FacesBrowsingViewModel")]
     public partial class FacesBrowsingViewModel : FacesBrowsingViewModelBase, IQuickSlideshowPlayer, ISendMailer, IEditImageItemsProvider, ILastViewSupport
     {
         /// <summary>
@@ -131,7 +125,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             if (IsFaceStackView && persons.Count() >= 2)
             {
                 // Merge persons
-                List<long> personIDs = persons.Select(item => item.Name).Distinct().ToList();
+                List<long> personIDs = persons.Select(item => item.PersonKey).Distinct().ToList();
                 long personKey = -1L;
                 var personKeyFace = facePersonList.FirstOrDefault(item => personIDs.Contains(item.PersonKeyFaceKey));
                 if (personKeyFace == null)
@@ -162,7 +156,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         faceItem.Person.SetPersonName(name);
                     }
 
-                    var selectedPerson = PersonCollection.FirstOrDefault(item => byte.Parse((string)item.Name) == FacePersonGroupViewModel.DefinedPersonCategory.Known);
+                    var selectedPerson = PersonCollection.FirstOrDefault(item => item.GroupingKind == FacePersonGroupingKind.NamedPerson);
                     if (selectedPerson != null)
                     {
                         selectedPerson.ReportPropertyChanged("PersonName");
@@ -183,7 +177,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             else
             {
                 // Face detail view
-                var person = facePersonList.FirstOrDefault(item => item.PersonName == SelectedPersons.FirstOrDefault().Name);
+                var person = facePersonList.FirstOrDefault(item => item.PersonName == SelectedPersons.FirstOrDefault().PersonName);
                 if (person == null)
                 {
                     return false;

@@ -1,0 +1,163 @@
+// Stand-in for the host shell's own parts that the plug-in imports: the main view model, the core settings,
+// the item info panel, the slideshow player and the mail helper. They keep their state and do no UI work.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Composition;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using Elnolin.Sdk.Helper;
+using Nero.MediaLibrary;
+
+namespace Elnolin.Sdk.ViewModels
+{
+    [Export(typeof(IMainViewModel))]
+    public class MainViewModel : IMainViewModel
+    {
+        public MainViewModel()
+        {
+            ThumbnailSize = 100;
+            ShowWindowsExplorerCount = 10;
+            OpenWindowsExplorerCount = 10;
+            ChangeDateAndTimeCommand = new GenericCommand();
+            CreateSlideshowCommand = new GenericCommand();
+            CreateVirtualAlbumCommand = new GenericCommand();
+            EditImageCommand = new GenericCommand();
+            OpenFileDialogCommand = new GenericCommand();
+            PublishCommand = new GenericCommand();
+            UploadCommand = new GenericCommand();
+        }
+
+        public MainViewModelBase CurrentViewModel { get; private set; }
+        public MainViewModelBase CurrentContentViewModel { get; private set; }
+        public int ThumbnailSize { get; set; }
+        public bool IsShowDemoWizard { get; set; }
+        public bool IsOpenInWindowsExplorerVisible { get; set; }
+        public int ShowWindowsExplorerCount { get; private set; }
+        public int OpenWindowsExplorerCount { get; private set; }
+        public ICommand ChangeDateAndTimeCommand { get; private set; }
+        public ICommand CreateSlideshowCommand { get; private set; }
+        public ICommand CreateVirtualAlbumCommand { get; private set; }
+        public ICommand EditImageCommand { get; private set; }
+        public ICommand OpenFileDialogCommand { get; private set; }
+        public ICommand PublishCommand { get; private set; }
+        public ICommand UploadCommand { get; private set; }
+
+        /// <summary>Shows the view exported for the view mode; its content view stays as it is.</summary>
+        public bool TrySelectOverview(string viewMode)
+        {
+            var view = ViewOf(viewMode);
+            if (view == null)
+            {
+                return false;
+            }
+
+            CurrentViewModel = view;
+            return true;
+        }
+
+        /// <summary>Shows the view exported for the view mode with the given item context.</summary>
+        public bool TrySelectView(string viewMode, object itemContext)
+        {
+            var view = ViewOf(viewMode);
+            if (view == null)
+            {
+                return false;
+            }
+
+            CurrentContentViewModel = view;
+            view.ItemContext = itemContext;
+            return true;
+        }
+
+        public int CanDrop(DragEventArgs e, int insertionIndex)
+        {
+            return 0;
+        }
+
+        public bool CanDropToTargetItem(DragEventArgs e, object targetItem, int data)
+        {
+            return false;
+        }
+
+        public void Drop(DragEventArgs e, int insertionIndex, object targetItem)
+        {
+        }
+
+        private static MainViewModelBase ViewOf(string viewMode)
+        {
+            return CompositionHelper.Default.Container.GetExportedValueOrDefault<ViewModelBase>(viewMode) as MainViewModelBase;
+        }
+    }
+
+    [Export(typeof(IMediaInfoViewModel))]
+    public class MediaInfoViewModel : IMediaInfoViewModel
+    {
+        public MediaInfoViewModel()
+        {
+            RenameItemCommand = new GenericCommand();
+        }
+
+        public bool IsForceUpdate { get; set; }
+
+        public ICommand RenameItemCommand { get; private set; }
+
+        /// <summary>The items whose tags are being edited.</summary>
+        public IList<IUIMediaItem> TaggedItems { get; private set; }
+
+        public void StartEditingTagName(IEnumerable<IUIMediaItem> items)
+        {
+            TaggedItems = items.ToList();
+        }
+    }
+
+    /// <summary>The host's slideshow player; the stand-in plays nothing.</summary>
+    [Export(typeof(IQuickSlideshowPlayer))]
+    public class QuickSlideshowPlayer : IQuickSlideshowPlayer
+    {
+        public QuickSlideshowPlayer()
+        {
+            QuickSlideshowCommand = new GenericCommand
+            {
+                ExecuteCallback = items => Trace.WriteLine("Slideshow of " + ((IEnumerable)items).Cast<object>().Count() + " items")
+            };
+        }
+
+        public ICommand QuickSlideshowCommand { get; private set; }
+    }
+}
+
+namespace Elnolin.Sdk
+{
+    [Export(typeof(ICoreSettings))]
+    public class CoreSettings : ICoreSettings, INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public bool HideOfflineFiles { get; private set; }
+
+        public bool IsTimelineSortAscending { get; private set; }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
+
+namespace Elnolin.Sdk.Helper
+{
+    /// <summary>Sends items by mail through the system's mail program.</summary>
+    [Export(typeof(IMailHelper))]
+    public class MailHelper : IMailHelper
+    {
+        public void SendMail(IEnumerable<IUIMediaItem> items)
+        {
+            var files = string.Join(";", items.Select(item => item.Uri.LocalPath));
+            Process.Start(new ProcessStartInfo("mailto:?body=" + Uri.EscapeDataString(files)) { UseShellExecute = true });
+        }
+    }
+}
