@@ -2,10 +2,12 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Windows;
+using Elnolin.Sdk;
+using Elnolin.Sdk.ViewModels;
 
 namespace FaceRecognition.Example
 {
-    /// <summary>Does the host's part: composes the plug-in's parts, starts them and shows a window.</summary>
+    /// <summary>Does the host's part: composes the plug-in's parts, starts them and shows the faces view in a window.</summary>
     public static class Program
     {
         [STAThread]
@@ -18,10 +20,16 @@ namespace FaceRecognition.Example
                 new AssemblyCatalog(Path.Combine(folder, "MediaHub.Sdk.dll")));
             using (var container = new CompositionContainer(catalog))
             {
+                CompositionHelper.Default.Container = container;
+
                 // The host creates the observers of its main view model at start-up; the plug-in starts with them.
                 container.GetExportedValues<object>("Core.MainViewModel.Observer");
 
-                var window = new Window { Title = "Faces", Width = 1024, Height = 768 };
+                var mainView = container.GetExportedValue<IMainViewModel>();
+                mainView.TrySelectView("MainViewMode.FaceBrowsing", null);
+                var facesView = mainView.CurrentContentViewModel;
+
+                var window = new Window { Title = facesView.Title, Width = 1024, Height = 768, DataContext = facesView };
                 application.Run(window);
             }
         }

@@ -59,7 +59,7 @@ namespace Elnolin.Sdk.ViewModels
             return true;
         }
 
-        /// <summary>Shows the view exported for the view mode with the given item context.</summary>
+        /// <summary>Shows the view exported for the view mode, active, with the given item context.</summary>
         public bool TrySelectView(string viewMode, object itemContext)
         {
             var view = ViewOf(viewMode);
@@ -68,7 +68,13 @@ namespace Elnolin.Sdk.ViewModels
                 return false;
             }
 
-            CurrentContentViewModel = view;
+            if (CurrentContentViewModel != view)
+            {
+                CurrentContentViewModel?.Deactivate();
+                CurrentContentViewModel = view;
+                view.Activate();
+            }
+
             view.ItemContext = itemContext;
             return true;
         }

@@ -707,6 +707,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             this.IsGroupingVisible = false;
 
             this.FaceItemViewMode = FaceItemViewMode.FaceLicenseMessage;
+            this.IsLimitedFunctionality = true;
             this.ReportPropertyChanged("Title");
             this.IsHeaderVisible = false;
             this.ReportPropertyChanged("IsHeaderVisible");
