@@ -1,6 +1,5 @@
 using Nero.Library;
 using Nero.Library.Extensions;
-using Nero.Library.UI.Input;
 using Nero.MediaLibrary;
 using Elnolin.Plugins.FaceRecognition.Dialogs;
 using Elnolin.Plugins.FaceRecognition.Helpers;

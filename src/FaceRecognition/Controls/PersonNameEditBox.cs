@@ -9,7 +9,6 @@ using Nero.Library.Extensions;
 using Elnolin.Plugins.FaceRecognition.Resources;
 using Elnolin.Plugins.FaceRecognition.ViewModels;
 using Elnolin.Sdk.Helper;
-using Elnolin.Sdk.Helper.Behaviors;
 
 namespace Elnolin.Plugins.FaceRecognition.Controls
 {

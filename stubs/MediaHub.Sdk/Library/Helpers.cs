@@ -231,3 +231,58 @@ namespace Nero.Library
         }
     }
 }
+
+namespace Nero.Library
+{
+    using System.Windows;
+    using System.Windows.Data;
+
+    public class PropertyChangedEventArgs<T> : EventArgs
+    {
+        public PropertyChangedEventArgs(T oldValue, T newValue)
+        {
+            OldValue = oldValue;
+            NewValue = newValue;
+        }
+
+        public T OldValue { get; private set; }
+
+        public T NewValue { get; private set; }
+    }
+
+    /// <summary>Follows a property of an object through a WPF binding and tells when its value changes.</summary>
+    public sealed class PropertyBinding<T> : DependencyObject, IDisposable
+    {
+        private static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
+            "Value", typeof(T), typeof(PropertyBinding<T>), new PropertyMetadata(default(T), Value_Changed));
+
+        public PropertyBinding(object source, string path)
+            : this(source, BindingMode.OneWay, path)
+        {
+        }
+
+        public PropertyBinding(object source, BindingMode mode, string path)
+        {
+            BindingOperations.SetBinding(this, ValueProperty, new Binding(path) { Source = source, Mode = mode });
+        }
+
+        public event EventHandler<PropertyChangedEventArgs<T>> ValueChanged;
+
+        public T Value
+        {
+            get { return (T)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        public void Dispose()
+        {
+            BindingOperations.ClearBinding(this, ValueProperty);
+        }
+
+        private static void Value_Changed(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        {
+            var binding = (PropertyBinding<T>)sender;
+            binding.ValueChanged?.Invoke(binding, new PropertyChangedEventArgs<T>((T)e.OldValue, (T)e.NewValue));
+        }
+    }
+}

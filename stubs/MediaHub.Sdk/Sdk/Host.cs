@@ -45,6 +45,20 @@ namespace Elnolin.Sdk
 
 namespace Elnolin.Sdk.Attributes
 {
+    /// <summary>Exports a view under the contract of the view mode it shows; the host pairs it with that mode's view model.</summary>
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class ExportViewAttribute : ExportAttribute
+    {
+        public ExportViewAttribute(string viewMode)
+            : base(viewMode, typeof(FrameworkElement))
+        {
+            ViewMode = viewMode;
+        }
+
+        public string ViewMode { get; private set; }
+    }
+
     /// <summary>Exports a view model under the contract of the view mode it serves.</summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -9,10 +9,38 @@ using Nero.Framework.MediaLibrary;
 using Nero.Framework.SmmContracts.MediaLibrary;
 using Nero.MediaLibrary;
 
-namespace Elnolin.Sdk
+namespace Nero.Library.Extensions
 {
-    public static class ApplicationExtensions
+    public static class UIExtensions
     {
+        /// <summary>The nearest element of the type above this one in the visual tree, or null.</summary>
+        public static T TryFindAncestor<T>(this DependencyObject element) where T : DependencyObject
+        {
+            return element.TryFindAncestor<T>(ancestor => true);
+        }
+
+        /// <summary>The nearest element of the type above this one that matches, or null.</summary>
+        public static T TryFindAncestor<T>(this DependencyObject element, Func<T, bool> match) where T : DependencyObject
+        {
+            for (var parent = Parent(element); parent != null; parent = Parent(parent))
+            {
+                var ancestor = parent as T;
+                if (ancestor != null && match(ancestor))
+                {
+                    return ancestor;
+                }
+            }
+
+            return null;
+        }
+
+        private static DependencyObject Parent(DependencyObject element)
+        {
+            return element is System.Windows.Media.Visual || element is System.Windows.Media.Media3D.Visual3D
+                ? System.Windows.Media.VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
+        }
+
         /// <summary>The window the user works in: the active one, else the main window.</summary>
         public static Window FindActiveWindow(this Application application)
         {

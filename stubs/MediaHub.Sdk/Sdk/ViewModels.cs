@@ -146,6 +146,12 @@ namespace Elnolin.Sdk.ViewModels
             get { return RawFileName + Extension; }
         }
 
+        /// <summary>The file's own image, loaded when first asked for.</summary>
+        public System.Windows.Media.ImageSource RealThumbnail
+        {
+            get { return Uri == null ? null : Nero.Library.ImageProvider.CreateImageSource(Uri, false); }
+        }
+
         public bool IsInLibrary
         {
             get { return FileKey > 0; }
