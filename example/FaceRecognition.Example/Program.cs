@@ -27,9 +27,11 @@ namespace FaceRecognition.Example
 
                 var mainView = container.GetExportedValue<IMainViewModel>();
                 mainView.TrySelectView("MainViewMode.FaceBrowsing", null);
-                var facesView = mainView.CurrentContentViewModel;
+                var facesViewModel = mainView.CurrentContentViewModel;
 
-                var window = new Window { Title = facesView.Title, Width = 1024, Height = 768, DataContext = facesView };
+                // The host pairs the view model with the view exported for the same view mode.
+                var facesView = container.GetExportedValue<FrameworkElement>("MainViewMode.FaceBrowsing");
+                var window = new Window { Title = facesViewModel.Title, Width = 1024, Height = 768, Content = facesView, DataContext = facesViewModel };
                 application.Run(window);
             }
         }

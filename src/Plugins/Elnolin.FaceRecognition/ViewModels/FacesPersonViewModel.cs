@@ -40,9 +40,17 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             }
         }
 
+        /// <summary>The name shown; the name the user types in its place renames the person.</summary>
         public string DisplayPersonName
         {
             get { return string.IsNullOrEmpty(PersonName) ? Strings.IDS_PLUGIN_FACES_SHOW_UNNAMED_PERSON : PersonName; }
+            set
+            {
+                if (value != DisplayPersonName)
+                {
+                    RenamePersonName(value);
+                }
+            }
         }
 
         public FacePersonGroupingKind PersonKind
