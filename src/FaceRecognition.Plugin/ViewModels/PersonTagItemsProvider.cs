@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using System.Data.Entity;
 using System.Linq;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Elnolin.Sdk.Attributes;

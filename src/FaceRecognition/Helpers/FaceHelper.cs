@@ -12,6 +12,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
     {
         FaceReset,
         FaceModified,
+        NewFaceAdded = FaceModified,
         FaceDeleted,
 
         FaceConfirmed,

@@ -47,7 +47,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 return;
             }
 
-            if (e.ChangedType == DataChangedType.Deleted || personList.Any(person => e.Faces.Any(face => face.FKPerson == person.PersonKey)))
+            if (e.ChangedType == FaceDataChangedType.FaceDeleted || personList.Any(person => e.Faces.Any(face => face.FKPerson == person.PersonKey)))
             {
                 //Uid could be changed frequently, add delay operation
                 Restart();

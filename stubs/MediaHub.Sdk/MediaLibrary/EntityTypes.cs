@@ -119,6 +119,11 @@ namespace Nero.Framework.MediaLibrary
 
     public class File : EntityObject
     {
+        public File()
+        {
+            StateInternal = 0;
+        }
+
         public long PKFile { get { return Get<long>("PKFile"); } set { Set("PKFile", value); } }
         public long FKFolder { get { return Get<long>("FKFolder"); } set { Set("FKFolder", value); } }
         public string DriveId { get { return Get<string>("DriveId"); } set { Set("DriveId", value); } }
@@ -159,6 +164,7 @@ namespace Nero.Framework.MediaLibrary
     public class Folder : EntityObject
     {
         public long PKFolder { get { return Get<long>("PKFolder"); } set { Set("PKFolder", value); } }
+        public long FKDrive { get { return Get<long>("FKDrive"); } set { Set("FKDrive", value); } }
     }
 
     public class Drive : EntityObject

@@ -30,7 +30,7 @@ namespace Elnolin.Sdk
     }
 
     /// <summary>The host's settings that every view shares.</summary>
-    public interface ICoreSettings
+    public interface ICoreSettings : System.ComponentModel.INotifyPropertyChanged
     {
         bool HideOfflineFiles { get; }
         bool IsTimelineSortAscending { get; }

@@ -63,10 +63,26 @@ namespace Elnolin.Sdk.ViewModels
             get { return false; }
         }
 
-        /// <summary>The mode of the content view this view hosts, for the views that host one.</summary>
-        public string ContentViewMode { get; set; }
+        private string contentViewMode;
 
-        public MainViewModelBase ContentViewModel { get; set; }
+        /// <summary>The mode of the content view this view hosts; setting it shows that view, active.</summary>
+        public string ContentViewMode
+        {
+            get { return contentViewMode; }
+            set
+            {
+                contentViewMode = value;
+                var view = CompositionHelper.Default.Container.GetExportedValueOrDefault<ViewModelBase>(value) as MainViewModelBase;
+                if (view != ContentViewModel)
+                {
+                    ContentViewModel?.Deactivate();
+                    ContentViewModel = view;
+                    view?.Activate();
+                }
+            }
+        }
+
+        public MainViewModelBase ContentViewModel { get; private set; }
 
         public bool IsActive
         {
@@ -145,8 +161,13 @@ namespace Elnolin.Sdk.ViewModels
         }
 
         /// <summary>Called by the host when it shows the view.</summary>
-        public void Activate()
+        public void Activate(string parameter = null)
         {
+            if (isActive)
+            {
+                return;
+            }
+
             isActive = true;
             LibraryAdapter.FilesChanged += LibraryAdapter_FilesChanged;
             OnActivated();
@@ -155,6 +176,11 @@ namespace Elnolin.Sdk.ViewModels
         /// <summary>Called by the host when it hides the view.</summary>
         public void Deactivate()
         {
+            if (!isActive)
+            {
+                return;
+            }
+
             isActive = false;
             LibraryAdapter.FilesChanged -= LibraryAdapter_FilesChanged;
             OnDeactivated();
@@ -227,6 +253,20 @@ namespace Elnolin.Sdk.ViewModels
         }
 
         protected virtual void OnSearchQueryChanged()
+        {
+        }
+
+        /// <summary>Called by the host when a serial number is activated in its app store.</summary>
+        protected virtual void OnAppStoreSerialNumberActivated(ActivationEventArgs e)
+        {
+        }
+
+        protected virtual void OnAppStoreSerialNumberInactivated(ActivationEventArgs e)
+        {
+        }
+
+        /// <summary>Called by the host once all plug-ins are loaded.</summary>
+        protected virtual void OnPluginsLoadingCompleted()
         {
         }
 

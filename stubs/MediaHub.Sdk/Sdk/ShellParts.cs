@@ -31,8 +31,16 @@ namespace Elnolin.Sdk.ViewModels
             UploadCommand = new GenericCommand();
         }
 
+        private MainViewModelBase selectedView;
+
         public MainViewModelBase CurrentViewModel { get; private set; }
-        public MainViewModelBase CurrentContentViewModel { get; private set; }
+
+        /// <summary>The content view of the current view, or the view last selected on its own.</summary>
+        public MainViewModelBase CurrentContentViewModel
+        {
+            get { return CurrentViewModel != null && CurrentViewModel.ContentViewModel != null ? CurrentViewModel.ContentViewModel : selectedView; }
+        }
+
         public int ThumbnailSize { get; set; }
         public bool IsShowDemoWizard { get; set; }
         public bool IsOpenInWindowsExplorerVisible { get; set; }
@@ -71,7 +79,7 @@ namespace Elnolin.Sdk.ViewModels
             if (CurrentContentViewModel != view)
             {
                 CurrentContentViewModel?.Deactivate();
-                CurrentContentViewModel = view;
+                selectedView = view;
                 view.Activate();
             }
 

@@ -152,6 +152,11 @@ namespace Elnolin.Sdk.ViewModels
             get { return Uri == null ? null : Nero.Library.ImageProvider.CreateImageSource(Uri, false); }
         }
 
+        public bool IsLocalFile
+        {
+            get { return Uri != null && Uri.IsFile; }
+        }
+
         public bool IsInLibrary
         {
             get { return FileKey > 0; }

@@ -12,7 +12,6 @@ using Elnolin.Plugins.FaceRecognition.Views;
 using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.ViewModels;
-using Nero.MediaLibrary.Common;
 using System.Windows;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels

@@ -14,7 +14,6 @@ using Nero.Library;
 using Nero.Library.Extensions;
 using Nero.Library.Helper;
 using Nero.MediaLibrary;
-using Nero.MediaLibrary.EntityFramework;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Elnolin.Plugins.FaceRecognition.Properties;
 using Elnolin.Plugins.FaceRecognition.Resources;

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using Nero.Library;
 using Elnolin.Plugins.FaceRecognition.ViewModels;
 using Elnolin.Sdk;
+using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.ViewModels;
 
 namespace Elnolin.Plugins.FaceRecognition.Controls
@@ -12,6 +13,7 @@ namespace Elnolin.Plugins.FaceRecognition.Controls
     /// <summary>
     /// Interaction logic for FacesStartPageTaskControl.xaml
     /// </summary>
+    [ExportView(FacesStartPageTaskViewModel.ContractName)]
     public partial class FacesStartPageTaskControl
     {
         public FacesStartPageTaskControl()
