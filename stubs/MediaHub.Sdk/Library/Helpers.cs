@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-namespace Nero
+namespace Nero.Library
 {
     public sealed class MHStackTrace
     {
@@ -30,6 +30,12 @@ namespace Nero.Library
         public static FileStream OpenRead(string path)
         {
             return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        }
+
+        public static bool IsReadOnly(Uri uri)
+        {
+            return uri != null && uri.IsFile && System.IO.File.Exists(uri.LocalPath) &&
+                   (System.IO.File.GetAttributes(uri.LocalPath) & FileAttributes.ReadOnly) != 0;
         }
     }
 }

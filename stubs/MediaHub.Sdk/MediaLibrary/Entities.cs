@@ -37,6 +37,9 @@ namespace Nero.Framework.MediaLibrary
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
         private Dictionary<string, object> saved;
 
+        /// <summary>The tables the entity was added to.</summary>
+        internal Entities Owner { get; set; }
+
         internal bool IsSaved
         {
             get { return saved != null; }
@@ -143,6 +146,7 @@ namespace Nero.Framework.MediaLibrary
         private void Add(EntityObject entity, Action<long> setKey)
         {
             setKey(nextKey++);
+            entity.Owner = this;
             Table(entity.GetType()).Add(entity);
         }
 

@@ -139,8 +139,8 @@ namespace Nero.Framework.MediaLibrary
         /// <summary>Whether the file is in the recycle bin.</summary>
         public bool IsRemoved
         {
-            get { return ((StateInternal ?? 0) & (int)FileState.Removed) != 0; }
-            set { StateInternal = value ? (StateInternal ?? 0) | (int)FileState.Removed : (StateInternal ?? 0) & ~(int)FileState.Removed; }
+            get { return ((StateInternal ?? 0) & (int)Nero.Framework.SmmContracts.MediaLibrary.FileState.Removed) != 0; }
+            set { StateInternal = value ? (StateInternal ?? 0) | (int)Nero.Framework.SmmContracts.MediaLibrary.FileState.Removed : (StateInternal ?? 0) & ~(int)Nero.Framework.SmmContracts.MediaLibrary.FileState.Removed; }
         }
 
         public MediaKind MediaKind
@@ -155,6 +155,44 @@ namespace Nero.Framework.MediaLibrary
         /// <summary>Whether that save moved the file into or out of the recycle bin.</summary>
         public bool IsRemovedChanged { get; internal set; }
 
+        public string FileName
+        {
+            get { return Uri == null ? null : System.IO.Path.GetFileNameWithoutExtension(Uri.LocalPath); }
+        }
+
+        public string Extension
+        {
+            get { return Uri == null ? null : System.IO.Path.GetExtension(Uri.LocalPath); }
+        }
+
+        /// <summary>Where the file's content is: downloaded for the files on this machine.</summary>
+        public FileStates FileState
+        {
+            get { return Uri != null && Uri.IsFile ? FileStates.Downloaded : FileStates.UnKnown; }
+        }
+
+        /// <summary>The file's folder: its folder entity, or the folder its path names.</summary>
+        public Folder Folder
+        {
+            get
+            {
+                var folder = Owner == null ? null : Owner.Folder.FirstOrDefault(item => item.PKFolder == FKFolder);
+                if (folder != null || Uri == null)
+                {
+                    return folder;
+                }
+
+                var path = Uri.LocalPath;
+                var driveEnd = path.IndexOf(':');
+                var folderEnd = path.LastIndexOfAny(new[] { '\\', '/' });
+                return new Folder
+                {
+                    FolderName = path.Substring(driveEnd + 1, folderEnd - driveEnd),
+                    Volume = new Drive { VolumeName = driveEnd < 0 ? string.Empty : path.Substring(0, driveEnd + 1) }
+                };
+            }
+        }
+
         public static File GetFile(Entities entities, long fileKey)
         {
             return entities.File.FirstOrDefault(file => file.PKFile == fileKey);
@@ -165,6 +203,16 @@ namespace Nero.Framework.MediaLibrary
     {
         public long PKFolder { get { return Get<long>("PKFolder"); } set { Set("PKFolder", value); } }
         public long FKDrive { get { return Get<long>("FKDrive"); } set { Set("FKDrive", value); } }
+        public string FolderName { get { return Get<string>("FolderName"); } set { Set("FolderName", value); } }
+
+        private Drive volume;
+
+        /// <summary>The drive of the folder.</summary>
+        public Drive Volume
+        {
+            get { return volume ?? (Owner == null ? null : Owner.Drive.FirstOrDefault(drive => drive.PKDrive == FKDrive)); }
+            set { volume = value; }
+        }
     }
 
     public class Drive : EntityObject
@@ -172,6 +220,7 @@ namespace Nero.Framework.MediaLibrary
         public long PKDrive { get { return Get<long>("PKDrive"); } set { Set("PKDrive", value); } }
         public string DriveId { get { return Get<string>("DriveId"); } set { Set("DriveId", value); } }
         public bool IsConnected { get { return Get<bool>("IsConnected"); } set { Set("IsConnected", value); } }
+        public string VolumeName { get { return Get<string>("VolumeName"); } set { Set("VolumeName", value); } }
     }
 
     public class FaceGroup : EntityObject
@@ -227,6 +276,22 @@ namespace Nero.Framework.SmmContracts.MediaLibrary
         Video = 2,
         Audio = 3,
         Face = 4,
+    }
+
+    /// <summary>Where a file's content is.</summary>
+    public enum FileStates
+    {
+        UnKnown,
+        Downloaded,
+        Offline,
+    }
+
+    public enum ErrorState
+    {
+        NoError,
+        NoWriteAccess,
+        ReadOnly,
+        GeneralError,
     }
 
     [Flags]

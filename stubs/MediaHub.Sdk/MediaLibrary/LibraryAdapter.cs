@@ -30,6 +30,12 @@ namespace Nero.Framework.MediaLibrary
             get { return new PersonRepository(Entities); }
         }
 
+        /// <summary>A new unique id for a face or file.</summary>
+        public static string GenerateGuid()
+        {
+            return System.Guid.NewGuid().ToString();
+        }
+
         public void Save()
         {
             Save(true);

@@ -17,6 +17,9 @@ namespace Nero.MediaLibrary
     {
         bool IsMarked { get; set; }
         bool IsFileOffline { get; }
+        int Width { get; }
+        int Height { get; }
+        Nero.Framework.SmmContracts.MediaLibrary.ErrorState ErrorState { get; set; }
     }
 
     /// <summary>What the host does with a media item for the user.</summary>
@@ -25,6 +28,15 @@ namespace Nero.MediaLibrary
         public static bool IsMediaItemInLibrary(this IMediaItem item)
         {
             return item.IsInLibrary;
+        }
+
+        public static void SetErrorState(this IMediaItem item, Nero.Framework.SmmContracts.MediaLibrary.ErrorState state)
+        {
+            var uiItem = item as IUIMediaItem;
+            if (uiItem != null)
+            {
+                uiItem.ErrorState = state;
+            }
         }
 
         /// <summary>Hands the item's file to the system's print command.</summary>

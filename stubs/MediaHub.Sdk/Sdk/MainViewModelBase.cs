@@ -15,6 +15,7 @@ namespace Elnolin.Sdk.ViewModels
     public interface IMainViewModel
     {
         MainViewModelBase CurrentViewModel { get; }
+        string ViewMode { get; }
         MainViewModelBase CurrentContentViewModel { get; }
         int ThumbnailSize { get; set; }
         bool IsShowDemoWizard { get; }
@@ -42,11 +43,6 @@ namespace Elnolin.Sdk.ViewModels
 
         private object itemContext;
         private bool isActive;
-
-        public IMainViewModel MainView
-        {
-            get { return CompositionHelper.Default.Container.GetExportedValue<IMainViewModel>(); }
-        }
 
         public virtual string Title
         {

@@ -86,6 +86,26 @@ namespace Elnolin.Sdk.Dialogs
 
 namespace Elnolin.Sdk.Helper
 {
+    public class CloseToolWindowEventArgs : EventArgs
+    {
+        /// <summary>Set by a handler that keeps its tool window open.</summary>
+        public bool Cancel { get; set; }
+    }
+
+    /// <summary>Closes the image editor's open tool window (a sidebar or dialog) before another opens.</summary>
+    public static class ToolWindowHelper
+    {
+        public static event EventHandler<CloseToolWindowEventArgs> CloseToolWindow;
+
+        /// <summary>Asks the open tool window to close; tells whether it did.</summary>
+        public static bool TryCloseToolWindow()
+        {
+            var e = new CloseToolWindowEventArgs();
+            CloseToolWindow?.Invoke(null, e);
+            return !e.Cancel;
+        }
+    }
+
     /// <summary>Deletes library items: into the recycle bin, or for good.</summary>
     public sealed class DeleteHelperBase
     {

@@ -35,6 +35,9 @@ namespace Elnolin.Sdk.ViewModels
 
         public MainViewModelBase CurrentViewModel { get; private set; }
 
+        /// <summary>The mode of the view shown.</summary>
+        public string ViewMode { get; private set; }
+
         /// <summary>The content view of the current view, or the view last selected on its own.</summary>
         public MainViewModelBase CurrentContentViewModel
         {
@@ -64,6 +67,7 @@ namespace Elnolin.Sdk.ViewModels
             }
 
             CurrentViewModel = view;
+            ViewMode = viewMode;
             return true;
         }
 

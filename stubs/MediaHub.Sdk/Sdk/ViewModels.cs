@@ -43,6 +43,11 @@ namespace Elnolin.Sdk.ViewModels
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
+        public IMainViewModel MainView
+        {
+            get { return CompositionHelper.Default.Container.GetExportedValue<IMainViewModel>(); }
+        }
+
         /// <summary>Reports the properties changed, and each property that depends on one of them.</summary>
         public void ReportPropertyChanged(params string[] propertyNames)
         {
@@ -140,6 +145,7 @@ namespace Elnolin.Sdk.ViewModels
         public double? Longitude { get; set; }
         public double? Latitude { get; set; }
         public string TagString { get; set; }
+        public Nero.Framework.SmmContracts.MediaLibrary.ErrorState ErrorState { get; set; }
 
         public string FileName
         {

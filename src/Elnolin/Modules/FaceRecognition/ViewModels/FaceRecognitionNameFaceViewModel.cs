@@ -1284,7 +1284,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                mediaLibrary =>
                {
                    this.selectedImageState = (from file in mediaLibrary.Entities.File
-                                                  where file.MediaKind == mediaKindString
+                                                  where file.MediaKindString == mediaKindString
                                                      && file.FileName  == fileName
                                                      && file.Extension == fileExtension
                                                      && file.Folder.FolderName == folderName
@@ -1292,7 +1292,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                               select file.FileState).FirstOrDefault();
 
                    this.selectedImageFileKey = (from file in mediaLibrary.Entities.File
-                                                    where file.MediaKind == mediaKindString
+                                                    where file.MediaKindString == mediaKindString
                                                        && file.FileName  == fileName
                                                        && file.Extension == fileExtension
                                                        && file.Folder.FolderName == folderName
