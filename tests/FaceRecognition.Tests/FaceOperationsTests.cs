@@ -138,6 +138,81 @@ namespace FaceRecognition.Tests
             Assert.Throws<ArgumentException>(() => FaceOperations.RenamePersons(new long[0], "Nobody", -1));
         }
 
+        [Fact]
+        public void AFaceAddedByHandWithANameIsConfirmedForThatPersonNewOrExisting()
+        {
+            var photoKey = Library.AddPhoto().PKFile;
+            var name = "Hand " + photoKey;
+
+            FaceOperations.AddManualFace(photoKey, "first-" + photoKey, "1,1,10,10", name);
+            FaceOperations.AddManualFace(photoKey, "second-" + photoKey, "20,1,10,10", name.ToUpperInvariant());
+
+            var faces = Library.Get(mediaLibrary => mediaLibrary.Entities.Face.Where(face => face.FKFile == photoKey).ToList());
+            Assert.Equal(2, faces.Count);
+            Assert.All(faces, face => Assert.True(face.IsManual));
+            Assert.All(faces, face => Assert.Equal(FaceState.Confirmed, face.State));
+            Assert.Single(faces.Select(face => face.FKPerson).Distinct());
+            Assert.Equal(name, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, faces[0].FKPerson).PersonName));
+        }
+
+        [Fact]
+        public void RemovingAPersonsOnlyFaceMakesItAnUnnamedPersonAndDeletesThePerson()
+        {
+            var face = Library.AddUnnamedPersonFace(Library.AddPhoto().PKFile);
+            FaceOperations.ConfirmFace(face.PKFace, "Gone " + face.PKFace);
+            var personKey = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).FKPerson);
+
+            FaceOperations.RemoveFaceFromPerson(face.PKFace);
+
+            var stored = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace));
+            Assert.Equal(FaceState.Unmatched, stored.State);
+            Assert.NotEqual(personKey, stored.FKPerson);
+            Assert.Equal(string.Empty, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, stored.FKPerson).PersonName));
+            Assert.Null(Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, personKey)));
+        }
+
+        [Fact]
+        public void IgnoringAnUnnamedPersonsKeyFaceDeletesFaceAndPersonAndDeletingANamedPersonKeepsItsFacesUnnamed()
+        {
+            var photoKey = Library.AddPhoto().PKFile;
+            var ignored = Library.AddUnnamedPersonFace(photoKey);
+            var named = Library.AddUnnamedPersonFace(photoKey);
+            FaceOperations.ConfirmFace(named.PKFace, "Deleted " + named.PKFace);
+            var personKey = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, named.PKFace).FKPerson);
+
+            FaceOperations.IgnoreFace(ignored.PKFace);
+            FaceOperations.DeletePerson(personKey);
+
+            Assert.Null(Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, ignored.PKFace)));
+            Assert.Null(Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, ignored.FKPerson)));
+            Assert.Null(Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, personKey)));
+            var kept = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, named.PKFace));
+            Assert.Equal(FaceState.Unmatched, kept.State);
+            Assert.Equal(string.Empty, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, kept.FKPerson).PersonName));
+        }
+
+        [Fact]
+        public void GroupsKeepTheirPersonsOnceAndAreRenamedAndDeleted()
+        {
+            var face = Library.AddUnnamedPersonFace(Library.AddPhoto().PKFile);
+            FaceOperations.ConfirmFace(face.PKFace, "Member " + face.PKFace);
+            var personKey = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).FKPerson);
+            var group = FaceOperations.AddFaceGroup("Group " + face.PKFace);
+
+            FaceOperations.AddFaceGroupPerson(group.PKGroup, personKey);
+            FaceOperations.AddFaceGroupPerson(group.PKGroup, personKey);
+            FaceOperations.RenameFaceGroup(group.PKGroup, "Renamed group " + face.PKFace);
+
+            Assert.Equal(1, Library.Get(mediaLibrary => mediaLibrary.Entities.FaceGroupPerson.Count(item => item.FKGroup == group.PKGroup && item.FKPerson == personKey)));
+            Assert.Equal("Renamed group " + face.PKFace, Library.Get(mediaLibrary => FaceGroup.GetFaceGroup(mediaLibrary.Entities, group.PKGroup).GroupName));
+
+            FaceOperations.RemoveFaceGroupPerson(group.PKGroup, personKey);
+            FaceOperations.DeleteGroup(group.PKGroup);
+
+            Assert.False(Library.Get(mediaLibrary => mediaLibrary.Entities.FaceGroupPerson.Any(item => item.FKGroup == group.PKGroup)));
+            Assert.Null(Library.Get(mediaLibrary => FaceGroup.GetFaceGroup(mediaLibrary.Entities, group.PKGroup)));
+        }
+
         /// <summary>The photo as the engine reads it, at the given file time.</summary>
         private static Photo ReadPhoto(File photo, DateTime modificationTime)
         {
