@@ -18,9 +18,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         protected static IQueryable<FaceItemViewModel> BaseQuery(Entities entities)
         {
             return from face in entities.Face
-                   where face.FKPerson > 0 &&
-                         (face.StateInternal == (int)FaceState.Unmatched || face.StateInternal == (int)FaceState.ConflictResolved ||
-                          face.StateInternal == (int)FaceState.ConflictedResolved || face.StateInternal == (int)FaceState.Confirmed)
+                   where IsPersonFace(face)
                    join file in entities.File on face.FKFile equals file.PKFile
                    where ((file.StateInternal ?? 0) & (int)FileState.Removed) == 0
                    join person in entities.Person on face.FKPerson equals person.PKPerson
@@ -38,6 +36,16 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                        PersonKindAsNumber = (int)(string.IsNullOrEmpty(person.PersonName) ? FacePersonGroupingKind.UnnamedPerson : FacePersonGroupingKind.NamedPerson),
                        FolderKey = file.FKFolder
                    };
+        }
+
+        /// <summary>
+        /// Whether the face shows a person: it has one, unnamed, suggested or confirmed.
+        /// </summary>
+        internal static bool IsPersonFace(Face face)
+        {
+            return face.FKPerson > 0 &&
+                   (face.StateInternal == (int)FaceState.Unmatched || face.StateInternal == (int)FaceState.ConflictResolved ||
+                    face.StateInternal == (int)FaceState.ConflictedResolved || face.StateInternal == (int)FaceState.Confirmed);
         }
 
         /// <summary>

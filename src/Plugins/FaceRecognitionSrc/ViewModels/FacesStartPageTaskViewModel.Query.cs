@@ -16,9 +16,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             var photos = entities.File.Where(file => ((file.StateInternal ?? 0) & (int)FileState.Removed) == 0)
                                       .Select(file => file.PKFile);
             var faceCounts = (from face in entities.Face
-                              where face.FKPerson > 0 &&
-                                    (face.StateInternal == (int)FaceState.Unmatched || face.StateInternal == (int)FaceState.ConflictResolved ||
-                                     face.StateInternal == (int)FaceState.ConflictedResolved || face.StateInternal == (int)FaceState.Confirmed)
+                              where FacesBrowsingViewModelBase.IsPersonFace(face)
                               join fileKey in photos on face.FKFile equals fileKey
                               group face by face.FKPerson).ToDictionary(faces => faces.Key, faces => faces.Count());
 
