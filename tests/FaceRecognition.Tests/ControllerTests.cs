@@ -1,7 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Elnolin.Plugins.FaceRecognition;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Nero.Framework.MediaLibrary;
+using Nero.Framework.SmmContracts.MediaLibrary;
+using File = Nero.Framework.MediaLibrary.File;
 using Xunit;
 
 namespace FaceRecognition.Tests
@@ -34,6 +39,41 @@ namespace FaceRecognition.Tests
             Assert.True(Library.WaitFor(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).State == FaceState.Unmatched));
             var personKey = Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).FKPerson);
             Assert.Equal(string.Empty, Library.Get(mediaLibrary => Person.GetPerson(mediaLibrary.Entities, personKey).PersonName));
+        }
+
+        [Fact]
+        public void AForcedDetectionOfAPhotoThatCannotBeReadEndsInError()
+        {
+            var photo = Library.Get(mediaLibrary =>
+            {
+                var file = new File { Uri = new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg")), MediaKind = MediaKind.Photo };
+                mediaLibrary.Entities.AddToFile(file);
+                mediaLibrary.Save();
+                return file;
+            });
+            var states = new List<ForceDetectingState>();
+            EventHandler<ForceDetectingEventArgs> handler = (sender, e) =>
+            {
+                lock (states)
+                {
+                    if (e.PhotoKey == photo.PKFile)
+                    {
+                        states.Add(e.State);
+                    }
+                }
+            };
+            FaceRecognitionController.Instance.ForceDetectingStateChanged += handler;
+            try
+            {
+                FaceRecognitionController.Instance.ForceDetectFace(photo.PKFile);
+
+                Assert.True(Library.WaitFor(mediaLibrary => { lock (states) { return states.Contains(ForceDetectingState.Error); } }));
+                Assert.Equal(ForceDetectingState.Started, states.First());
+            }
+            finally
+            {
+                FaceRecognitionController.Instance.ForceDetectingStateChanged -= handler;
+            }
         }
 
         [Fact]

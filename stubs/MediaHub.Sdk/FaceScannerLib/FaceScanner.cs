@@ -269,7 +269,7 @@ namespace Elnolin.Plugin.FaceScannerLib
             }
         }
 
-        /// <summary>Reads the photo files; a file that cannot be read is passed over.</summary>
+        /// <summary>Reads the photo files; a file that cannot be read is reported as given up (canceled).</summary>
         private void Detect(Photo photo)
         {
             try
@@ -280,11 +280,11 @@ namespace Elnolin.Plugin.FaceScannerLib
             }
             catch (IOException)
             {
-                return;
+                photo.IsCanceled = true;
             }
             catch (UnauthorizedAccessException)
             {
-                return;
+                photo.IsCanceled = true;
             }
 
             Raise(FaceDetected, new FaceDetectedEventArgs

@@ -15,7 +15,7 @@ using Nero.MediaLibrary;
 namespace Elnolin.Sdk.ViewModels
 {
     [Export(typeof(IMainViewModel))]
-    public class MainViewModel : IMainViewModel
+    public class MainViewModel : IMainViewModel, INotifyPropertyChanged
     {
         public MainViewModel()
         {
@@ -35,8 +35,20 @@ namespace Elnolin.Sdk.ViewModels
 
         public MainViewModelBase CurrentViewModel { get; private set; }
 
+        private string viewMode;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         /// <summary>The mode of the view shown.</summary>
-        public string ViewMode { get; private set; }
+        public string ViewMode
+        {
+            get { return viewMode; }
+            private set
+            {
+                viewMode = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ViewMode"));
+            }
+        }
 
         /// <summary>The content view of the current view, or the view last selected on its own.</summary>
         public MainViewModelBase CurrentContentViewModel

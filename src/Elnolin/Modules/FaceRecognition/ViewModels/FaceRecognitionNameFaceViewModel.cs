@@ -405,7 +405,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     && (face.StateInternal == (int)FaceState.NewlyIdentified
                                         || face.StateInternal == (int)FaceState.SemiIdentified
                                         || face.StateInternal == (int)FaceState.Identified
-                                        || face.StateInternal == (int)FaceState.Ignored)
+                                        || face.StateInternal == (int)FaceState.Confirmed)
                                 select new FaceFrame
                                 {
                                     FaceKey = face.PKFace,
@@ -490,7 +490,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                             CultureInfo.CurrentCulture,
                                             Strings.IDS_PLUGIN_FACES_ALSOSUGGESTED,
                                             list[faceKey].PersonName);
-                                case FaceState.Ignored:
+                                case FaceState.Confirmed:
                                     return list[faceKey].PersonName;
                                 default:
                                     return string.Empty;
@@ -1206,7 +1206,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 if (this.isScanningFaces)
                 {
                     this.isScanningFaces = false;
-                    FaceRecognitionController.Instance.ForceDetectingStateChanged -= this.FaceRecognitionController_ForceDetectingStateChanged;
                 }
 
                 this.annotationPanel.Children.Clear();

@@ -40,7 +40,7 @@ namespace Elnolin.Plugins.FaceRecognition.Controls
                 FaceWidth = Math.Max(sizer.Width, Math.Min(panel.ActualWidth - LeftOffset, FaceWidth + e.HorizontalChange));
                 FaceHeight = Math.Max(sizer.Height, Math.Min(panel.ActualHeight - TopOffset, FaceHeight + e.VerticalChange));
             };
-            var face = new Grid();
+            var face = new Grid { HorizontalAlignment = HorizontalAlignment.Left };
             face.Children.Add(frame);
             face.Children.Add(mover);
             face.Children.Add(sizer);

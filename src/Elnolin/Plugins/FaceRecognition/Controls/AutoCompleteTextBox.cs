@@ -164,7 +164,10 @@ namespace Elnolin.Plugins.FaceRecognition.Controls
 
         private void Window_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // the frames mark a click on their own buttons as handled for themselves; the window's click goes on
+            var handled = e.Handled;
             PreviewWindowMouseLeftButtonDown?.Invoke(sender, e);
+            e.Handled = handled;
         }
     }
 
