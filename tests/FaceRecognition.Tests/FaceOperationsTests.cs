@@ -213,6 +213,27 @@ namespace FaceRecognition.Tests
             Assert.Null(Library.Get(mediaLibrary => FaceGroup.GetFaceGroup(mediaLibrary.Entities, group.PKGroup)));
         }
 
+        [Fact]
+        public void DeletingAPersonOrAGroupRemovesItsGroupRows()
+        {
+            var photoKey = Library.AddPhoto().PKFile;
+            var personKeys = new[] { Library.AddUnnamedPersonFace(photoKey), Library.AddUnnamedPersonFace(photoKey) }.Select(face =>
+            {
+                FaceOperations.ConfirmFace(face.PKFace, "Grouped " + face.PKFace);
+                return Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).FKPerson);
+            }).ToList();
+            var group = FaceOperations.AddFaceGroup("Cascade " + photoKey);
+            personKeys.ForEach(personKey => FaceOperations.AddFaceGroupPerson(group.PKGroup, personKey));
+
+            FaceOperations.DeletePerson(personKeys[0]);
+
+            Assert.Equal(new[] { personKeys[1] }, Library.Get(mediaLibrary => mediaLibrary.Entities.FaceGroupPerson.Where(item => item.FKGroup == group.PKGroup).Select(item => item.FKPerson).ToList()));
+
+            FaceOperations.DeleteGroup(group.PKGroup);
+
+            Assert.False(Library.Get(mediaLibrary => mediaLibrary.Entities.FaceGroupPerson.Any(item => item.FKPerson == personKeys[1])));
+        }
+
         /// <summary>The photo as the engine reads it, at the given file time.</summary>
         private static Photo ReadPhoto(File photo, DateTime modificationTime)
         {

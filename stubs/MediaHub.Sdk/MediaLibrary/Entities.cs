@@ -114,6 +114,14 @@ namespace Nero.Framework.MediaLibrary
             {
                 Table(item.GetType()).Remove(item);
                 deleted.Add(item);
+
+                // a person's or a group's group rows are deleted with it
+                var person = item as Person;
+                var group = item as FaceGroup;
+                foreach (var row in FaceGroupPerson.Where(row => (person != null && row.FKPerson == person.PKPerson) || (group != null && row.FKGroup == group.PKGroup)).ToList())
+                {
+                    DeleteObject(row);
+                }
             }
         }
 

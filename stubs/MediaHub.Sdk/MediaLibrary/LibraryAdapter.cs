@@ -1,7 +1,7 @@
-// Stand-in for the host's media library: one library thread runs every action against the in-memory
-// entities, and each save raises FaceChanged, PersonChanged and FilesChanged with what it changed.
+// Stand-in for the host's media library: one library thread, running a dispatcher as the host's does, runs
+// every action against the in-memory entities, and each save raises FaceChanged, PersonChanged and FilesChanged
+// with what it changed.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -80,16 +80,25 @@ namespace Nero.Framework.MediaLibrary
 
     public class LibraryAdapter
     {
-        private readonly BlockingCollection<LibraryOperation> queue = new BlockingCollection<LibraryOperation>();
         private readonly Thread thread;
         private readonly MediaLibrary mediaLibrary;
+        private Dispatcher dispatcher;
 
         public LibraryAdapter()
         {
             mediaLibrary = new MediaLibrary(this);
             TaskScheduler = new TaskScheduler();
-            thread = new Thread(Run) { IsBackground = true, Name = "MediaLibrary" };
+
+            // The library thread runs a dispatcher: actions run by priority, and timers made on the thread tick.
+            var ready = new ManualResetEventSlim();
+            thread = new Thread(() =>
+            {
+                dispatcher = Dispatcher.CurrentDispatcher;
+                ready.Set();
+                Dispatcher.Run();
+            }) { IsBackground = true, Name = "MediaLibrary" };
             thread.Start();
+            ready.Wait();
         }
 
         public event EventHandler<FaceChangedEventArgs> FaceChanged;
@@ -113,25 +122,24 @@ namespace Nero.Framework.MediaLibrary
             {
                 action(library);
                 return null;
-            });
+            }, priority);
         }
 
-        public T Invoke<T>(Func<MediaLibrary, T> function, DispatcherPriority priority)
+        public T Invoke<T>(Func<MediaLibrary, T> function)
         {
-            return Invoke(function);
+            return Invoke(function, DispatcherPriority.Normal);
         }
 
         /// <summary>Runs the function on the library thread and waits for its result.</summary>
-        public T Invoke<T>(Func<MediaLibrary, T> function)
+        public T Invoke<T>(Func<MediaLibrary, T> function, DispatcherPriority priority)
         {
-            if (Thread.CurrentThread == thread)
+            if (IsLibraryThread)
             {
                 return function(mediaLibrary);
             }
 
             T result = default(T);
-            var operation = new LibraryOperation(this, () => result = function(mediaLibrary));
-            queue.Add(operation);
+            var operation = BeginInvoke(priority, library => result = function(library));
             operation.Wait();
             if (operation.Error != null)
             {
@@ -146,11 +154,11 @@ namespace Nero.Framework.MediaLibrary
             return BeginInvoke(DispatcherPriority.Normal, action);
         }
 
-        /// <summary>Queues the action for the library thread; actions run in the order they were queued.</summary>
+        /// <summary>Queues the action for the library thread; actions of one priority run in the order they were queued.</summary>
         public LibraryOperation BeginInvoke(DispatcherPriority priority, Action<MediaLibrary> action)
         {
             var operation = new LibraryOperation(this, () => action(mediaLibrary));
-            queue.Add(operation);
+            dispatcher.BeginInvoke(priority, (Action)operation.Run);
             return operation;
         }
 
@@ -202,18 +210,6 @@ namespace Nero.Framework.MediaLibrary
             if (!files.IsEmpty)
             {
                 FilesChanged?.Invoke(sender, files);
-            }
-        }
-
-        private void Run()
-        {
-            foreach (var operation in queue.GetConsumingEnumerable())
-            {
-                operation.Run();
-                if (operation.Error != null)
-                {
-                    System.Diagnostics.Trace.TraceError(operation.Error.ToString());
-                }
             }
         }
     }
@@ -279,6 +275,7 @@ namespace Nero.Framework.MediaLibrary
             catch (Exception exception)
             {
                 Error = exception;
+                System.Diagnostics.Trace.TraceError(exception.ToString());
             }
 
             done.Set();

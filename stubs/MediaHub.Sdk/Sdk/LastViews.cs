@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Windows.Threading;
 using Elnolin.Sdk.ViewModels;
 
 namespace Elnolin.Sdk.Features.LastView
@@ -50,12 +51,15 @@ namespace Elnolin.Sdk.Features.LastView
         {
         }
 
+        /// <summary>Waits up to five seconds for the content view to load, running the dispatcher meanwhile, then selects the view.</summary>
         public override bool TrySelectView(IDictionary<string, object> configuration)
         {
-            var loaded = new System.Threading.ManualResetEventSlim();
-            EventHandler handler = (sender, e) => loaded.Set();
+            var frame = new DispatcherFrame();
+            EventHandler handler = (sender, e) => frame.Continue = false;
+            var timeout = new DispatcherTimer(TimeSpan.FromSeconds(5), DispatcherPriority.Normal, handler, Dispatcher.CurrentDispatcher);
             AttachLoadedEventHandler(handler);
-            loaded.Wait(TimeSpan.FromSeconds(5));
+            Dispatcher.PushFrame(frame);
+            timeout.Stop();
             DetachLoadedEventHandler(handler);
             return base.TrySelectView(configuration);
         }
