@@ -2,6 +2,9 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using Elnolin.Sdk;
 using Elnolin.Sdk.ViewModels;
 
@@ -31,7 +34,15 @@ namespace FaceRecognition.Example
 
                 // The host pairs the view model with the view exported for the same view mode.
                 var facesView = container.GetExportedValue<FrameworkElement>("MainViewMode.FaceBrowsing");
-                var window = new Window { Title = facesViewModel.Title, Width = 1024, Height = 768, Content = facesView, DataContext = facesViewModel };
+                // The host's search box and zoom slider: the search goes to the view shown, the zoom to the main view model.
+                var search = new TextBox { Width = 200, Margin = new Thickness(4) };
+                search.SetBinding(TextBox.TextProperty, new Binding("SearchQuery") { Source = facesViewModel, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+                var zoom = new Slider { Width = 200, Margin = new Thickness(4), Minimum = 50, Maximum = 300 };
+                zoom.SetBinding(RangeBase.ValueProperty, new Binding("ThumbnailSize") { Source = mainView, Mode = BindingMode.TwoWay });
+                var hostBar = new StackPanel { Orientation = Orientation.Horizontal, Children = { search, zoom } };
+                DockPanel.SetDock(hostBar, Dock.Top);
+
+                var window = new Window { Title = facesViewModel.Title, Width = 1024, Height = 768, Content = new DockPanel { Children = { hostBar, facesView } }, DataContext = facesViewModel };
                 application.Run(window);
             }
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Elnolin.Sdk.Helper;
+using Elnolin.Sdk.Resources;
 using Nero.Framework.MediaLibrary;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
@@ -8,7 +9,10 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     /// <summary>How the faces overview shows the persons.</summary>
     public enum FaceThumbnailShowMode
     {
+        [LocalizableDescription("IDS_PLUGIN_FACES_STACKVIEW")]
         StackView,
+
+        [LocalizableDescription("IDS_PLUGIN_FACES_PERSONVIEW")]
         PersonView,
     }
 
@@ -16,8 +20,18 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     {
         private readonly CustomObservableCollection<KeyValuePair<long, long>> faceKeyMappingList = new CustomObservableCollection<KeyValuePair<long, long>>();
 
-        /// <summary>Whether the overview shows person stacks or single persons.</summary>
-        public FaceThumbnailShowMode FaceThumbnailShowMode { get; set; }
+        private FaceThumbnailShowMode faceThumbnailShowMode;
+
+        /// <summary>Whether the overview shows person stacks or the persons as a list.</summary>
+        public FaceThumbnailShowMode FaceThumbnailShowMode
+        {
+            get { return faceThumbnailShowMode; }
+            set
+            {
+                faceThumbnailShowMode = value;
+                ReportPropertyChanged("FaceThumbnailShowMode");
+            }
+        }
 
         /// <summary>The persons of each group, with their face counts, by group key.</summary>
         public IEnumerable<IGrouping<long, GroupPersonItem>> GroupPersonItemCollection

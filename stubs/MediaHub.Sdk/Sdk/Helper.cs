@@ -53,7 +53,10 @@ namespace Elnolin.Sdk.Helper
 
     public enum ItemSortMode
     {
+        [Elnolin.Sdk.Resources.LocalizableDescription("IDS_DATE")]
         TimelineSort,
+
+        [Elnolin.Sdk.Resources.LocalizableDescription("IDS_NAME")]
         AlphabeticalSort,
     }
 }

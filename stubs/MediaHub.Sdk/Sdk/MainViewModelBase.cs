@@ -188,8 +188,14 @@ namespace Elnolin.Sdk.ViewModels
             OnLoaded();
         }
 
+        /// <summary>Selects the items: a view model that keeps its own selection (its own SetSelectedItems) is handed them.</summary>
         public void SetSelectedItems(IList<IUIMediaItem> items)
         {
+            var own = GetType().GetMethod("SetSelectedItems", new[] { typeof(IList<IUIMediaItem>) });
+            if (own != null && own.DeclaringType != typeof(MainViewModelBase))
+            {
+                own.Invoke(this, new object[] { items });
+            }
         }
 
         /// <summary>Marks or unmarks the items.</summary>

@@ -56,7 +56,24 @@ namespace Elnolin.Sdk.ViewModels
             get { return CurrentViewModel != null && CurrentViewModel.ContentViewModel != null ? CurrentViewModel.ContentViewModel : selectedView; }
         }
 
-        public int ThumbnailSize { get; set; }
+        private int thumbnailSize;
+
+        /// <summary>The zoom of the thumbnails; the content view shown gets it too.</summary>
+        public int ThumbnailSize
+        {
+            get { return thumbnailSize; }
+            set
+            {
+                thumbnailSize = value;
+                if (CurrentContentViewModel != null)
+                {
+                    CurrentContentViewModel.ThumbnailSize = value;
+                }
+
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ThumbnailSize"));
+            }
+        }
+
         public bool IsShowDemoWizard { get; set; }
         public bool IsOpenInWindowsExplorerVisible { get; set; }
         public int ShowWindowsExplorerCount { get; private set; }
@@ -96,6 +113,7 @@ namespace Elnolin.Sdk.ViewModels
             {
                 CurrentContentViewModel?.Deactivate();
                 selectedView = view;
+                view.ThumbnailSize = ThumbnailSize;
                 view.Activate();
             }
 

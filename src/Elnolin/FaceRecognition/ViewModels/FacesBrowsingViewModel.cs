@@ -646,7 +646,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                         }
                                         else
                                         {
-                                            this.FaceItemViewMode = FaceItemViewMode.Description;
+                                            // Nothing queried yet: the library decides between the person stacks and the description.
+                                            this._queryDataHandler_Finished(this, EventArgs.Empty);
+                                            return;
                                         }
                                     }
                                     break;

@@ -2519,7 +2519,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             isFirstChunk, isLastChunk, cachedItems
                         );
                     isFirstChunk = false;
-                } while (enumerator.Current != null);
+                } while (!isLastChunk);
             }
             finally
             {
