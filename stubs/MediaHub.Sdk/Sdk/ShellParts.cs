@@ -22,13 +22,30 @@ namespace Elnolin.Sdk.ViewModels
             ThumbnailSize = 100;
             ShowWindowsExplorerCount = 10;
             OpenWindowsExplorerCount = 10;
-            ChangeDateAndTimeCommand = new GenericCommand();
-            CreateSlideshowCommand = new GenericCommand();
-            CreateVirtualAlbumCommand = new GenericCommand();
-            EditImageCommand = new GenericCommand();
-            OpenFileDialogCommand = new GenericCommand();
-            PublishCommand = new GenericCommand();
-            UploadCommand = new GenericCommand();
+            ChangeDateAndTimeCommand = HostCommand("Change date and time");
+            CreateSlideshowCommand = HostCommand("Create slideshow");
+            CreateVirtualAlbumCommand = HostCommand("Create virtual album");
+            EditImageCommand = new GenericCommand { ExecuteCallback = EditImage };
+            OpenFileDialogCommand = HostCommand("Open file dialog");
+            PublishCommand = HostCommand("Publish");
+            UploadCommand = HostCommand("Upload");
+        }
+
+        /// <summary>A command of the host's own dialogs and services: the stand-in takes what it is handed and shows nothing.</summary>
+        internal static ICommand HostCommand(string name)
+        {
+            return new GenericCommand { ExecuteCallback = parameter => Trace.WriteLine(name + ": " + (parameter ?? "the selection")) };
+        }
+
+        /// <summary>Opens the image editor on the current item of the items the content view hands over for editing.</summary>
+        private void EditImage(object imageEditMode)
+        {
+            var provider = CurrentContentViewModel as IEditImageItemsProvider;
+            var items = provider == null ? null : provider.Items as System.ComponentModel.ICollectionView;
+            if (items != null && items.CurrentItem is IUIMediaItem && TrySelectOverview("MainViewMode.ImageEdit"))
+            {
+                ((ImageEditViewModel)CurrentViewModel).SelectedItem = (IUIMediaItem)items.CurrentItem;
+            }
         }
 
         private MainViewModelBase selectedView;
@@ -146,7 +163,7 @@ namespace Elnolin.Sdk.ViewModels
     {
         public MediaInfoViewModel()
         {
-            RenameItemCommand = new GenericCommand();
+            RenameItemCommand = MainViewModel.HostCommand("Rename item");
         }
 
         public bool IsForceUpdate { get; set; }

@@ -708,6 +708,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     },
                     e =>
                     {
+                        var person = e as FacesPersonViewModel;
+                        if (person != null)
+                        {
+                            RemovePersonFromCurrentGroup(person.PersonKey);
+                        }
                     });
             }
         }

@@ -353,6 +353,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             BeginUpdateQuery(UpdateQueryMode.Force);
         }
 
+        /// <summary>Assigns the selected faces to the person whose key is the parameter.</summary>
+        public ICommand AssignToPersonCommand => new GenericCommand(CanAssignToPerson, AssignToPerson);
+
         bool CanAssignToPerson(object parameter)
         {
             if (parameter is not null && !SelectedFaceItems.IsNullOrEmpty())
@@ -379,7 +382,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 {
                     var oldPersonKey = item.PersonKey;
                     var fileKeys = SelectedFaceItems.Where(it => it is FaceItemViewModel faceItem && Equals(faceItem.PersonKey, oldPersonKey))
-                        .Select(it => it.FileKey).ToList();
+                        .Select(it => ((FaceItemViewModel)it).FaceKey).ToList();
                     FaceOperations.MergeUnnamedPersonToPerson(item.PersonKey, personKey, fileKeys);
                     return;
                 }

@@ -127,7 +127,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 // Merge persons
                 List<long> personIDs = persons.Select(item => item.PersonKey).Distinct().ToList();
                 long personKey = -1L;
-                var personKeyFace = facePersonList.FirstOrDefault(item => personIDs.Contains(item.PersonKeyFaceKey));
+                var personKeyFace = facePersonList.FirstOrDefault(item => personIDs.Contains(item.PersonKey));
                 if (personKeyFace == null)
                 {
                     var personCollection = facePersonList.Where(item => !string.IsNullOrEmpty(item.PersonName)).OrderBy(item => item.FaceCount);
@@ -177,7 +177,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             else
             {
                 // Face detail view
-                var person = facePersonList.FirstOrDefault(item => item.PersonName == SelectedPersons.FirstOrDefault().PersonName);
+                var person = facePersonList.FirstOrDefault(item => item.PersonKey == SelectedPersons.FirstOrDefault().PersonKey);
                 if (person == null)
                 {
                     return false;
