@@ -68,7 +68,10 @@ namespace FaceRecognition.Tests
                 FaceRecognitionController.Instance.ForceDetectFace(photo.PKFile);
 
                 Assert.True(Library.WaitFor(mediaLibrary => { lock (states) { return states.Contains(ForceDetectingState.Error); } }));
-                Assert.Equal(ForceDetectingState.Started, states.First());
+                lock (states)
+                {
+                    Assert.Equal(ForceDetectingState.Started, states.First());
+                }
             }
             finally
             {
