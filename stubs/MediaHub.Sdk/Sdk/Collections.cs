@@ -82,10 +82,11 @@ namespace Elnolin.Sdk.Helper
             AddRange(items);
         }
 
-        /// <summary>Tells the views that items changed in a way the collection did not see.</summary>
+        /// <summary>Tells the views that items changed in a way the collection did not see; a change of several items, or of none, shows them all again.</summary>
         public void ReportCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            OnCollectionChanged(e);
+            var isOneItemChange = (e.NewItems == null || e.NewItems.Count == 1) && (e.OldItems == null || e.OldItems.Count == 1);
+            OnCollectionChanged(isOneItemChange ? e : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
 
