@@ -117,6 +117,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         protected override void OnSearchQueryChanged()
         {
             InternalUpdateFilter();
+            if (IsFaceStackView)
+            {
+                // the refiltered stacks are new groups: the person lists follow them
+                DirectUpdatePersonCollection();
+            }
+
             prePersonFilterMode = FacePersonFilterMode.Undefined;
             UpdatePersonFilter();
         }
