@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using Elnolin.Plugin.FaceScannerLib;
 using Elnolin.Plugins.FaceRecognition;
 using Elnolin.Plugins.FaceRecognition.Helpers;
 using Nero.Framework.MediaLibrary;
 using Nero.Framework.SmmContracts.MediaLibrary;
+using Nero.MediaLibrary;
 using File = Nero.Framework.MediaLibrary.File;
 using Xunit;
 
@@ -76,6 +79,56 @@ namespace FaceRecognition.Tests
             finally
             {
                 FaceRecognitionController.Instance.ForceDetectingStateChanged -= handler;
+            }
+        }
+
+        [Fact]
+        public void AFaceDetectedEventWithoutAPhotoIsPassedOver()
+        {
+            typeof(FaceRecognitionController).GetMethod("FaceScanner_FaceDetected", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(FaceRecognitionController.Instance, new object[] { FaceScanner.Instance, new FaceDetectedEventArgs() });
+        }
+
+        [Fact]
+        public void DisconnectingADriveCancelsTheDetectionOfItsPhotosAlone()
+        {
+            var onConnectedDrive = Library.AddPhoto();
+            var onRemovedDrive = Library.AddPhoto();
+            var removedDrive = Library.Get(mediaLibrary =>
+            {
+                var connected = new Drive { DriveId = Guid.NewGuid().ToString(), IsConnected = true };
+                var removed = new Drive { DriveId = Guid.NewGuid().ToString() };
+                mediaLibrary.Entities.AddToDrive(connected);
+                mediaLibrary.Entities.AddToDrive(removed);
+                File.GetFile(mediaLibrary.Entities, onConnectedDrive.PKFile).DriveId = connected.DriveId;
+                File.GetFile(mediaLibrary.Entities, onRemovedDrive.PKFile).DriveId = removed.DriveId;
+                mediaLibrary.Save();
+                return removed;
+            });
+            var canceled = (HashSet<long>)typeof(FaceScanner).GetField("canceledPhotos", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(FaceScanner.Instance);
+            var deviceChanged = (EventHandler<MediaLibraryDeviceChangedEventArgs>)typeof(LibraryAdapter)
+                .GetField("DeviceChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MediaLibraries.LocalLibrary);
+            var userCanceled = typeof(FaceRecognitionController).GetField("isUserCancelDetect", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(Library.WaitFor(mediaLibrary => onConnectedDrive.IsFaceDetected && onRemovedDrive.IsFaceDetected));
+
+            try
+            {
+                // The user stops the scan right after the drive goes: no new scan clears the photos the engine was told to cancel.
+                Library.Run(mediaLibrary =>
+                {
+                    deviceChanged(MediaLibraries.LocalLibrary, new MediaLibraryDeviceChangedEventArgs(removedDrive));
+                    userCanceled.SetValue(FaceRecognitionController.Instance, true);
+                });
+
+                Assert.True(Library.WaitFor(mediaLibrary => { lock (canceled) { return canceled.Contains(onRemovedDrive.PKFile); } }));
+                lock (canceled)
+                {
+                    Assert.DoesNotContain(onConnectedDrive.PKFile, canceled);
+                }
+            }
+            finally
+            {
+                userCanceled.SetValue(FaceRecognitionController.Instance, false);
             }
         }
 

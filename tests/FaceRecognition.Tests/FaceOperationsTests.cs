@@ -72,6 +72,16 @@ namespace FaceRecognition.Tests
         }
 
         [Fact]
+        public void ConfirmingAFaceWithAnEmptyNameLeavesItUnconfirmed()
+        {
+            var face = Library.AddUnnamedPersonFace(Library.AddPhoto().PKFile);
+
+            FaceOperations.ConfirmFace(face.PKFace, string.Empty);
+
+            Assert.Equal(FaceState.Unmatched, Library.Get(mediaLibrary => Face.GetFace(mediaLibrary.Entities, face.PKFace).State));
+        }
+
+        [Fact]
         public void ConfirmingAFaceForAnExistingPersonMovesItThere()
         {
             var photoKey = Library.AddPhoto().PKFile;

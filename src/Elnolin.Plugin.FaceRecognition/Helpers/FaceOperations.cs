@@ -502,14 +502,14 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     return;
                 }
 
-                if (faceKind != FaceState.Confirmed)
-                {
-                    MoveFaceToPerson(mediaLibrary.Entities, personFaceKey, personKey, FaceState.Confirmed);
-                }
-
                 if (string.IsNullOrEmpty(targetPerson.PersonName))
                 {
                     throw new NotSupportedException("Set key face for an unamed person is forbidden");
+                }
+
+                if (faceKind != FaceState.Confirmed)
+                {
+                    MoveFaceToPerson(mediaLibrary.Entities, personFaceKey, personKey, FaceState.Confirmed);
                 }
 
                 var personFace = Face.GetFace(mediaLibrary.Entities, personFaceKey);
@@ -913,6 +913,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             if (string.IsNullOrEmpty(newPersonName))
             {
                 Trace.TraceError("Invalid operation to confirm a face with an empty name");
+                return;
             }
 
             LibraryAdapter.Invoke(mediaLibrary =>
@@ -955,7 +956,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             }
 
             var faceEntities = new List<Face>();
-            faceKeys.OrderBy(item => item);
+            faceKeys = faceKeys.OrderBy(item => item);
             foreach (var faceKey in faceKeys)
             {
                 var face = Face.GetFace(entities, faceKey);
@@ -1512,6 +1513,8 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     {
                         item.State = FaceState.Deleted;
                     }
+
+                    mediaLibrary.Save();
                 }
 
                 CleanFaces();

@@ -124,8 +124,8 @@ namespace Elnolin.Plugins.FaceRecognition
                     IQueryable<Nero.Framework.MediaLibrary.File> files = mediaLibrary.Entities.File
                         .Where((file) => file.MediaKindString == mediaKindString && (file.StateInternal == null || (file.StateInternal & (int)Nero.Framework.SmmContracts.MediaLibrary.FileState.HasError) == 0));
                     var drives = files.SelectMany((file) => mediaLibrary.Entities.Drive, (file, drive) => new { file, drive })
-                        .Where((h) => (h.drive.IsConnected && h.file.DriveId == h.drive.DriveId) || (h.drive.PKDrive == e.Entity.PKDrive))
-                        .Select((h) => h.file.PKFile);
+                        .Where((h) => h.file.DriveId == h.drive.DriveId && h.drive.PKDrive == e.Entity.PKDrive)
+                        .Select((h) => h.file.PKFile).ToList();
                     if (drives != null && drives.Any())
                     {
                         CancelDetectPhotos(drives);
@@ -168,6 +168,7 @@ namespace Elnolin.Plugins.FaceRecognition
 
         private void FaceScanner_InitializeFinished(Object sender, InitializeFinishedEventArgs e)
         {
+            FaceScanner.Instance.InitializeFinished -= FaceScanner_InitializeFinished;
             if (e.ResultType == InitializeResultType.Success)
             {
                 lock (syncObj)
@@ -187,7 +188,6 @@ namespace Elnolin.Plugins.FaceRecognition
                 }
                 System.Diagnostics.Trace.TraceInformation(e.Message);
             }
-            FaceScanner.Instance.InitializeFinished -= FaceScanner_InitializeFinished;
         }
 
         private void FaceScanner_ScanStarted(Object sender, EventArgs e)
@@ -239,7 +239,7 @@ namespace Elnolin.Plugins.FaceRecognition
         {
             if (e == null)
                 return;
-            if (!e.BasePhoto.IsCanceled)
+            if (e.BasePhoto != null && !e.BasePhoto.IsCanceled)
             {
                 if (!FaceOperations.ProcessFaceDetected(e.BasePhoto, e))
                 {
@@ -387,6 +387,12 @@ namespace Elnolin.Plugins.FaceRecognition
 
         public void Shutdown()
         {
+            lock (syncObj)
+            {
+                this.scannerInitializeState = FaceScannerInitializeState.Uninitialized;
+            }
+
+            FaceScanner.Instance.InitializeFinished -= FaceScanner_InitializeFinished;
             FaceScanner.Instance.FaceDetected -= FaceScanner_FaceDetected;
             FaceScanner.Instance.FaceIdentified -= FaceScanner_FaceIdentified;
             FaceScanner.Instance.ScanStarted -= FaceScanner_ScanStarted;
@@ -399,6 +405,7 @@ namespace Elnolin.Plugins.FaceRecognition
             libraryAdapter.FolderRenamed -= LibraryAdapter_FolderRenamed;
 
             libraryAdapter.TaskScheduler.TaskCompleted -= TaskScheduler_TaskCompleted;
+            FaceOperations.FaceChanged -= HandleFaceDataChanged;
         }
 
         private void CancelDetectPhotos(IEnumerable<long> photos)
