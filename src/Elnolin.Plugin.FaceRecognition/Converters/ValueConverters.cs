@@ -114,7 +114,7 @@ namespace Elnolin.Plugins.FaceRecognition.Converters
                return 0;
             }
 
-            return System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / System.Convert.ToDouble(parameter, System.Globalization.CultureInfo.InvariantCulture);
+            return System.Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture) / System.Convert.ToDouble(parameter, System.Globalization.CultureInfo.InvariantCulture) - 28;
          }
          catch (InvalidCastException) { }
          return 0;

@@ -58,7 +58,6 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 isQueryRunning.Dispose();
                 isQueryRunning = null;
             }
-            viewModel = DataContext as FacesBrowsingViewModelBase;
             if (viewModel != null)
             {
                 contentView.SelectionChanged -= contentView_SelectionChanged;
@@ -89,7 +88,7 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 
         private void QueryLoaded_ValueChanged(object sender, PropertyChangedEventArgs<bool> e)
         {
-            if (viewModel != null)
+            if (viewModel != null && !e.NewValue)
             {
                 contentView.SetSelectedItemCollection(viewModel.GroupSelectedItems);
             }
@@ -108,7 +107,6 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             isIgnoreSelectedItemChanged = true;
             try
             {
-                viewModel = DataContext as FacesBrowsingViewModelBase;
                 if (viewModel != null)
                 {
                     DetailCollectionView = viewModel.DetailCollectionView;

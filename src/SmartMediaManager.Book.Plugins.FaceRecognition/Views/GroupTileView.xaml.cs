@@ -81,7 +81,6 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 				isQueryRunning = null;
 			}
 
-			viewModel = DataContext as FacesBrowsingViewModelBase;
 			if (viewModel != null)
 			{
 				contentView.SelectionChanged -= contentView_SelectionChanged;
@@ -118,7 +117,6 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 			isIgnoreSelectedItemChanged = true;
 			try
 			{
-				viewModel = DataContext as FacesBrowsingViewModelBase;
 				if (viewModel != null)
 					DetailCollectionView = viewModel.DetailCollectionView;
 			}
@@ -130,7 +128,7 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 
 		private void QueryLoaded_ValueChanged(object sender, PropertyChangedEventArgs<bool> e)
 		{
-			if (viewModel != null)
+			if (viewModel != null && !e.NewValue)
 				contentView.SetSelectedItemCollection(viewModel.GroupSelectedItems);
 		}
 

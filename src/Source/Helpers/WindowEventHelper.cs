@@ -50,6 +50,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             var window = sender as Window;
             if (window != null)
             {
+               window.PreviewMouseLeftButtonDown -= Window_PreviewMouseLeftButtonDown;
                window.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
             }
          }
@@ -71,6 +72,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
 
          foreach (Window currentWindow in Application.Current.Windows)
          {
+            currentWindow.PreviewMouseLeftButtonDown -= Window_PreviewMouseLeftButtonDown;
             currentWindow.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
          }
       }

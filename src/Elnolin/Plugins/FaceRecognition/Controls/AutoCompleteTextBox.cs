@@ -43,9 +43,11 @@ namespace Elnolin.Plugins.FaceRecognition.Controls
             root.Children.Add(popup);
             Content = root;
 
+            // The window is kept from Loaded: once the box has left the visual tree, GetWindow no longer finds it.
+            Window window = null;
             Loaded += (sender, e) =>
             {
-                var window = Window.GetWindow(this);
+                window = Window.GetWindow(this);
                 if (window != null)
                 {
                     window.PreviewMouseLeftButtonDown += Window_PreviewMouseLeftButtonDown;
@@ -53,10 +55,10 @@ namespace Elnolin.Plugins.FaceRecognition.Controls
             };
             Unloaded += (sender, e) =>
             {
-                var window = Window.GetWindow(this);
                 if (window != null)
                 {
                     window.PreviewMouseLeftButtonDown -= Window_PreviewMouseLeftButtonDown;
+                    window = null;
                 }
             };
         }
