@@ -7,6 +7,7 @@ using Elnolin.Sdk.Composition;
 using Nero.Framework.MediaLibrary;
 using Nero.MediaLibrary;
 using Xunit;
+using File = Nero.Framework.MediaLibrary.File;
 
 namespace FaceRecognition.Tests
 {
@@ -45,7 +46,7 @@ namespace FaceRecognition.Tests
         }
 
         [Fact]
-        public void AFaceConfirmedForATaggedPersonAddsItsFileAndADeletedPersonIsRemoved()
+        public void AFaceConfirmedForATaggedPersonAddsItsFileARemovedFileTakesItOutAndADeletedPersonIsRemoved()
         {
             var first = Library.AddPhoto();
             var second = Library.AddPhoto();
@@ -65,11 +66,42 @@ namespace FaceRecognition.Tests
             Assert.Equal(new[] { first.PKFile, second.PKFile }, tag.RelatedFiles.OrderBy(key => key));
             Assert.Equal(2, tag.Occurrence);
 
+            // A file moved to the removed state takes its faces out of the tag.
+            Library.Run(mediaLibrary =>
+            {
+                File.GetFile(mediaLibrary.Entities, first.PKFile).IsRemoved = true;
+                mediaLibrary.Save();
+            });
+
+            Assert.Equal(new[] { second.PKFile }, tag.RelatedFiles);
+            Assert.Equal(1, tag.Occurrence);
+
             FaceOperations.DeletePerson(personKey);
             Library.Run(mediaLibrary => { });
 
             Assert.DoesNotContain(tag, Tags(provider));
             Assert.Contains(changes, change => change.ChangedType == TagItemsChangedType.Removed && change.Items.Contains(tag));
+        }
+
+        [Fact]
+        public void AFaceConfirmedForATaggedPersonWithoutFilesAddsItsFile()
+        {
+            var photo = Library.AddPhoto();
+            var face = Library.AddUnnamedPersonFace(photo.PKFile);
+            Library.Run(mediaLibrary =>
+            {
+                Person.GetPerson(mediaLibrary.Entities, face.FKPerson).PersonName = "Waiting " + face.PKFace;
+                mediaLibrary.Save();
+            });
+            var provider = new PersonTagItemsProvider();
+            LoadPersons(provider);
+            var tag = Tags(provider).Single(item => item.EntityKey == face.FKPerson);
+
+            FaceOperations.ConfirmFace(face.PKFace, face.FKPerson);
+            Library.Run(mediaLibrary => { });
+
+            Assert.Equal(new[] { photo.PKFile }, tag.RelatedFiles);
+            Assert.Equal(1, tag.Occurrence);
         }
 
         private static void LoadPersons(PersonTagItemsProvider provider)

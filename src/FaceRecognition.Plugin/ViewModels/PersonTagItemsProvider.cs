@@ -152,7 +152,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 if (faceWithfileKeys == null)
                     throw new ArgumentNullException("faceWithfileKeys");
                 if (this.relatedFileKeys == empty)
-                    return false;
+                    this.relatedFileKeys = new Dictionary<long, long>();
                 bool isChanged = false;
                 foreach (var faceWithfileKey in faceWithfileKeys)
                 {
@@ -257,9 +257,10 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             var changedPersons = new List<PersonTagItem>();
             if (newAllRemovedFileKeys.Any())
             {
+                var removedFaceKeys = mediaLibrary.Entities.Face.Where(face => newAllRemovedFileKeys.Contains(face.FKFile)).Select(face => face.PKFace).ToList();
                 foreach(var item in this.persons)
                 {
-                    if (item.Value.RemoveRelatedFiles(newAllRemovedFileKeys))
+                    if (item.Value.RemoveRelatedFiles(removedFaceKeys))
                         changedPersons.Add(item.Value);
                 }
             }

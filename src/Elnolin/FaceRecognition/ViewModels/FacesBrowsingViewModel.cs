@@ -81,7 +81,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            this.PersonCollection.Where(item => item.Person.PersonKey == e.Person.PersonKey).FirstOrDefault().BringIntoView();
+                            var personItem = this.PersonCollection == null ? null : this.PersonCollection.Where(item => item.Person.PersonKey == e.Person.PersonKey).FirstOrDefault();
+                            if (personItem != null)
+                            {
+                                personItem.BringIntoView();
+                            }
                         }));
                     }
                 }

@@ -418,7 +418,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 {
                     CanExecuteCallback = e =>
                         {
-                            return !this.IsFaceDetailView || this.DetailCollection == null ||this.DetailCollection.Any(item => item.FaceKind == FaceState.KnownFaceUnconfirmed);
+                            return this.IsFaceDetailView && this.DetailCollection != null && this.DetailCollection.Any(item => item.FaceKind == FaceState.KnownFaceUnconfirmed);
                         },
                     ExecuteCallback = e =>
                         {

@@ -501,8 +501,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     isSortStartup = true;
                     itemsSortingModes = CollectionViewSource.GetDefaultView(RawItemSortingModes);
 
-                    itemsSortingModes.MoveCurrentTo(SortingHelper.GetDefaultSortMode(FaceViewHelper.Instance.Settings, "Plugin.ImageVideoFaceView"));
                     itemsSortingModes.CurrentChanged += ItemSortingModes_CurrentChanged;
+                    itemsSortingModes.MoveCurrentTo(SortingHelper.GetDefaultSortMode(FaceViewHelper.Instance.Settings, "Plugin.ImageVideoFaceView"));
+                    isSortStartup = false;
                 }
                 return itemsSortingModes;
             }
@@ -617,8 +618,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 {
                     isGrouptStartup = true;
                     groupItemsSortingModes = CollectionViewSource.GetDefaultView(GroupRawItemSortingModes);
-                    groupItemsSortingModes.MoveCurrentTo(SortingHelper.GetDefaultSortMode(FaceViewHelper.Instance.Settings, "Plugin.ImageVideoFaceGroupView"));
                     groupItemsSortingModes.CurrentChanged += groupItemsSortingModes_CurrentChanged;
+                    groupItemsSortingModes.MoveCurrentTo(SortingHelper.GetDefaultSortMode(FaceViewHelper.Instance.Settings, "Plugin.ImageVideoFaceGroupView"));
+                    isGrouptStartup = false;
                 }
                 return groupItemsSortingModes;
             }
@@ -1641,7 +1643,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     () =>
                     {
                         isInternalSelectedItemsInvalid = false;
-                        if (selectedItemCollectionChanged != null)
+                        if (selectedItemCollectionChanged != null && selectedItemCollectionChanged == sender)
                         {
                             isSelectedItemsCacheDirty = true;
                             selectedItems = (sender as IEnumerable<IUIMediaItem>).ToList();
@@ -2056,6 +2058,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             Person thePerson = Person.GetPerson(mediaLibrary.Entities, personKey);
                             if (thePerson == null)
                             {
+                                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(this.QueryFinished));
                                 return;
                             }
                             var facesPerson = new FacesPersonViewModel { PersonKey = thePerson.PKPerson, PersonName = thePerson.PersonName, PersonKeyFaceKey = thePerson.FKKeyFace };
@@ -2425,6 +2428,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                 bool isFirstChunk = true;
                 bool isLastChunk = false;
+                bool isReferenceReleased = false;
 
                 do
                 {
@@ -2453,11 +2457,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     if (queryId < currentQueryId)
                                     {
                                         // queries overlap, we can abort this one
-                                        // but still the item should not added to the collection, but buildFaceStackViewReference should decrease
-                                        if (this.buildFaceStackViewReference > 0)
+                                        // but still the item should not added to the collection, but buildFaceStackViewReference should decrease once
+                                        if (!isReferenceReleased && this.buildFaceStackViewReference > 0)
                                         {
                                             this.buildFaceStackViewReference--;
                                         }
+                                        isReferenceReleased = true;
                                         return;
                                     }
 
@@ -2472,12 +2477,13 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                         if (queryId < currentQueryId)
                                         {
                                             // queries overlap, we can abort this one
-                                            // but still the item should not added to the collection, but buildFaceStackViewReference should decrease
-                                            if (this.buildFaceStackViewReference > 0)
+                                            // but still the item should not added to the collection, but buildFaceStackViewReference should decrease once
+                                            if (!isReferenceReleased && this.buildFaceStackViewReference > 0)
                                             {
                                                 this.buildFaceStackViewReference--;
                                             }
 
+                                            isReferenceReleased = true;
                                             return;
                                         }
 

@@ -444,6 +444,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 MediaLibraries.LocalLibrary.PersonChanged -= LibraryAdapter_PersonChanged;
                 MediaLibraries.LocalLibrary.FaceChanged -= LibraryAdapter_FaceChanged;
                 MediaLibraries.LocalLibrary.FilesChanged -= LibraryAdapter_FilesChanged;
+                lazyCoreSettings.Value.PropertyChanged -= CoreSettingsValue_PropertyChanged;
                 if (currentPerson != null)
                 {
                     currentPerson.RenderingStopped(null);
@@ -945,6 +946,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         if (oldPerson != null)
                         {
                             currentPersonInformationList.Remove(oldPerson);
+                            displayPersonIndex--; // the next person has moved into the removed one's place
                             if (namedPersonInformationList == emptyInformationList)
                             {
                                 namedPersonInformationList = new List<PersonInformation>();
@@ -1015,21 +1017,26 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     List<long> personKeys = allPerson.Select(item => item.PersonKey).ToList();
                     List<string> allPersonName = mediaLibrary.Entities.Person.Where(person => person.FKKeyFace != -1)
                     .Where(person => personKeys.Contains(person.PKPerson)).Select(person => person.PersonName).ToList();
+                    // The names and the percent are handed to the UI thread, which reads and renames them.
+                    List<string> names;
+                    double percent;
                     if (allPersonName.Any())
                     {
-                        personNameList = allPersonName.Where(name => !string.IsNullOrEmpty(name)).Select(name => name).ToList();
+                        names = allPersonName.Where(name => !string.IsNullOrEmpty(name)).Select(name => name).ToList();
                         int allCount = allPersonName.Count();
-                        int namedCount = personNameList.Count();
-                        NamedPersonPercent = (double)namedCount / allCount;
+                        int namedCount = names.Count();
+                        percent = (double)namedCount / allCount;
                     }
                     else
                     {
-                        personNameList = new List<string>();
-                        NamedPersonPercent = 0;
+                        names = new List<string>();
+                        percent = 0;
                     }
 
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
+                        personNameList = names;
+                        NamedPersonPercent = percent;
                         if (allPerson.Any())
                         {
                             if (lazyDummyTimer != null)

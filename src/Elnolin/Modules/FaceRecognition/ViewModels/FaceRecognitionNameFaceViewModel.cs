@@ -859,13 +859,16 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             } 
 
             var normalizedRect = this.addMissingFaceControl.NormalizedRect;
+
+            // The face was drawn on the processed item, which may no longer be the selected one: scale by its own height.
+            var zoomFactor = processItem.Height == 0 ? 1.0 : annotationPanel.ActualHeight / processItem.Height;
             var offloadedMissingFaceLocation = new FaceLocation
             {
-                X = this.addMissingFaceControl.LeftOffset / this.ZoomFactor,
-                Y = this.addMissingFaceControl.TopOffset / this.ZoomFactor,
+                X = this.addMissingFaceControl.LeftOffset / zoomFactor,
+                Y = this.addMissingFaceControl.TopOffset / zoomFactor,
 
-                Width = (int)(this.addMissingFaceControl.FaceWidth / this.ZoomFactor + 0.5),
-                Height = (int)(this.addMissingFaceControl.FaceHeight / this.ZoomFactor + 0.5)
+                Width = (int)(this.addMissingFaceControl.FaceWidth / zoomFactor + 0.5),
+                Height = (int)(this.addMissingFaceControl.FaceHeight / zoomFactor + 0.5)
             };
 
             var actualFaceName = this.addMissingFaceControl.ActualFaceName;
@@ -1166,6 +1169,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             if (this.nameFaceControl != null)
             {
                 FaceOperations.FaceChanged -= this.FaceOperations_FaceChanged;
+                ToolWindowHelper.CloseToolWindow -= this.ToolWindowHelper_CloseToolWindow;
                 if (this.visiblePanelRectBinding != null)
                 {
                     this.visiblePanelRectBinding.ValueChanged -= this.VisiblePanelRectBindingValueChanged;

@@ -130,7 +130,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var personKeyFace = facePersonList.FirstOrDefault(item => personIDs.Contains(item.PersonKey));
                 if (personKeyFace == null)
                 {
-                    var personCollection = facePersonList.Where(item => !string.IsNullOrEmpty(item.PersonName)).OrderBy(item => item.FaceCount);
+                    var personCollection = facePersonList.Where(item => personIDs.Contains(item.PersonKey) && !string.IsNullOrEmpty(item.PersonName)).OrderBy(item => item.FaceCount);
                     personKeyFace = personCollection.FirstOrDefault(item => item.FaceCount > 1);
                     if (personKeyFace == null)
                     {
@@ -510,7 +510,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     return;
                                 }
 
-                                if (removedFaceKeys.Count() + recoveredFileKeys.Count() > 200)
+                                if (removedFaceKeys.Count() + recoveredFaceKeys.Count() > 200)
                                 {
                                     if (this.IsGroupDetailView || this.IsFaceStackView || this.IsFaceDetailView ||
                                         FaceItemViewMode == FaceItemViewMode.Description)
