@@ -130,15 +130,15 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var personKeyFace = facePersonList.FirstOrDefault(item => personIDs.Contains(item.PersonKey));
                 if (personKeyFace == null)
                 {
-                    var personCollection = facePersonList.Where(item => personIDs.Contains(item.PersonKey) && !string.IsNullOrEmpty(item.PersonName)).OrderBy(item => item.FaceCount);
-                    personKeyFace = personCollection.FirstOrDefault(item => item.FaceCount > 1);
-                    if (personKeyFace == null)
+                    var personCollection = persons.Where(item => !string.IsNullOrEmpty(item.PersonName)).OrderBy(item => item.FaceCount);
+                    var namedPerson = personCollection.FirstOrDefault(item => item.FaceCount > 1);
+                    if (namedPerson == null)
                     {
                         personKey = personIDs.First();
                     }
                     else
                     {
-                        personKey = personKeyFace.PersonKey;
+                        personKey = namedPerson.PersonKey;
                     }
                 }
                 else
