@@ -665,7 +665,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             if (pendingPerson.Any())
             {
                 entities.MediaLibrary.BeginInvoke(DispatcherPriority.Background,
-                    (Action)(() => CheckPersonChanges(entities, pendingPerson.Intersect(entities.Person).ToList(), callback)));
+                    () => CheckPersonChanges(entities, pendingPerson.Intersect(entities.Person).ToList(), callback));
             }
             else
             {
@@ -678,7 +678,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
 
         private static void CheckPersonChanges(Entities entities)
         {
-            CheckPersonChanges(entities, (Action)null);
+            CheckPersonChanges(entities, null);
         }
 
         private static void CheckPersonChanges(Entities entities, Action callback)
@@ -1489,17 +1489,17 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
 
         public static void CleanFaces()
         {
-            LibraryAdapter.BeginInvoke(DispatcherPriority.Background, (Action<MediaLibrary>)(mediaLibrary =>
+            LibraryAdapter.BeginInvoke(DispatcherPriority.Background, mediaLibrary =>
             {
                 DeleteRemovedPersonsFromDb(mediaLibrary);
-                mediaLibrary.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+                mediaLibrary.BeginInvoke(DispatcherPriority.Background, () =>
                 {
                     DeleteRemovedFacesFromDb(mediaLibrary);
 
                     // After deleting faces, some persons might have no key face.
-                    mediaLibrary.BeginInvoke(DispatcherPriority.Background, (Action)(() => CheckPersonChanges(mediaLibrary.Entities, (Action)(() => { }))));
-                }));
-            }));
+                    mediaLibrary.BeginInvoke(DispatcherPriority.Background, () => CheckPersonChanges(mediaLibrary.Entities, () => { }));
+                });
+            });
         }
 
         public static void CleanAll()

@@ -20,7 +20,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public override object GroupNameFromItem(object item, int level, CultureInfo culture)
         {
             var face = item as FaceItemViewModel;
-            return face == null ? null : (object)face.FaceKey;
+            return face == null ? null : face.FaceKey;
         }
     }
 
@@ -40,7 +40,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public override object GroupNameFromItem(object item, int level, CultureInfo culture)
         {
             var face = item as FaceItemViewModel;
-            return face == null ? null : (object)face.UnnamedFaceState;
+            return face == null ? null : face.UnnamedFaceState;
         }
     }
 
@@ -50,7 +50,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         public override object GroupNameFromItem(object item, int level, CultureInfo culture)
         {
             var person = item as CollectionViewGroupWrapper;
-            return person == null ? null : (object)person.GroupingKind;
+            return person == null ? null : person.GroupingKind;
         }
     }
 }

@@ -526,7 +526,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     if (Size.Height * Size.Width >= CommonSettings.Instance.OversizedFaceImageSize)
                     {
                         int maxHeight = CommonSettings.Instance.StandardFaceImageHeight;
-                        imageSource = ImageProvider.CreateImageSource(stream, (int)((double)Size.Width / (double)Size.Height * maxHeight), maxHeight);
+                        imageSource = ImageProvider.CreateImageSource(stream, (int)((double)Size.Width / Size.Height * maxHeight), maxHeight);
                     }
 
                     isRetrievingThumbnail = false;

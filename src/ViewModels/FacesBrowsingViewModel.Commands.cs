@@ -341,7 +341,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                                 if (group.IsDetailView)
                                 {
-                                    this.Dispatcher.Invoke((Action)delegate ()
+                                    this.Dispatcher.Invoke(delegate ()
                                     {
                                         Elnolin.Plugins.FaceRecognition.ViewModels.StackItem stack = (Elnolin.Plugins.FaceRecognition.ViewModels.StackItem)group.StackCollection.GetItemAt(0);
                                         IUIMediaCollection detailCollection = this.DetailCollection;

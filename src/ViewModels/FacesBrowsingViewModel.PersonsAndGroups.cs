@@ -256,14 +256,14 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
             LibraryAdapter.DeviceChanged += MediaLibraryAdapter_DeviceChanged;
 
-            Dispatcher.BeginInvoke((Action)QueryStarted);
+            Dispatcher.BeginInvoke(QueryStarted);
             LibraryAdapter.BeginInvoke(
                 mediaLibrary =>
                 {
                     IQueryable<FacesGroupViewModel> query = GroupQuery(mediaLibrary.Entities);
                     AddItemsToGroupView(query.GetEnumerator(), mediaLibrary.Entities);
 
-                    Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => GroupsLoaded.Invoke(this, EventArgs.Empty)));
+                    Dispatcher.BeginInvoke(DispatcherPriority.Background, () => GroupsLoaded.Invoke(this, EventArgs.Empty));
                 });
         }
 
@@ -283,12 +283,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
 
                 // update the UI on the UI thread
-                Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => AddCreatedGroups(cache.GetEnumerator())));
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, () => AddCreatedGroups(cache.GetEnumerator()));
             }
             finally
             {
                 enumerator.Dispose();
-                Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)QueryFinished);
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, QueryFinished);
             }
         }
 
@@ -347,7 +347,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 long[] persons = GetGroupPersons(
                         mediaLibrary.Entities,
                         groupKey).ToArray();
-                Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() =>
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, () =>
                 {
                     FacesGroupViewModel faceGroup = faceGroupList.FirstOrDefault(
                    item => item.GroupKey == groupKey);
@@ -355,7 +355,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     {
                         faceGroup.UpdatePersonCount(persons);
                     }
-                }));
+                });
             });
         }
 

@@ -2591,14 +2591,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             QueryStarted();
             LibraryAdapter.BeginInvoke(
                 DispatcherPriority.ApplicationIdle,
-                (Action<MediaLibrary>)(
-                    mediaLibrary => this.Dispatcher.BeginInvoke(
-                        (Action)(() =>
-                        {
-                            UpdateQuery(updateQueryMode);
-                            QueryFinished();
-                        })
-                    )
+                mediaLibrary => this.Dispatcher.BeginInvoke(
+                    () =>
+                    {
+                        UpdateQuery(updateQueryMode);
+                        QueryFinished();
+                    }
                 )
             );
         }

@@ -602,13 +602,13 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             {
                 if (allRemovedFileKeys == null)
                 {
-                    SimpleTaskThreadPool.WaitDispatchOperationOrAppClosing(LibraryAdapter.BeginInvoke((Action<MediaLibrary>)(mediaLibrary =>
+                    SimpleTaskThreadPool.WaitDispatchOperationOrAppClosing(LibraryAdapter.BeginInvoke(mediaLibrary =>
                     {
                         if (allRemovedFileKeys == null)
                         {
                             allRemovedFileKeys = new HashSet<long>(mediaLibrary.Entities.File.Where(item => (item.StateInternal & 64) != 0).Select(item => item.PKFile));
                         }
-                    })));
+                    }));
                     if (SimpleTaskThreadPool.IsApplicationClosing)
                     {
                         allRemovedFileKeys = new HashSet<long>();
@@ -847,7 +847,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 {
                     CustomThreadPool.QueueUserWorkItem(() =>
                     {
-                        LibraryAdapter.Invoke((Action<MediaLibrary>)(mediaLibrary =>
+                        LibraryAdapter.Invoke(mediaLibrary =>
                         {
                             FaceItemViewModel faceItem = null;
                             var face = Face.GetFace(mediaLibrary.Entities, personInformation.KeyFace);
@@ -871,7 +871,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             {
                                 CurrentPerson = faceItem;
                             }));
-                        }), DispatcherPriority.Normal);
+                        }, DispatcherPriority.Normal);
                     });
                 }
             }
@@ -1010,7 +1010,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
             CustomThreadPool.QueueUserWorkItem(() =>
             {
-                LibraryAdapter.BeginInvoke((Action<MediaLibrary>)(mediaLibrary =>
+                LibraryAdapter.BeginInvoke(mediaLibrary =>
                 {
                     lastQueryTime = DateTime.Now;
                     List<PersonInformation> allPerson = BuildQuery(mediaLibrary.Entities).OrderByDescending(pi => pi.FaceCount).ThenBy(pi => pi.PersonKey).ToList();
@@ -1122,7 +1122,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                         QueryFinished();
                     }));
-                }));
+                });
             });
         }
     }

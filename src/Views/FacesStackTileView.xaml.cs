@@ -250,7 +250,7 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 
         private void SetItemFocus(int itemIndex, bool isNamedPerson)
         {
-            this.Dispatcher.BeginInvoke((Action)(() =>
+            this.Dispatcher.BeginInvoke(() =>
             {
                 if (isNamedPerson)
                 {
@@ -267,7 +267,7 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 }
 
                 isRenaming = false;
-            }));
+            });
         }
 
         #endregion
