@@ -12,7 +12,6 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
     {
         FaceReset,
         FaceModified,
-        NewFaceAdded = FaceModified,
         FaceDeleted,
 
         FaceConfirmed,

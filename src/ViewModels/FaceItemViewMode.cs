@@ -17,12 +17,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         FacesGroupPhoto,
         FaceLicenseMessage,
         FaceMainBrowsing,
-        FaceUpgrading,
-        Unspecified = Undefined,
-        Person = FaceStack,
-        Unnamed = FaceStack,
-        PersonDetail = FaceThumbnail,
-        FacePhotosDetail = FacePhotos,
-        FaceGroupDetail = FacesGroupThumbnail
+        FaceUpgrading
     }
 }

@@ -209,7 +209,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         FaceItemViewMode = FaceItemViewMode.Description;
                         ReportPropertyChanged("Title");
                     }
-                    else if (previousFaceItemViewMode == FaceItemViewMode.Unspecified
+                    else if (previousFaceItemViewMode == FaceItemViewMode.Undefined
                         || previousFaceItemViewMode == FaceItemViewMode.Description
                         || previousFaceItemViewMode == FaceItemViewMode.FaceLicenseMessage
                         || previousFaceItemViewMode == FaceItemViewMode.FaceUpgrading

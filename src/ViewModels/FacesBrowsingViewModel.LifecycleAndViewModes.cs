@@ -264,7 +264,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             if (thumbnailPersonKey != 0)
             {
                 this.previousFaceItemViewMode = this.FaceItemViewMode;
-                this.FaceItemViewMode = this.IsFullPhotoView ? FaceItemViewMode.FacePhotosDetail : FaceItemViewMode.PersonDetail;
+                this.FaceItemViewMode = this.IsFullPhotoView ? FaceItemViewMode.FacePhotos : FaceItemViewMode.FaceThumbnail;
                 this.InternalSelectedPersonFromStartPage = thumbnailPersonKey > 0 ? thumbnailPersonKey : ~thumbnailPersonKey;
                 this.InternalBuildFaceDetailView(thumbnailPersonKey);
             }
@@ -606,8 +606,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                         this.InternalBuildFaceDetailView();
                                     }
                                     break;
-                                case FaceItemViewMode.PersonDetail:
-                                case FaceItemViewMode.FaceGroupDetail:
+                                case FaceItemViewMode.FaceThumbnail:
+                                case FaceItemViewMode.FacesGroupThumbnail:
                                     this.FaceItemViewMode = this.previousFaceItemViewMode;
                                     actionResult = this.PersonCollection != null && !this.PersonCollection.IsNullOrEmpty();
                                     if (!actionResult)
@@ -619,8 +619,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                 default:
                                     if (this.facePersonList.Any())
                                     {
-                                        this.FaceItemViewMode = this.FaceThumbnailShowMode == FaceThumbnailShowMode.PersonView
-                                                                ? FaceItemViewMode.Person : FaceItemViewMode.FaceStack;
+                                        this.FaceItemViewMode = FaceItemViewMode.FaceStack;
 
                                         actionResult = this.FaceThumbnailShowMode == FaceThumbnailShowMode.PersonView
                                                             ? this.PersonCollection != null && !this.PersonCollection.IsNullOrEmpty()
@@ -642,7 +641,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     {
                                         if (hasNameFaces)
                                         {
-                                            this.FaceItemViewMode = FaceItemViewMode.Unnamed;
+                                            this.FaceItemViewMode = FaceItemViewMode.FaceStack;
                                             if (this.UnnamedPersonCollectionView == null)
                                             {
                                                 this.ResetFaceStackView();
@@ -730,7 +729,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 this.previousFaceItemViewMode = this.FaceItemViewMode;
                 if (thumbnailPersonKey != 0)
                 {
-                    this.FaceItemViewMode = this.IsFullPhotoView ? FaceItemViewMode.FacePhotosDetail : FaceItemViewMode.PersonDetail;
+                    this.FaceItemViewMode = this.IsFullPhotoView ? FaceItemViewMode.FacePhotos : FaceItemViewMode.FaceThumbnail;
                     this.InternalSelectedPersonFromStartPage = thumbnailPersonKey > 0 ? thumbnailPersonKey : ~thumbnailPersonKey;
                     this.InternalBuildFaceDetailView(thumbnailPersonKey);
                 }

@@ -65,7 +65,6 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
 			if (e.ChangedType == FaceDataChangedType.FaceModified ||
 				e.ChangedType == FaceDataChangedType.FaceConfirmed ||
-                e.ChangedType == FaceDataChangedType.NewFaceAdded ||
 				e.ChangedType == FaceDataChangedType.FaceDeleted)
 			{
                 MediaLibraries.LocalLibrary.BeginInvoke(mediaLibrary =>
