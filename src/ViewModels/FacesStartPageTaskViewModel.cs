@@ -254,10 +254,10 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         {
             string mediaKindString = MediaKind.Image.ToString();
             List<long> allAddedFileKeys = e.Modified.Where(file => string.Compare(file.MediaKindString, mediaKindString, StringComparison.CurrentCultureIgnoreCase) == 0 && file.ChangedProperties != null && file.ChangedProperties.Contains("StateInternal") && file.IsRemovedChanged)
-                .Where(file => (file.StateInternal & 64) == 0)
+                .Where(file => (file.StateInternal & (int)FileState.Removed) == 0)
                 .Select(item => item.PKFile).Distinct().ToList();
             List<long> modifiedAddedFileKeys = e.Modified.Where(file => string.Compare(file.MediaKindString, mediaKindString, StringComparison.CurrentCultureIgnoreCase) == 0 && file.ChangedProperties != null && file.ChangedProperties.Contains("StateInternal") && file.IsRemovedChanged)
-                .Where(file => (file.StateInternal & 64) != 0)
+                .Where(file => (file.StateInternal & (int)FileState.Removed) != 0)
                 .Select(item => item.PKFile).Distinct().ToList();
             List<long> removedFileKeys = allAddedFileKeys.Where(key => AllRemovedFileKeys.Contains(key)).ToList();
             foreach (long removed in removedFileKeys)
@@ -606,7 +606,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     {
                         if (allRemovedFileKeys == null)
                         {
-                            allRemovedFileKeys = new HashSet<long>(mediaLibrary.Entities.File.Where(item => (item.StateInternal & 64) != 0).Select(item => item.PKFile));
+                            allRemovedFileKeys = new HashSet<long>(mediaLibrary.Entities.File.Where(item => (item.StateInternal & (int)FileState.Removed) != 0).Select(item => item.PKFile));
                         }
                     }));
                     if (SimpleTaskThreadPool.IsApplicationClosing)
@@ -859,7 +859,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     FaceGuid = face.Guid,
                                     FaceLocation = face.Location,
                                     MatchedFaceKey = face.FKMatchingFace,
-                                    MatchingScore = face.StateInternal == 6 ? 1 : face.MatchingScore,
+                                    MatchingScore = face.StateInternal == (int)FaceState.Confirmed ? 1 : face.MatchingScore,
                                     FaceKindAsNumber = face.StateInternal,
                                     PersonKey = face.FKPerson,
                                     PersonName = personInformation.PersonName,

@@ -10,6 +10,7 @@ using Elnolin.Sdk.Composition;
 using Nero.MediaLibrary;
 using Nero.Library.Helper;
 using MediaKind = Nero.Framework.SmmContracts.MediaLibrary.MediaKind;
+using FileState = Nero.Framework.SmmContracts.MediaLibrary.FileState;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
@@ -114,13 +115,13 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             private void LoadRelatedFiles(MediaLibrary mediaLibrary)
             {
                 var faces = mediaLibrary.Entities.Face
-                    .Where(face => face.FKPerson == EntityKey).Where(face => face.StateInternal == 6);
+                    .Where(face => face.FKPerson == EntityKey).Where(face => face.StateInternal == (int)FaceState.Confirmed);
 
                 var faceKeys = faces
-                    .Where(face => face.FKPerson == EntityKey && face.StateInternal == 6)
-                    .Where(face => face.StateInternal == 6)
+                    .Where(face => face.FKPerson == EntityKey && face.StateInternal == (int)FaceState.Confirmed)
+                    .Where(face => face.StateInternal == (int)FaceState.Confirmed)
                     .SelectMany(face => mediaLibrary.Entities.File, (face, file) => new { face = face, file = file })
-                    .Where(item => item.file.PKFile == item.face.FKFile && (item.file.StateInternal & 64) == 0)
+                    .Where(item => item.file.PKFile == item.face.FKFile && (item.file.StateInternal & (int)FileState.Removed) == 0)
                     .OrderBy(item => item.file.PKFile);
 
                 this.relatedFileKeys = faceKeys.Select(item => new { FaceKey = item.face.PKFace, FileKey = item.face.FKFile }).ToDictionary(item => item.FaceKey, item => item.FileKey);
@@ -211,7 +212,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                 var mediaKindString = MediaKind.Picture.ToString();
                 this.allRemovedFileKeys = new HashSet<long>(mediaLibrary.Entities.File
-                    .Where(file => file != null && file.MediaKindString == mediaKindString && (file.StateInternal & 64) != 0)
+                    .Where(file => file != null && file.MediaKindString == mediaKindString && (file.StateInternal & (int)FileState.Removed) != 0)
                     .Select(item => item.PKFile));
 
                 FaceOperations.PersonChanged += FaceOperations_PersonChanged;
@@ -232,7 +233,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             var removedFileKeys = e.Modified
                 .Where(file => string.Compare(file.MediaKindString, mediaKindString, StringComparison.CurrentCultureIgnoreCase) == 0 && file.ChangedProperties != null 
                                && file.ChangedProperties.Contains("StateInternal") &&  file.IsRemovedChanged)
-                .Where(file => (file.StateInternal & 64) != 0)
+                .Where(file => (file.StateInternal & (int)FileState.Removed) != 0)
                 .Select(item => item.PKFile).Distinct().ToList();
 
 
@@ -240,7 +241,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 .Where(file => string.Compare(file.MediaKindString, mediaKindString, StringComparison.CurrentCultureIgnoreCase) == 0 && 
                                file.ChangedProperties != null
                                && file.ChangedProperties.Contains("StateInternal") && file.IsRemovedChanged)
-                .Where(file => (file.StateInternal & 64) == 0)
+                .Where(file => (file.StateInternal & (int)FileState.Removed) == 0)
                 .Select(item => item.PKFile).Distinct().ToList();
 
             var recoveredFileKeys = restoredFileKeys.Where(key => allRemovedFileKeys.Contains(key)).ToList();
@@ -265,7 +266,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
             }
             foreach (var personItem in mediaLibrary.Entities.Face
-                .Where(face => recoveredFileKeys.Contains(face.FKFile)).Where(face => face.StateInternal == 6)
+                .Where(face => recoveredFileKeys.Contains(face.FKFile)).Where(face => face.StateInternal == (int)FaceState.Confirmed)
                 .ToList().GroupBy(face => face.FKPerson, face => new KeyValuePair<long, long>(face.PKFace, face.FKFile)))
             {
                 PersonTagItem item;
@@ -312,7 +313,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     changedPersons.Add(item);
                             }
                         }
-                        foreach (var personItem in e.PersonChangedFaces.Where(item => item.Value.StateInternal == 6)
+                        foreach (var personItem in e.PersonChangedFaces.Where(item => item.Value.StateInternal == (int)FaceState.Confirmed)
                             .Where(item => !allRemovedFileKeys.Contains(item.Value.FKFile)).GroupBy(item => item.Value.FKPerson, item => new KeyValuePair<long, long>(item.Value.PKFace, item.Value.FKFile)))
                         {
                             PersonTagItem item;
@@ -330,7 +331,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             if (item.Value.RemoveRelatedFiles(faceKeys))
                                 changedPersons.Add(item.Value);
                         }
-                        foreach (var personItem in e.Faces.Where(face => face.StateInternal == 6)
+                        foreach (var personItem in e.Faces.Where(face => face.StateInternal == (int)FaceState.Confirmed)
                             .Where(face => !allRemovedFileKeys.Contains(face.FKFile))
 
                             .GroupBy(face => face.FKPerson, face => new KeyValuePair<long, long>(face.PKFace, face.FKFile)))
@@ -442,8 +443,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             IQueryable<Face> personFaceQueryable = mediaLibrary.Entities.Face
                 .Where(face => face.FKPerson >= firstKey && face.FKPerson <= lastKey)
                 .Where(face => !allRemovedFileKeys.Contains(face.FKFile))
-                .Where(face => face.StateInternal == 6)
-                .Join(mediaLibrary.Entities.File.Where(file => (file.StateInternal & 64) == 0),
+                .Where(face => face.StateInternal == (int)FaceState.Confirmed)
+                .Join(mediaLibrary.Entities.File.Where(file => (file.StateInternal & (int)FileState.Removed) == 0),
                     face => face.FKFile, file => file.PKFile, (face, file) => face);
             if (!isContinuely)
                 personFaceQueryable = personFaceQueryable.Where(face => chunkItems.Contains(face.FKPerson));
