@@ -748,28 +748,28 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     var manualFaces = new List<Face>();
                     foreach (var face in e.ModifiedFaces)
                     {
-                        var facen = Face.GetFace(mediaLibrary.Entities, face.FaceKey);
-                        if (facen == null)
+                        var faceEntity = Face.GetFace(mediaLibrary.Entities, face.FaceKey);
+                        if (faceEntity == null)
                         {
                             continue;
                         }
 
-                        if (facen != null && facen.IsManual.Value)
+                        if (faceEntity != null && faceEntity.IsManual.Value)
                         {
-                            manualFaces.Add(facen);
+                            manualFaces.Add(faceEntity);
                             continue;
                         }
 
                         if (!face.Guid.IsNullOrEmpty())
                         {
-                            faceGuids.Add(facen.Guid);
-                            facen.Guid = face.Guid;
+                            faceGuids.Add(faceEntity.Guid);
+                            faceEntity.Guid = face.Guid;
                         }
 
-                        if (face.Location != null && face.Location != FaceLocation.Empty && !face.Location.EqualLocation(FaceLocation.Parse(facen.Location)))
+                        if (face.Location != null && face.Location != FaceLocation.Empty && !face.Location.EqualLocation(FaceLocation.Parse(faceEntity.Location)))
                         {
                             FaceLocation.UpdateLocationToPhotoSize(face.Location, photoWidth, photoHeight);
-                            facen.Location = face.Location.ToString();
+                            faceEntity.Location = face.Location.ToString();
                         }
                     }
 

@@ -651,12 +651,12 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                                   return;
                                               }
 
-                                              ICommand cmd0 = iface.QuickSlideshowCommand;
-                                              if (cmd0 != null)
+                                              ICommand slideshowCommand = iface.QuickSlideshowCommand;
+                                              if (slideshowCommand != null)
                                               {
-                                                  if (cmd0.CanExecute(dataView))
+                                                  if (slideshowCommand.CanExecute(dataView))
                                                   {
-                                                      cmd0.Execute(dataView);
+                                                      slideshowCommand.Execute(dataView);
                                                   }
                                               }
                                           }

@@ -102,7 +102,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             LibraryAdapter.BeginInvoke(mediaLibrary =>
             {
                 var firstPart = fileKeys.Take(200).ToList();
-                var reminder = fileKeys.Skip(200).ToList();
+                var remainder = fileKeys.Skip(200).ToList();
                 var itemsToRemove = firstPart.Where(it => !AllRemovedFileKeys.Contains(it));
                 if (!itemsToRemove.IsNullOrEmpty())
                 {
@@ -112,7 +112,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     }
                     mediaLibrary.Save(true);
                 }
-                RemoveItemsFromLibrary(reminder);
+                RemoveItemsFromLibrary(remainder);
             });
         }
         public ICommand RemoveFromLibraryCommand => new GenericCommand()

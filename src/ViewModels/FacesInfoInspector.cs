@@ -137,10 +137,10 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             IEnumerable<long> keys = fileKeys.ToList();
             while (!keys.IsNullOrEmpty())
             {
-                var key200 = keys.Take(200);
-                keys = key200.Count() == 200 ? keys.Skip(200) : null;
+                var batchKeys = keys.Take(200);
+                keys = batchKeys.Count() == 200 ? keys.Skip(200) : null;
 
-                var personNames = GetFacesFromMediaItem(key200).ToList();
+                var personNames = GetFacesFromMediaItem(batchKeys).ToList();
                 if (!personNames.IsNullOrEmpty())
                 {
                     this.personNames.AddRange(personNames);

@@ -275,8 +275,8 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 return;
             }
 
-            var foot = ele.TryFindAncestor<ListBoxItem>();
-            if (foot == null)
+            var listBoxItem = ele.TryFindAncestor<ListBoxItem>();
+            if (listBoxItem == null)
             {
                 return;
             }
@@ -313,8 +313,8 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 return;
             }
 
-            var foot = ele.TryFindAncestor<ListBoxItem>();
-            if (foot == null)
+            var listBoxItem = ele.TryFindAncestor<ListBoxItem>();
+            if (listBoxItem == null)
             {
                 return;
             }
