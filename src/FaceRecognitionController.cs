@@ -289,7 +289,7 @@ namespace Elnolin.Plugins.FaceRecognition
                 {
                     CustomThreadPool.QueueUserWorkItem(new Action(() =>
                     {
-                        if (IsFaceScanerAvailable())
+                        if (IsFaceScannerAvailable())
                         {
                             FaceScanner.Instance.ForceStartIdentifyFaces();
                         }
@@ -345,7 +345,7 @@ namespace Elnolin.Plugins.FaceRecognition
 
         private bool CheckFaceDetectable()
         {
-            return IsFaceScanerAvailable() && !isUserCancelDetect && !IsDisableAutoDetection;
+            return IsFaceScannerAvailable() && !isUserCancelDetect && !IsDisableAutoDetection;
         }
 
         public void TryRestartScan()
@@ -426,7 +426,7 @@ namespace Elnolin.Plugins.FaceRecognition
         {
             CustomThreadPool.QueueUserWorkItem(new Action(() =>
             {
-                if (!IsFaceScanerAvailable())
+                if (!IsFaceScannerAvailable())
                     return;
                 forceDetectingPhotoKey = -1;
                 bool shouldForceDetect = false;
@@ -485,7 +485,7 @@ namespace Elnolin.Plugins.FaceRecognition
                     }
                     else
                     {
-                        if (!IsFaceScanerInitialized())
+                        if (!IsFaceScannerInitialized())
                         {
                             Initialize();
                         }
@@ -498,7 +498,7 @@ namespace Elnolin.Plugins.FaceRecognition
             }
         }
 
-        private bool IsFaceScanerAvailable()
+        private bool IsFaceScannerAvailable()
         {
             lock (syncObj)
             {
@@ -506,7 +506,7 @@ namespace Elnolin.Plugins.FaceRecognition
             }
         }
 
-        private bool IsFaceScanerInitialized()
+        private bool IsFaceScannerInitialized()
         {
             lock (syncObj)
             {

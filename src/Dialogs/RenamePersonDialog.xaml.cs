@@ -19,16 +19,16 @@ namespace Elnolin.Plugins.FaceRecognition.Dialogs
       {
          InitializeComponent();
 
-         okButtion.IsEnabled = false;
+         okButton.IsEnabled = false;
          Loaded += self_Loaded;
-         Unloaded += self__Unloaded;
+         Unloaded += self_Unloaded;
       }
 
       #endregion;
 
       #region EventHandlers;
 
-      private void self__Unloaded(object sender, RoutedEventArgs e)
+      private void self_Unloaded(object sender, RoutedEventArgs e)
       {
          Activated -= self_Activated;
          personNameTextBox.inputTextBox.TextChanged -= inputTextBox_TextChanged;
@@ -60,13 +60,13 @@ namespace Elnolin.Plugins.FaceRecognition.Dialogs
                   e.Handled = true;
                   personNameTextBox.ForceClosePopup();
 
-                  if (okButtion.IsEnabled)
+                  if (okButton.IsEnabled)
                   {
-                     FocusManager.SetFocusedElement(this, okButtion);
+                     FocusManager.SetFocusedElement(this, okButton);
                   }
                   else
                   {
-                     FocusManager.SetFocusedElement(this, cancelButtion);
+                     FocusManager.SetFocusedElement(this, cancelButton);
                   }
                }
                break;
@@ -75,7 +75,7 @@ namespace Elnolin.Plugins.FaceRecognition.Dialogs
 
       void personNameTextBox_TextConfirmed(object sender, TextConfirmedEventArgs e)
       {
-         if (okButtion.IsEnabled)
+         if (okButton.IsEnabled)
          {
             Result = MessageBoxResult.OK;
             Close();
@@ -89,7 +89,7 @@ namespace Elnolin.Plugins.FaceRecognition.Dialogs
 
       void inputTextBox_TextChanged(object sender, TextChangedEventArgs e)
       {
-         okButtion.IsEnabled = !string.IsNullOrWhiteSpace(personNameTextBox.inputTextBox.Text);
+         okButton.IsEnabled = !string.IsNullOrWhiteSpace(personNameTextBox.inputTextBox.Text);
       }
 
       #endregion

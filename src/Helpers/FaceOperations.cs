@@ -204,7 +204,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
 
         #region Add person
 
-        private static Person AddUnamedPerson(MediaLibrary mediaLibrary, Face face)
+        private static Person AddUnnamedPerson(MediaLibrary mediaLibrary, Face face)
         {
             if (face == null)
             {
@@ -232,26 +232,26 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             var person = (Person)null;
             if (keyFace.State == FaceState.Unmatched && keyFace.FKPerson != -1L)
             {
-                var unameAssociated = Person.GetPerson(mediaLibrary.Entities, keyFace.FKPerson);
+                var associatedUnnamedPerson = Person.GetPerson(mediaLibrary.Entities, keyFace.FKPerson);
 
                 // Select an unname person
-                if (unameAssociated.FKKeyFace == keyFace.PKFace)
+                if (associatedUnnamedPerson.FKKeyFace == keyFace.PKFace)
                 {
-                    person = unameAssociated;
+                    person = associatedUnnamedPerson;
                 }
-                else if (unameAssociated.FKKeyFace == keyFace.FKMatchingFace)
+                else if (associatedUnnamedPerson.FKKeyFace == keyFace.FKMatchingFace)
                 {
                     if (keyFace.MatchingScore >= CommonSettings.Instance.MinConfirmedScore)
                     {
-                        person = unameAssociated;
+                        person = associatedUnnamedPerson;
                     }
                 }
-                else if (unameAssociated.FKKeyFace > 0)
+                else if (associatedUnnamedPerson.FKKeyFace > 0)
                 {
-                    var confirmedFaceKeys = new List<long> { unameAssociated.FKKeyFace };
-                    if (IsUnnameConfirmedFace(mediaLibrary, confirmedFaceKeys, keyFace))
+                    var confirmedFaceKeys = new List<long> { associatedUnnamedPerson.FKKeyFace };
+                    if (IsUnnamedConfirmedFace(mediaLibrary, confirmedFaceKeys, keyFace))
                     {
-                        person = unameAssociated;
+                        person = associatedUnnamedPerson;
                     }
                 }
             }
@@ -308,7 +308,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             return count == 1;
         }
 
-        private static bool IsUnnameConfirmedFace(MediaLibrary mediaLibrary,
+        private static bool IsUnnamedConfirmedFace(MediaLibrary mediaLibrary,
             IEnumerable<long> unnamedConfirmedFaceKeys, Face matchingFace)
         {
             var joinedFaces = from face in mediaLibrary.Entities.Face
@@ -341,7 +341,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 }
             }
 
-            return IsUnnameConfirmedFace(mediaLibrary, unnamedConfirmedFaceKeys, matchingFace);
+            return IsUnnamedConfirmedFace(mediaLibrary, unnamedConfirmedFaceKeys, matchingFace);
         }
         #endregion
 
@@ -443,7 +443,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 var mergeToPerson = Person.GetPerson(mediaLibrary.Entities, mergeToPersonKey);
                 if (mergeToPerson != null)
                 {
-                    UpdateUnamedPersonFace(mediaLibrary, person, mergeToPerson.PKPerson, wouldConfirmedFaces);
+                    UpdateUnnamedPersonFace(mediaLibrary, person, mergeToPerson.PKPerson, wouldConfirmedFaces);
 
                     mediaLibrary.Entities.DeleteObject(person);
                     mediaLibrary.Save();
@@ -451,9 +451,9 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
             });
         }
 
-        private static IEnumerable<Face> UpdateUnamedPersonFace(MediaLibrary mediaLibrary, Person person, long mergedPersonKey, IEnumerable<long> wouldConfirmedFaces)
+        private static IEnumerable<Face> UpdateUnnamedPersonFace(MediaLibrary mediaLibrary, Person person, long mergedPersonKey, IEnumerable<long> wouldConfirmedFaces)
         {
-            var avaliableConfirmedFaces = !wouldConfirmedFaces.IsNullOrEmpty();
+            var availableConfirmedFaces = !wouldConfirmedFaces.IsNullOrEmpty();
             var faces = mediaLibrary.Entities.Face.Where(face => face.FKPerson == person.PKPerson).OrderBy(face => face.PKFace).ToList();
             foreach (var face in faces)
             {
@@ -462,13 +462,13 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     face.FKPerson = mergedPersonKey;
                 }
 
-                if (face.PKFace == person.FKKeyFace || (avaliableConfirmedFaces && wouldConfirmedFaces.Contains(face.PKFace)))
+                if (face.PKFace == person.FKKeyFace || (availableConfirmedFaces && wouldConfirmedFaces.Contains(face.PKFace)))
                 {
                     face.State = FaceState.Confirmed;
                 }
                 else if (face.FKMatchingFace <= 0)
                 {
-                    Trace.TraceError("UpdateUnamedPersonFace :  FKMatchingFace should not be invalid in this case");
+                    Trace.TraceError("UpdateUnnamedPersonFace :  FKMatchingFace should not be invalid in this case");
                 }
                 else
                 {
@@ -479,7 +479,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     }
                     else
                     {
-                        Trace.TraceError("UpdateUnamedPersonFace : Wrong case, FKMatchingFace is valid but is not associated with the same person");
+                        Trace.TraceError("UpdateUnnamedPersonFace : Wrong case, FKMatchingFace is valid but is not associated with the same person");
                     }
                 }
             }
@@ -587,7 +587,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 face.State = FaceState.Unmatched;
                 if (face.FKMatchingFace < 0)
                 {
-                    var addedPerson = AddUnamedPerson(mediaLibrary, face);
+                    var addedPerson = AddUnnamedPerson(mediaLibrary, face);
                     face.FKPerson = addedPerson.PKPerson;
                     modifiedFaceItems.Add(face);
                 }
@@ -898,7 +898,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                     }
                     else
                     {
-                        var addedPerson = AddUnamedPerson(mediaLibrary, addedFace);
+                        var addedPerson = AddUnnamedPerson(mediaLibrary, addedFace);
                         addedFace.FKPerson = addedPerson.PKPerson;
                     }
                 }
@@ -1072,7 +1072,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 face.FKMatchingFace = -1;
                 face.MatchingScore = 0;
 
-                var person = AddUnamedPerson(mediaLibrary, face);
+                var person = AddUnnamedPerson(mediaLibrary, face);
                 face.FKPerson = person.PKPerson;
                 face.State = FaceState.Unmatched;
 
@@ -1099,12 +1099,12 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 }
                 else
                 {
-                    InternalIgnoreNamedface(mediaLibrary, face);
+                    InternalIgnoreNamedFace(mediaLibrary, face);
                 }
             });
         }
 
-        private static void InternalIgnoreNamedface(MediaLibrary mediaLibrary, Face face)
+        private static void InternalIgnoreNamedFace(MediaLibrary mediaLibrary, Face face)
         {
             mediaLibrary.Entities.DeleteObject(face);
             mediaLibrary.Save();
@@ -1292,11 +1292,11 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
 
         private static void MoveMatchedFacesToPerson(Entities entities, Face face, IList<Face> matchedFaces)
         {
-            var depedentFaces = entities.Face.Where(faceItem => faceItem.StateInternal != (int)FaceState.Confirmed || faceItem.FKPerson == -1)
+            var dependentFaces = entities.Face.Where(faceItem => faceItem.StateInternal != (int)FaceState.Confirmed || faceItem.FKPerson == -1)
                                     .Where(faceItem => faceItem.FKMatchingFace == face.PKFace || (faceItem.PKFace == face.FKMatchingFace && face.MatchingScore >= CommonSettings.Instance.MinConfirmedScore));
 
             var modifiedFaces = new List<Face>();
-            foreach (var faceItem in depedentFaces)
+            foreach (var faceItem in dependentFaces)
             {
                 var matchedState = GetFaceMatchState(faceItem.MatchingScore);
                 if (face.PKFace != faceItem.FKMatchingFace)

@@ -828,7 +828,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
 
                 // Get image file key
-                this.RetriveImageFileKey();
+                this.RetrieveImageFileKey();
 
                 if (this.selectedImageFileKey == -1)
                 {
@@ -917,7 +917,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 }
 
                 // Get image file key
-                this.RetriveImageFileKey();
+                this.RetrieveImageFileKey();
 
                 if (this.selectedImageFileKey == -1)
                 {
@@ -955,7 +955,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         private void selectedItemHeight_ValueChanged(object sender, PropertyChangedEventArgs<int> e)
         {
             // Get image file key
-            this.RetriveImageFileKey();
+            this.RetrieveImageFileKey();
 
             // Retrieve face list from DB
             if (this.selectedImageFileKey == -1)
@@ -1256,7 +1256,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         /// <summary>
         /// Retrieve the current image file key
         /// </summary>
-        private void RetriveImageFileKey()
+        private void RetrieveImageFileKey()
         {
             this.selectedImageState = FileStates.UnKnown;
             this.selectedImageFileKey = -1;

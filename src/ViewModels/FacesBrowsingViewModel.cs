@@ -432,7 +432,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 					break;
 
 				case FaceDataChangedType.UnnamedFaceNamed: // Unnamed -> Named
-					ProcessUnamedFaceNamed(facesMetadata);
+					ProcessUnnamedFaceNamed(facesMetadata);
 					break;
 
 				case FaceDataChangedType.FaceConfirmed: // Face had already confirmed.
@@ -481,7 +481,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 			}
 		}
 
-		void ProcessUnamedFaceNamed(IEnumerable<FaceChangedMetadata> facesMetadata)
+		void ProcessUnnamedFaceNamed(IEnumerable<FaceChangedMetadata> facesMetadata)
 		{
 			if (facesMetadata.IsNullOrEmpty())
 				return;

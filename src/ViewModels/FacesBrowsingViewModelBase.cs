@@ -61,14 +61,14 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         private Stack<FaceItemViewMode> faceItemViewModeHistory = new Stack<FaceItemViewMode>();
 
         private ObservableCollection<CollectionViewGroupWrapper> personCollection;
-        private ObservableCollection<CollectionViewGroupWrapper> namedpersonCollection; // Collection used when there are unNamedPersons, it will exclude unnamed persons.
-        private ObservableCollection<CollectionViewGroupWrapper> unnamedpersonCollection;
+        private ObservableCollection<CollectionViewGroupWrapper> namedPersonCollection; // Collection used when there are unNamedPersons, it will exclude unnamed persons.
+        private ObservableCollection<CollectionViewGroupWrapper> unnamedPersonCollection;
         private IList<CollectionViewGroupWrapper> selectedGroups;
 
         private int numberOfRunningQueries;
         private Boolean isSortStartup;
         private ICollectionView itemsSortingModes;
-        private Boolean isGrouptStartup;
+        private Boolean isGroupStartup;
         private ICollectionView groupItemsSortingModes;
         private long buildFaceStackViewReference;
         private bool hideOfflineFiles;
@@ -616,11 +616,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             {
                 if (groupItemsSortingModes == null)
                 {
-                    isGrouptStartup = true;
+                    isGroupStartup = true;
                     groupItemsSortingModes = CollectionViewSource.GetDefaultView(GroupRawItemSortingModes);
                     groupItemsSortingModes.CurrentChanged += groupItemsSortingModes_CurrentChanged;
                     groupItemsSortingModes.MoveCurrentTo(SortingHelper.GetDefaultSortMode(FaceViewHelper.Instance.Settings, "Plugin.ImageVideoFaceGroupView"));
-                    isGrouptStartup = false;
+                    isGroupStartup = false;
                 }
                 return groupItemsSortingModes;
             }
@@ -633,9 +633,9 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         /// <param name="e">event data</param>
         private void groupItemsSortingModes_CurrentChanged(object sender, EventArgs e)
         {
-            if (isGrouptStartup)
+            if (isGroupStartup)
             {
-                isGrouptStartup = false;
+                isGroupStartup = false;
                 return;
             }
             if (IsGroupDetailView)
@@ -2195,11 +2195,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 buildFaceStackViewReference++;
                 StackCollectionView = collectionView;
                 personCollection = new ObservableCollection<CollectionViewGroupWrapper>();
-                namedpersonCollection = new ObservableCollection<CollectionViewGroupWrapper>();
-                NamedPersonCollectionView = CollectionViewSource.GetDefaultView(namedpersonCollection);
+                namedPersonCollection = new ObservableCollection<CollectionViewGroupWrapper>();
+                NamedPersonCollectionView = CollectionViewSource.GetDefaultView(namedPersonCollection);
                 this.NamedPersonCollectionView.GroupDescriptions.Add(new FaceStackGroupDescription());
-                unnamedpersonCollection = new ObservableCollection<CollectionViewGroupWrapper>();
-                UnnamedPersonCollectionView = CollectionViewSource.GetDefaultView(unnamedpersonCollection);
+                unnamedPersonCollection = new ObservableCollection<CollectionViewGroupWrapper>();
+                UnnamedPersonCollectionView = CollectionViewSource.GetDefaultView(unnamedPersonCollection);
                 this.UnnamedPersonCollectionView.GroupDescriptions.Add(new FaceStackGroupDescription());
                 this.prePersonFilterMode = FacePersonFilterMode.Undefined;
 
@@ -2680,8 +2680,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 if (personCollection != null)
                 {
                     personCollection.Clear();
-                    namedpersonCollection.Clear();
-                    unnamedpersonCollection.Clear();
+                    namedPersonCollection.Clear();
+                    unnamedPersonCollection.Clear();
                     // After adding/removing Detected Person to or from Starting Page
                     foreach (CollectionViewGroup group in StackCollectionView.Groups.OfType<CollectionViewGroup>().OrderBy(group => ((FaceItemViewModel)group.Items[0]).PersonKindAsNumber).ThenBy(group => ((FaceItemViewModel)group.Items[0]).PersonName).ThenBy(group => ((FaceItemViewModel)group.Items[0]).PersonKey))
                     {
@@ -2689,11 +2689,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         personCollection.Add(groupViewModel);
                         if (groupViewModel.GroupingKind == FacePersonGroupingKind.NamedPerson)
                         {
-                            namedpersonCollection.Add(groupViewModel);
+                            namedPersonCollection.Add(groupViewModel);
                         }
                         else
                         {
-                            unnamedpersonCollection.Add(groupViewModel);
+                            unnamedPersonCollection.Add(groupViewModel);
                             if (groupViewModel.KeyItem != FaceItemViewModel.Empty)
                             {
                                 // add group's keyItem in propagate algorithm
@@ -2742,8 +2742,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             foreach (var wrappedGroup in wrappedGroups)
             {
                 this.personCollection.Remove(wrappedGroup);
-                this.namedpersonCollection.Remove(wrappedGroup);
-                this.unnamedpersonCollection.Remove(wrappedGroup);
+                this.namedPersonCollection.Remove(wrappedGroup);
+                this.unnamedPersonCollection.Remove(wrappedGroup);
             }
 
             foreach (var collectionViewGroup in invalidGroups)
@@ -2757,8 +2757,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         int index = personCollection.Count(group => !string.IsNullOrEmpty(group.PersonName) && string.Compare(group.PersonName, groupWrapper.PersonName, StringComparison.CurrentCultureIgnoreCase) < 0);
                         personCollection.Insert(index, groupWrapper);
 
-                        int namedIndex = namedpersonCollection.Count(group => !string.IsNullOrEmpty(group.PersonName) && string.Compare(group.PersonName, groupWrapper.PersonName, StringComparison.CurrentCultureIgnoreCase) < 0);
-                        namedpersonCollection.Insert(namedIndex, groupWrapper);
+                        int namedIndex = namedPersonCollection.Count(group => !string.IsNullOrEmpty(group.PersonName) && string.Compare(group.PersonName, groupWrapper.PersonName, StringComparison.CurrentCultureIgnoreCase) < 0);
+                        namedPersonCollection.Insert(namedIndex, groupWrapper);
                     }
                     else
                     {
@@ -2768,7 +2768,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             CalculateStateForUnnamedFaces(groupWrapper.KeyItem, groupWrapper.Items.OfType<FaceItemViewModel>().ToList());
                         }
                         personCollection.Add(groupWrapper);
-                        unnamedpersonCollection.Add(groupWrapper);
+                        unnamedPersonCollection.Add(groupWrapper);
                     }
                 }
             }

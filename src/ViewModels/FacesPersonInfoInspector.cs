@@ -19,7 +19,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     [ExportItemInfoInspector("GeneralInfo", Nero.Framework.SmmContracts.MediaLibrary.MediaKind.Pictures)]
     public sealed class FacesPersonInfoInspector : ItemInfoInspector
     {
-        private DispatcherTimer lazyRefrshTimer;
+        private DispatcherTimer lazyRefreshTimer;
         private Lazy<FacesBrowsingViewModel> lazyFacesBrowsingViewModel = CompositionHelper.Default.Container.GetExport<FacesBrowsingViewModel>();
 
         private List<FacesPersonViewModel> personList = new List<FacesPersonViewModel>();
@@ -73,19 +73,19 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         private void Restart()
         {
             Stop();
-            lazyRefrshTimer = new DispatcherTimer(lazyRefreshInterval, DispatcherPriority.Background, lazyRefrshTimer_Tick, Dispatcher.CurrentDispatcher);
+            lazyRefreshTimer = new DispatcherTimer(lazyRefreshInterval, DispatcherPriority.Background, lazyRefreshTimer_Tick, Dispatcher.CurrentDispatcher);
         }
 
         private void Stop()
         {
-            if (lazyRefrshTimer != null)
+            if (lazyRefreshTimer != null)
             {
-                lazyRefrshTimer.Stop();
-                lazyRefrshTimer = null;
+                lazyRefreshTimer.Stop();
+                lazyRefreshTimer = null;
             }
         }
 
-        private void lazyRefrshTimer_Tick(object sender, EventArgs e)
+        private void lazyRefreshTimer_Tick(object sender, EventArgs e)
         {
             Stop();
             ReportItemInfoChanged(new ItemInfoChangedEventArgs() { MediaInfoField = "GeneralInfo" });

@@ -56,7 +56,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
         /// <summary>
         /// The unname person list (default is emptyInformationList, mean update person again)
         /// </summary>
-        private List<PersonInformation> unnamePersonInformationList;
+        private List<PersonInformation> unnamedPersonInformationList;
 
         /// <summary>
         /// The named person list (default is emptyInformationList, mean update person again)
@@ -1045,11 +1045,11 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                 lazyDummyTimer = null;
                             }
 
-                            List<PersonInformation> unnamePerson = allPerson.Where(person => string.IsNullOrEmpty(person.PersonName)).ToList();
-                            if (unnamePerson.Any())
+                            List<PersonInformation> unnamedPerson = allPerson.Where(person => string.IsNullOrEmpty(person.PersonName)).ToList();
+                            if (unnamedPerson.Any())
                             {
-                                unnamePersonInformationList = unnamePerson;
-                                if (unnamePerson.Count() == allPerson.Count())
+                                unnamedPersonInformationList = unnamedPerson;
+                                if (unnamedPerson.Count() == allPerson.Count())
                                 {
                                     // all person unname, 
                                     namedPersonInformationList = emptyInformationList;
@@ -1060,7 +1060,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                                     namedPersonInformationList = namedPerson.ToList();
                                 }
 
-                                currentPersonInformationList = unnamePersonInformationList;
+                                currentPersonInformationList = unnamedPersonInformationList;
                                 if (!isDisplayUnnamePerson)
                                 {
                                     isDisplayUnnamePerson = true;
@@ -1079,7 +1079,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             }
                             else
                             {
-                                unnamePersonInformationList = emptyInformationList;
+                                unnamedPersonInformationList = emptyInformationList;
 
                                 // no unname person
                                 currentPersonInformationList = allPerson;
@@ -1103,7 +1103,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         }
                         else
                         {
-                            unnamePersonInformationList = emptyInformationList;
+                            unnamedPersonInformationList = emptyInformationList;
 
                             // empty state
                             namedPersonInformationList = emptyInformationList;

@@ -439,14 +439,14 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 return;
             var firstKey = chunkItems.First();
             var lastKey = chunkItems.Last();
-            var isContinuely = lastKey - firstKey + 1 == chunkItems.Count();
+            var isContiguous = lastKey - firstKey + 1 == chunkItems.Count();
             IQueryable<Face> personFaceQueryable = mediaLibrary.Entities.Face
                 .Where(face => face.FKPerson >= firstKey && face.FKPerson <= lastKey)
                 .Where(face => !allRemovedFileKeys.Contains(face.FKFile))
                 .Where(face => face.StateInternal == (int)FaceState.Confirmed)
                 .Join(mediaLibrary.Entities.File.Where(file => (file.StateInternal & (int)FileState.Removed) == 0),
                     face => face.FKFile, file => file.PKFile, (face, file) => face);
-            if (!isContinuely)
+            if (!isContiguous)
                 personFaceQueryable = personFaceQueryable.Where(face => chunkItems.Contains(face.FKPerson));
             var groupedPersonsFaceAndFileKeys = personFaceQueryable.ToList().GroupBy(face => face.FKPerson, face => new KeyValuePair<long, long>(face.PKFace, face.FKFile));
             var changedPersons = new List<PersonTagItem>();

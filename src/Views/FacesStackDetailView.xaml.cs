@@ -333,20 +333,20 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             }
         }
 
-        private void SwitchToDetailedView( bool isNamedperson )
+        private void SwitchToDetailedView( bool isNamedPerson )
         {
-            ReportSelectionChanged( isNamedperson );
+            ReportSelectionChanged( isNamedPerson );
             if (viewModel != null)
             {
                 this.viewModel.BuildFaceDetailView();
             }
         }
 
-        private void ReportSelectionChanged( bool isNamedperson )
+        private void ReportSelectionChanged( bool isNamedPerson )
         {
             if (this.IsLoaded && DataContext != null)
             {
-                if (isNamedperson)
+                if (isNamedPerson)
                 {
                     if (this.isUnnamedPersonSelectChanged)
                     {

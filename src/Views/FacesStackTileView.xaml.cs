@@ -101,8 +101,8 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 // Restore Selection
                 if (viewModel.SelectedGroups != null)
                 {
-                    this.namedpersonContentView.SetSelectedItemCollection(viewModel.SelectedGroups.Where(p => p.GroupingKind == FacePersonGroupingKind.NamedPerson));
-                    this.unnamedpersonContentView.SetSelectedItemCollection(viewModel.SelectedGroups.Where(p => p.GroupingKind == FacePersonGroupingKind.UnnamedPerson));
+                    this.namedPersonContentView.SetSelectedItemCollection(viewModel.SelectedGroups.Where(p => p.GroupingKind == FacePersonGroupingKind.NamedPerson));
+                    this.unnamedPersonContentView.SetSelectedItemCollection(viewModel.SelectedGroups.Where(p => p.GroupingKind == FacePersonGroupingKind.UnnamedPerson));
                 }
             }
 
@@ -191,9 +191,9 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             {
                 int indexToFocus = e.OldStartingIndex;
                 if (indexToFocus < 0) return;
-                if (indexToFocus >= namedpersonContentView.Items.Count)
+                if (indexToFocus >= namedPersonContentView.Items.Count)
                 {
-                    indexToFocus = namedpersonContentView.Items.Count - 1;
+                    indexToFocus = namedPersonContentView.Items.Count - 1;
                 }
 
                 focusIndex = indexToFocus;
@@ -204,9 +204,9 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             {
                 isNamedGroupPerson = true;
                 focusIndex++;
-                if (focusIndex >= namedpersonContentView.Items.Count)
+                if (focusIndex >= namedPersonContentView.Items.Count)
                 {
-                    focusIndex = namedpersonContentView.Items.Count - 1;
+                    focusIndex = namedPersonContentView.Items.Count - 1;
                 }
 
                 timer.Restart();
@@ -227,9 +227,9 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             {
                 int indexToFocus = e.OldStartingIndex;
                 if (indexToFocus < 0) return;
-                if (indexToFocus >= unnamedpersonContentView.Items.Count)
+                if (indexToFocus >= unnamedPersonContentView.Items.Count)
                 {
-                    indexToFocus = unnamedpersonContentView.Items.Count - 1;
+                    indexToFocus = unnamedPersonContentView.Items.Count - 1;
                 }
 
                 focusIndex = indexToFocus;
@@ -240,9 +240,9 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             {
                 isNamedGroupPerson = false;
                 focusIndex++;
-                if (focusIndex >= unnamedpersonContentView.Items.Count)
+                if (focusIndex >= unnamedPersonContentView.Items.Count)
                 {
-                    focusIndex = unnamedpersonContentView.Items.Count - 1;
+                    focusIndex = unnamedPersonContentView.Items.Count - 1;
                 }
                 timer.Restart();
             }
@@ -254,16 +254,16 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             {
                 if (isNamedPerson)
                 {
-                    if (namedpersonContentView.Items.Count > 0)
+                    if (namedPersonContentView.Items.Count > 0)
                     {
-                        namedpersonContentView.SelectIndex(itemIndex);
-                        unnamedpersonContentView.SelectedItem = null;
+                        namedPersonContentView.SelectIndex(itemIndex);
+                        unnamedPersonContentView.SelectedItem = null;
                     }
                 }
                 else
                 {
-                    unnamedpersonContentView.SelectIndex(itemIndex);
-                    namedpersonContentView.SelectedItem = null;
+                    unnamedPersonContentView.SelectIndex(itemIndex);
+                    namedPersonContentView.SelectedItem = null;
                 }
 
                 isRenaming = false;
@@ -274,12 +274,12 @@ namespace Elnolin.Plugins.FaceRecognition.Views
 
         #region Events
 
-        private void namedpersonContentView_SelectionChanged(object sender, EventArgs e)
+        private void namedPersonContentView_SelectionChanged(object sender, EventArgs e)
         {
             ReportSelectionChanged(true);
         }
 
-        private void namedpersonContentView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void namedPersonContentView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var dep = e.OriginalSource as System.Windows.FrameworkElement;
             if (dep == null) return;
@@ -291,20 +291,20 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             SwitchToDetailedView(true);
         }
 
-        private void namedpersonContentView_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void namedPersonContentView_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Return && namedpersonContentView.SelectedItems.Count == 1)
+            if (e.Key == Key.Return && namedPersonContentView.SelectedItems.Count == 1)
             {
                 SwitchToDetailedView(true);
             }
         }
 
-        private void unnamedpersonContentView_SelectionChanged(object sender, EventArgs e)
+        private void unnamedPersonContentView_SelectionChanged(object sender, EventArgs e)
         {
             ReportSelectionChanged(false);
         }
 
-        private void unnamedpersonContentView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void unnamedPersonContentView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var dep = e.OriginalSource as System.Windows.FrameworkElement;
             if (dep == null) return;
@@ -316,15 +316,15 @@ namespace Elnolin.Plugins.FaceRecognition.Views
             SwitchToDetailedView(false);
         }
 
-        private void unnamedpersonContentView_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void unnamedPersonContentView_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Return && unnamedpersonContentView.SelectedItems.Count == 1)
+            if (e.Key == Key.Return && unnamedPersonContentView.SelectedItems.Count == 1)
             {
                 SwitchToDetailedView(false);
             }
         }
 
-        private void SwitchToDetailedView(bool isNamedperson)
+        private void SwitchToDetailedView(bool isNamedPerson)
         {
             if (viewModel != null)
             {
@@ -332,17 +332,17 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                 viewModel.BuildFaceDetailView();
             }
 
-            ReportSelectionChanged(isNamedperson);
+            ReportSelectionChanged(isNamedPerson);
         }
         #endregion
 
         #region Privates
 
-        private void ReportSelectionChanged(bool isNamedperson)
+        private void ReportSelectionChanged(bool isNamedPerson)
         {
             if (this.IsLoaded && this.DataContext != null)
             {
-                if (isNamedperson == true)
+                if (isNamedPerson == true)
                 {
                     // Ignore call back from another list box selection
                     if (isUnnamedPersonSelectChanged)
@@ -351,10 +351,10 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                         return;
                     }
 
-                    viewModel.SetSelectedGroups(this.namedpersonContentView.SelectedItems.Cast<CollectionViewGroupWrapper>());
+                    viewModel.SetSelectedGroups(this.namedPersonContentView.SelectedItems.Cast<CollectionViewGroupWrapper>());
                     isNamedPersonSelectChanged = true; // Stop call back from another list box selection
                     //empty another listbox
-                    unnamedpersonContentView.SetSelectedItemCollection(new List<CollectionViewGroupWrapper>());
+                    unnamedPersonContentView.SetSelectedItemCollection(new List<CollectionViewGroupWrapper>());
                 }
                 else
                 {
@@ -365,10 +365,10 @@ namespace Elnolin.Plugins.FaceRecognition.Views
                         return;
                     }
 
-                    viewModel.SetSelectedGroups(this.unnamedpersonContentView.SelectedItems.Cast<CollectionViewGroupWrapper>());
+                    viewModel.SetSelectedGroups(this.unnamedPersonContentView.SelectedItems.Cast<CollectionViewGroupWrapper>());
                     isUnnamedPersonSelectChanged = true; // Stop call back from another list box selection
                     //empty  another listbox
-                    namedpersonContentView.SetSelectedItemCollection(new List<CollectionViewGroupWrapper>());
+                    namedPersonContentView.SetSelectedItemCollection(new List<CollectionViewGroupWrapper>());
                 }
             }
         }
