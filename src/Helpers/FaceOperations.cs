@@ -229,7 +229,7 @@ namespace Elnolin.Plugins.FaceRecognition.Helpers
                 return null;
             }
 
-            var person = (Person)null;
+            Person person = null;
             if (keyFace.State == FaceState.Unmatched && keyFace.FKPerson != -1L)
             {
                 var associatedUnnamedPerson = Person.GetPerson(mediaLibrary.Entities, keyFace.FKPerson);
