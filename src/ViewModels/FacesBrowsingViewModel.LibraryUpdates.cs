@@ -13,6 +13,7 @@ using Elnolin.Sdk;
 using Elnolin.Sdk.Attributes;
 using Elnolin.Sdk.Features.LastView;
 using Elnolin.Sdk.ViewModels;
+using FileState = Nero.Framework.SmmContracts.MediaLibrary.FileState;
 
 namespace Elnolin.Plugins.FaceRecognition.ViewModels
 {
@@ -196,7 +197,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             {
                 var nonBlockedFaces = mediaLibrary.Entities.Face.Where(item => item.FKPerson != -1 && item.StateInternal != -1
                                                                                && mediaLibrary.Entities.File.Any(
-                                                                                   file => file.PKFile == item.FKFile && (file.StateInternal & 64) == 0));
+                                                                                   file => file.PKFile == item.FKFile && (file.StateInternal & (int)FileState.Removed) == 0));
                 hasNameFaces = nonBlockedFaces.Any();
 
                 Dispatcher.BeginInvoke(new Action(() =>

@@ -24,6 +24,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
     using Elnolin.Sdk.ViewModels;
 
     using MediaKind = Nero.Framework.SmmContracts.MediaLibrary.MediaKind;
+    using FileState = Nero.Framework.SmmContracts.MediaLibrary.FileState;
 
     using MessageBoxResult = System.Windows.MessageBoxResult;
 
@@ -433,7 +434,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                             {
                                 allRemovedFileKeys =
                                     new HashSet<long>(
-                                        mediaLibrary.Entities.File.Where(item => (item.StateInternal & 64) != 0).Select(
+                                        mediaLibrary.Entities.File.Where(item => (item.StateInternal & (int)FileState.Removed) != 0).Select(
                                             item => item.PKFile));
                             }
                         }));
@@ -471,8 +472,8 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         && item.ChangedProperties.Contains("StateInternal")
                         && item.IsRemovedChanged).ToList();
 
-            var removedFileKeys = modified.Where(item => (item.StateInternal & 64) != 0 && !this.AllRemovedFileKeys.Contains(item.PKFile)).Select(item => item.PKFile).ToList();
-            var recoveredFileKeys = modified.Where(item => (item.StateInternal & 64) == 0 && this.AllRemovedFileKeys.Contains(item.PKFile)).Select(item => item.PKFile).ToList();
+            var removedFileKeys = modified.Where(item => (item.StateInternal & (int)FileState.Removed) != 0 && !this.AllRemovedFileKeys.Contains(item.PKFile)).Select(item => item.PKFile).ToList();
+            var recoveredFileKeys = modified.Where(item => (item.StateInternal & (int)FileState.Removed) == 0 && this.AllRemovedFileKeys.Contains(item.PKFile)).Select(item => item.PKFile).ToList();
 
             foreach (long key in removedFileKeys)
             {
