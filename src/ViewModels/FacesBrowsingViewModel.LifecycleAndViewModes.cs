@@ -355,7 +355,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                 var mainViewModelBase = this.MainView as INotifyPropertyChanged;
                 if (mainViewModelBase != null)
                 {
-                    mainViewModelBase.PropertyChanged += this.PropertyChanged_PropertyChanged;
+                    mainViewModelBase.PropertyChanged += this.MainView_PropertyChanged;
                 }
 
                 FaceRecognitionController.Instance.IsDisableAutoDetection = false;
@@ -364,7 +364,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
             Application.Current.Exit += App_Exit;
         }
 
-        private void PropertyChanged_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void MainView_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsShowDemoWizard")
             {
@@ -373,7 +373,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     var mainViewModelBase = this.MainView as INotifyPropertyChanged;
                     if (mainViewModelBase != null)
                     {
-                        mainViewModelBase.PropertyChanged -= this.PropertyChanged_PropertyChanged;
+                        mainViewModelBase.PropertyChanged -= this.MainView_PropertyChanged;
                     }
 
                     if (this.NamedPersonCollectionView == null || this.NamedPersonCollectionView.IsEmpty)
