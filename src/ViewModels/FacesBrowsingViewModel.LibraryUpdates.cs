@@ -90,7 +90,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     DirectUpdatePersonCollection();
                     ResetFaceDetailView(personKey);
 
-                }), new object[0]);
+                }));
             });
         }
 
@@ -220,7 +220,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                     }
                     else if (IsForceUpdated)
                     {
-                        Dispatcher.BeginInvoke(new Action(() => BeginUpdateQuery(UpdateQueryMode.Force)), new object[0]);
+                        Dispatcher.BeginInvoke(new Action(() => BeginUpdateQuery(UpdateQueryMode.Force)));
                         IsForceUpdated = false;
                     }
 
@@ -229,7 +229,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
 
                     QueryFinished();
                     SaveAsLastView();
-                }), new object[0]);
+                }));
             });
         }
     }

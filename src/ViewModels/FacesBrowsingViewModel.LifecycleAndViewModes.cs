@@ -150,7 +150,7 @@ namespace Elnolin.Plugins.FaceRecognition.ViewModels
                         personCVG.ReportPropertyChanged("IsMarked");
                     }
                 }
-            }), new object[0]);
+            }));
         }
 
         #endregion
